@@ -1,0 +1,5 @@
+public class PinpointLocation
+{
+    public string link;
+    public string name;
+}

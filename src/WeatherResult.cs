@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class WeatherResult
+{
+    public List<PinpointLocation> pinpointLocations;
+}
