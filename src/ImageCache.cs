@@ -76,7 +76,7 @@ public static class ImageCache
 		return GetCachePath (URLToFileName (url));
 	}
 
-	static public void write2CacheImage(string imgName,byte[] bytes,System.Action action){
+	static public void write2CacheImage(string imgName,byte[] bytes,System.Action action = null){
 		// The directory is created first so the temp write and the move have a folder to go into.
 		System.IO.Directory.CreateDirectory (IMAGECACHE_PATH);
 

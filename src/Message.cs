@@ -32,7 +32,7 @@ public class Message {
     /// Throws a FormatException if args has fewer items than the highest placeholder index in
     /// message.
     /// </summary>
-    static public string Print(string message, object[] args)
+    static public string Print(string message, params object[] args)
     {
         return string.Format(message, args);
     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using cn.sharesdk.unity3d;
 
 /// <summary>
 /// Game type 1 is what the shutter receives through GetType, distinct from the id 4 used on finish.

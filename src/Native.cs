@@ -1,9 +1,5 @@
 using System;
 using UnityEngine;
-using ex2D;
-using ex2D.test;
-using ex2D.detail;
-using KumaApi;
 
 public static class Native
 {

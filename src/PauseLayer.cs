@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SystemCommon;
 using System.Collections.Generic;
 
 /// <summary>

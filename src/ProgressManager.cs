@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Util.Extension;
 
 public class ProgressManager : Singleton<ProgressManager>
 {

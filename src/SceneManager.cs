@@ -60,8 +60,8 @@ public class SceneManager : MonoBehaviour {
 			PlayerPrefs.Save ();
 		} else {
 			Native.LaunchMode launchMode;
-			// CONTINUE is reported only when saved quest data exists.
-			launchMode = m_questData.ExistsQuestData () ? Native.LaunchMode.CONTINUE : Native.LaunchMode.DEFAULT;
+			// RESUME is reported only when saved quest data exists.
+			launchMode = m_questData.ExistsQuestData () ? Native.LaunchMode.RESUME : Native.LaunchMode.DEFAULT;
 			Native.initComplete (launchMode);
 		}
 	}

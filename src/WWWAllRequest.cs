@@ -10,6 +10,13 @@ public enum ServerRequestStatus
 	RETUREN_HOME//帰宅する
 }
 
+// 端末の戻るボタンの挙動
+public enum BackActionStatus
+{
+	CONTINUE,//何もしない
+	PAUSE//ポーズ画面を開く
+}
+
 public delegate void WWWJSONResponce<T > ( WWW www, T data );
 public delegate void WWWResponce ( WWW www, byte[] responce );
 public delegate void WWWProgressChanged ( float progress );

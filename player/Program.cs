@@ -1,0 +1,131 @@
+// The start: plays Unity's part (boot scene, scene builder, frames, taps) and the native app's part (its
+// commands to "SceneManager", its answers to AndroidJavaClass calls). shared/DESIGN.md, "The start".
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+	// Each scene's roots: a name starts a root, the types after it are the scripts it carries.
+	static readonly Dictionary<string, object[]> Scenes = new Dictionary<string, object[]>
+	{
+		{ "Blank", new object[] { "BlankManager", typeof(BlankManager) } },
+		{ "Quest", new object[] { "QuestController", typeof(QuestMain), "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
+			"DeckManager", typeof(DeckManager), "FieldManager", typeof(FieldManager), "ProgressManager", typeof(ProgressManager),
+			"UserStatusManager", typeof(UserStatusManager), "MessagePopupManager", typeof(MessagePopupManager), "Shutter", typeof(Shutter),
+			"WindowFilter", typeof(WindowFilter), "MainLayer", "Cameras", "CharaFrame", "OrbInfo", "PauseLayer", "Popup", "Title", "BattleEffect" } },
+		{ "ShadowhazeBattle", new object[] { "SystemMain", typeof(SystemMain), "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
+			"Background", "BackgroundLayer", "BattleFinishLayer", "BattleInfoLayer", "BattleTitleLayer", "BattleWindow", "CharaStatusBoard",
+			"Fade", "FilterLayer", "Grid", "Name", "NameEnemy", "NameEnemyShadow", "NameShadow", "CameraManager", "UICamera" } },
+		{ "MiniGame1", new object[] { "GameController", typeof(MiniGame1Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
+		{ "MiniGame2", new object[] { "GameController", typeof(MiniGame2Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
+		{ "MiniGame3", new object[] { "GameController", typeof(MiniGame3Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
+		{ "Result", new object[] { "Result", typeof(ResultController), "ResultCommon", typeof(ResultCommon), "SystemCommon", typeof(SystemCommon) } },
+	};
+
+	static string Setting(string name, string fallback) { return Environment.GetEnvironmentVariable(name) ?? fallback; }
+
+	static void BuildScene(string scene)
+	{
+		GameObject root = null;
+		object[] table;
+		if (!Scenes.TryGetValue(scene, out table)) { UnityEngine.Debug.LogError("no scene " + scene); return; }
+		foreach (var item in table)
+		{
+			if (item is string name) root = Engine.Blank(name);
+			else root.AddComponent((Type)item);
+		}
+	}
+
+	// The native app: prints each call and answers the getters from settings.
+	static object Host(string className, string method, object[] args)
+	{
+		Console.WriteLine("host: " + className.Split('.').Last() + "." + method + "(" + string.Join(", ", args.Select(Show)) + ")");
+		switch (method)
+		{
+			case "getBaseUrl": return Setting("BASE_URL", "http://127.0.0.1:8000/");
+			case "getImageBaseUrl": return Setting("IMAGE_BASE_URL", "http://127.0.0.1:8000/");
+			case "getVersionCode": return int.Parse(Setting("VERSION_CODE", "1"));
+		}
+		return null;
+	}
+	static string Show(object a)
+	{
+		var s = a as string;
+		return s == null ? Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture) : s.StartsWith("{") || s.StartsWith("[") ? s : "\"" + s + "\"";
+	}
+
+	/// <summary>Boots the game as the app's first scene holds it and runs the commands.</summary>
+	public static void Run(IEnumerable<string> commands)
+	{
+		Engine.Reset();
+		PlayerPrefs.Reload();
+		Engine.SceneBuilder = BuildScene;
+		AndroidJavaClass.Handler = Host;
+		Resources.Load<GameObject>("Controller/WebRequest").AddComponent<HTTP>();
+		var boot = Engine.Blank("SceneManager");
+		boot.AddComponent<SceneManager>();
+		boot.AddComponent<QuestData>();
+		boot.AddComponent<BkBtnController>();
+		Engine.Step();
+		foreach (var line in commands)
+		{
+			var words = line.Trim().Split(new[] { ' ' }, 3);
+			if (words[0] == "" || words[0].StartsWith("#")) continue;
+			try { Do(words); }
+			catch (Exception ex) { Console.WriteLine("command failed: " + line + ": " + ex.Message); }
+		}
+	}
+
+	static void Do(string[] words)
+	{
+		switch (words[0])
+		{
+			case "SceneManager":
+				GameObject.Find("SceneManager").SendMessage(words[1], words.Length > 2 ? words[2] : "");
+				Engine.Step();
+				break;
+			case "tap":
+				var target = Find(words[1]);
+				if (target == null) { Console.WriteLine("tap: no object " + words[1]); return; }
+				Input.Tap(target, words.Length > 2 ? float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture) : 0f);
+				do Engine.Step(); while (Input.Busy);
+				Engine.Step();
+				break;
+			case "wait":
+				var frames = (int)Math.Round(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) / Engine.FrameTime);
+				for (int i = 0; i < frames; i++) Engine.Step();
+				break;
+			case "screen":
+				foreach (var t in UnityEngine.Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>()) Console.WriteLine("screen: " + Path(t.transform) + ": " + t.text);
+				foreach (var t in UnityEngine.Object.FindObjectsOfType(typeof(exSpriteFont)).Cast<exSpriteFont>()) Console.WriteLine("screen: " + Path(t.transform) + ": " + t.text);
+				break;
+			default:
+				Console.WriteLine("unknown command: " + words[0]);
+				break;
+		}
+	}
+
+	static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
+
+	// The active object at that path (or ending in it), else the blank one the missing scene would hold there.
+	static GameObject Find(string path)
+	{
+		var found = GameObject.Find(path) ?? UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().FirstOrDefault(t => ("/" + Path(t)).EndsWith("/" + path))?.gameObject;
+		if (found != null || !path.Contains("/")) return found;
+		var root = GameObject.Find(path.Split('/')[0]);
+		return root == null ? null : root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject;
+	}
+
+	static void Main(string[] args)
+	{
+		Run(args.Length > 0 ? File.ReadLines(args[0]) : ReadStdin());
+	}
+	static IEnumerable<string> ReadStdin()
+	{
+		string line;
+		while ((line = Console.ReadLine()) != null) yield return line;
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+using Xunit;
+
+public class LaunchTests : IDisposable
+{
+	readonly Harness game = new Harness();
+	public void Dispose() { game.Dispose(); }
+
+	const string Reward = "[{\"et\":\"m\",\"num\":100}]";
+
+	[Fact]
+	public void LaunchReportsResumeOnlyForASavedQuestOfTheSameVersion()
+	{
+		var first = game.Launch(Commands.Open("Quest", Commands.Quest(Reward)));
+		Assert.Contains("host: AppHelper.onUnityInitComplete(", first);
+		Assert.Contains(", 0)", first.Substring(first.IndexOf("onUnityInitComplete")));
+		UnityEngine.PlayerPrefs.Reload();
+		Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("VERSION_KEY"));
+		Assert.False(string.IsNullOrEmpty(game.Saved("QuestData:firstData")));
+
+		var again = game.Launch();
+		Assert.Matches(@"host: AppHelper\.onUnityInitComplete\("".*"", 1\)", again);
+
+		Environment.SetEnvironmentVariable("VERSION_CODE", "2");
+		var raised = game.Launch();
+		Assert.Matches(@"host: AppHelper\.onUnityInitComplete\("".*"", 0\)", raised);
+		Assert.True(string.IsNullOrEmpty(game.Saved("QuestData:firstData")));
+		Assert.Equal(2, UnityEngine.PlayerPrefs.GetInt("VERSION_KEY"));
+	}
+}
