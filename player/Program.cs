@@ -15,14 +15,15 @@ public static class Program
 		{ "Quest", new object[] { "QuestController", typeof(QuestMain), "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
 			"DeckManager", typeof(DeckManager), "FieldManager", typeof(FieldManager), "ProgressManager", typeof(ProgressManager),
 			"UserStatusManager", typeof(UserStatusManager), "MessagePopupManager", typeof(MessagePopupManager), "Shutter", typeof(Shutter),
-			"WindowFilter", typeof(WindowFilter), "MainLayer", "Cameras", "CharaFrame", "OrbInfo", "PauseLayer", "Popup", "Title", "BattleEffect" } },
-		{ "ShadowhazeBattle", new object[] { "SystemMain", typeof(SystemMain), "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
-			"Background", "BackgroundLayer", "BattleFinishLayer", "BattleInfoLayer", "BattleTitleLayer", "BattleWindow", "CharaStatusBoard",
-			"Fade", "FilterLayer", "Grid", "Name", "NameEnemy", "NameEnemyShadow", "NameShadow", "CameraManager", "UICamera" } },
+			"WindowFilter", typeof(WindowFilter), "MainLayer", "Cameras", "CharaFrame1", "CharaFrame2", "CharaFrame3", "CharaFrame4", "CharaFrame5", "CharaFrame6", "OrbInfo", "PauseLayer", "Popup", "Title", "BattleEffect" } },
+		{ "ShadowhazeBattle", new object[] { "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
+			"MessagePopupManager", typeof(MessagePopupManager), "Background", "BackgroundLayer", "BattleFinishLayer", "BattleInfoLayer", "BattleTitleLayer",
+			"BattleWindow", "CharaStatusBoard", "FilterLayer", "Grid", "Name", "NameEnemy", "NameEnemyShadow", "NameShadow", "CameraManager",
+			"Fade", typeof(Filter), "FilterLayer/Filter", typeof(Filter), "BattleFinishLayer/WinEffect", typeof(WinEffect), "WebRequest", typeof(HTTP), "SystemMain", typeof(SystemMain) }.Concat(Enumerable.Range(0, 30).Select(i => (object)("square" + i / 10 + i % 10))).ToArray() },
 		{ "MiniGame1", new object[] { "GameController", typeof(MiniGame1Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
 		{ "MiniGame2", new object[] { "GameController", typeof(MiniGame2Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
 		{ "MiniGame3", new object[] { "GameController", typeof(MiniGame3Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
-		{ "Result", new object[] { "Result", typeof(ResultController), "ResultCommon", typeof(ResultCommon), "SystemCommon", typeof(SystemCommon) } },
+		{ "Result", new object[] { "Result", typeof(ResultController), (Action<GameObject>)ResultLayouts, "ResultCommon", typeof(ResultCommon) } },
 	};
 
 	static string Setting(string name, string fallback) { return Environment.GetEnvironmentVariable(name) ?? fallback; }
@@ -34,9 +35,25 @@ public static class Program
 		if (!Scenes.TryGetValue(scene, out table)) { UnityEngine.Debug.LogError("no scene " + scene); return; }
 		foreach (var item in table)
 		{
-			if (item is string name) root = Engine.Blank(name);
+			if (item is string name) root = name.Contains("/") ? GameObject.Find(name) : Engine.Blank(name);
+			else if (item is Action<GameObject> setUp) setUp(root);
 			else root.AddComponent((Type)item);
 		}
+	}
+
+	// The result layers: each layout (animElements, skipElements) lies in its wrapper, the skip one starts hidden,
+	// and its OK button is the "ResultYesBtn" collider that ResultController answers.
+	static void ResultLayouts(GameObject root)
+	{
+		var result = root.GetComponent<ResultController>();
+		foreach (var layer in new Component[] { result.QuestResultLayer.GetComponent<QuestResult>(), result.BattleResultLayer.GetComponent<BattleResult>() })
+			foreach (var group in new[] { "animElements", "skipElements" })
+			{
+				dynamic elements = layer.GetType().GetField(group).GetValue(layer);
+				elements.wrapper = layer.transform.Find(group).gameObject;
+				elements.wrapper.SetActive(group == "animElements");
+				elements.okBtnObject.name = "ResultYesBtn";
+			}
 	}
 
 	// The native app: prints each call and answers the getters from settings.
@@ -65,6 +82,7 @@ public static class Program
 		Engine.SceneBuilder = BuildScene;
 		AndroidJavaClass.Handler = Host;
 		Resources.Load<GameObject>("Controller/WebRequest").AddComponent<HTTP>();
+		Resources.Load<GameObject>("Controller/DebugController").AddComponent<HTTP>();
 		var boot = Engine.Blank("SceneManager");
 		boot.AddComponent<SceneManager>();
 		boot.AddComponent<QuestData>();

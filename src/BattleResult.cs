@@ -319,7 +319,7 @@ public class BattleResult : MonoBehaviour
 
 			TextMesh charaExpText = charaObjExp.GetComponent<TextMesh>();
 
-			var nowLv = afterLv.ToString() + "%";
+			var nowLv = afterExp.ToString() + "%";
 			// The experience gain in percent is shown only when no level was gained. After a
 			// level-up the level text shows the gain instead.
 			if(afterLv - beforeLv == 0 && afterExp - beforeExp > 0)

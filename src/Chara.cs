@@ -463,9 +463,9 @@ public class Chara : MonoBehaviour {
      * 初期処理
      */
     void Start() {
-        // bufList feeds decrementEffectTurn; aBuf is not in it, so attack buffs added through aBuf
-        // never lose turns there, and null lists are skipped at tick time, not here.
+        // bufList feeds decrementEffectTurn; null lists are skipped at tick time, not here.
         this.bufList = new List<List<Buf>>();
+        this.bufList.Add(this.aBuf);
         this.bufList.Add(this.hmBuf);
         this.bufList.Add(this.sBuf);
         this.bufList.Add(this.lvBuf);

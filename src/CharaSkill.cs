@@ -470,13 +470,13 @@ public static class CharaSkill
 			// is 2.
 			if (skillDetail.targetType3 == 2)
 			{
-				list = CharaSkill.FindAllTargets(chList, skillUseChara, true);
+				list = CharaSkill.FindAllTargets(chList, skillUseChara, false);
 			}
 			else
 			{
-				List<Chara> list2 = CharaSkill.FindAllTargets(chList, skillUseChara, true);
-				// A single pick prefers enemies for which isDamaged() is true. If none are, the
-				// list empties and no one is targeted.
+				List<Chara> list2 = CharaSkill.FindAllTargets(chList, skillUseChara, false);
+				// A single pick prefers enemies for which isDamaged() is true. If none are, it is
+				// made among all of them.
 				if (list2.Count > 0)
 				{
 					List<Chara> list3 = new List<Chara>(list2.Count);
@@ -487,7 +487,10 @@ public static class CharaSkill
 							list3.Add(current);
 						}
 					}
-					list2 = list3;
+					if (list3.Count > 0)
+					{
+						list2 = list3;
+					}
 				}
 				list = new List<Chara>(1);
 				if (list2.Count > 0)

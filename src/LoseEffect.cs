@@ -73,12 +73,5 @@ public class LoseEffect : MonoBehaviour
                     callback();
                 }
             })));
-
-        AppCommon.GetInstance().SetTimeout(()=>{
-            cameraManager.DamageShake(30, 0.3f);
-            if( callback!=null ){
-                callback();
-            }
-        }, redBgBtime + redBgBdelay + logoBtime +  logoBdelay );
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using UnityEngine;
 using MiniJSON;
@@ -776,13 +777,13 @@ public class QuestData : MonoBehaviour
 		for (int i = 0; i < events.Count; i++) {
 			Dictionary<string, object> dic = events[i] as Dictionary<string, object>;
 			if ("b" != dic["et"].ToString() && "mg" != dic["et"].ToString()) {
-				// A non-battle event reads the entries directly before and after it, so both
-				// neighbours must be battle events that are already in dicFirst.
-				double beforePage = dicFirst[i - 1];
-				double nextPage   = dicFirst[i + 1];
+				// A non-battle event reads the entry directly before it (0 at the start) and the
+				// nearest battle after it (100 when none follows); the last event of all is at 100.
+				double beforePage = dicFirst.ContainsKey(i - 1) ? dicFirst[i - 1] : 0;
+				double nextPage   = dicFirst.Where(p => p.Key > i).Select(p => p.Value).DefaultIfEmpty(100).Min();
 				// This is the midpoint rounded up. For example, between 34 and 68 the value is 34
 				// + ceil(17) = 51.
-				page = (int)beforePage + (int)Math.Ceiling((nextPage - beforePage) / 2);
+				page = i == events.Count - 1 ? 100 : (int)beforePage + (int)Math.Ceiling((nextPage - beforePage) / 2);
 				dicFirst.Add(i, page);
 			}
 		}

@@ -1090,6 +1090,10 @@ public class QuestMain : MonoBehaviour {
 		this.isMovingField = true;
 		this.isAbleTouch = true;
 		iTween.Resume(gameObject);
+		// After the event at 100 nothing is left to walk, so the quest is cleared.
+		if(progressManager.CalcMastery(this.nowPosition) >= 100) {
+			OnComplete();
+		}
 	}
 	private void playQuestBGM(){
 		SystemCommon.Sound.StopBGM(string.Empty, 1.0f, SoundManager.SOUND_KIND.BGM_00);

@@ -98,9 +98,9 @@ public class Square : MonoBehaviour {
     //---------------------------------
   	public static Square getComponentFromChara (Chara chara)
     {
-        // Square objects must be named "square{posY}_{posX}", Y first; if none is found,
+        // Square objects must be named "square{posY}{posX}", Y first; if none is found,
         // GetComponent throws on the null result.
-        return GameObject.Find("square" + chara.posY + "_" + chara.posX).GetComponent<Square>();
+        return GameObject.Find("square" + chara.posY + "" + chara.posX).GetComponent<Square>();
  	}
 
     //---------------------------------
@@ -108,7 +108,7 @@ public class Square : MonoBehaviour {
     //---------------------------------
     public static Square getComponentFromXY (int posX, int posY)
     {
-        return GameObject.Find("square" + posY + "_" + posX).GetComponent<Square>();
+        return GameObject.Find("square" + posY + "" + posX).GetComponent<Square>();
  	}
 
     //-----------------------------------------
@@ -159,7 +159,7 @@ public class Square : MonoBehaviour {
         #region camera control
         // 発動キャラを一番近くに移動させて黒で表示する。
         iTween.Stop(fromChara.charaStill);
-        fromChara.renderer.material.color = new Color(0, 0, 0, 1f);
+        fromChara.charaStill.renderer.material.color = new Color(0, 0, 0, 1f);
         t = fromChara.charaStill.transform.position;
         charaStillPos[fromChara.id] = t;
         charaStillPosition = t;
@@ -373,9 +373,9 @@ public class Square : MonoBehaviour {
 			case 13:    // オーロラ
 
 				anim = "SkillSingleAttack2";
-				charaEffectsClass.PlayAnimation("SkillAttack2", posY, side == 1, sc != 1);
+				charaEffectsClass.PlayAnimation("SkillSingleAttack2", posY, side == 1, sc != 1);
 				Singleton<AppCommon>.GetInstance().SetTimeout(() =>{
-					charaEffectsClass.PlayAnimation("SkillAttack2", posY, side == 1, sc != 1);
+					charaEffectsClass.PlayAnimation("SkillSingleAttack2", posY, side == 1, sc != 1);
 				},0.4f);
 				Singleton<AppCommon>.GetInstance().SetTimeout(() =>{
 					SystemCommon.Sound.StopSE("ATTACK4");
@@ -403,9 +403,9 @@ public class Square : MonoBehaviour {
 
 		}
 
-		// For kind 12 with "fireDamage", no single animation plays here; any other kind-12 call
+		// For kind 12 with "beamDamage", no single animation plays here; any other kind-12 call
 		// plays anim, which is still empty.
-		if( !( at == "fireDamage" && skillId / 100 == 12))
+		if( !( at == "beamDamage" && skillId / 100 == 12))
 		{
 			charaEffectsClass.PlayAnimation(anim, posY, side == 1, sc != 1);	
 		}
@@ -513,8 +513,7 @@ public class Square : MonoBehaviour {
                     targetChara.charaStill.renderer.material.color = new Color(0.9f, 0.9f, 0.9f, 1);
 					Singleton<AppCommon>.GetInstance().SetTimeout(() =>{
 						targetChara.addHp(-damage);
-					},1.5f);
-                	// The callback fires at 0.7s, before this hit lands at 1.5s.
+					},0.5f);
                 	break;
             }
 

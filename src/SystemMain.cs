@@ -1815,13 +1815,8 @@ public class SystemMain : MonoBehaviour
     }
     else if(movableLine[0] == movableLine[1])
     {
-      // A gap of exactly 2 would put both fronts in the same column, so only one side advances.
-      // That is moveSide if a column just emptied, otherwise side 0.
-      if(moveSide == -1)
-      {
-        moveSide = 0;
-      }
-
+      // A gap of exactly 2 would put both fronts in the same column, so only moveSide advances if
+      // a column just emptied; otherwise both sides take a half step.
       if(moveSide != -1)
       {
         BattleActionForwardChara(moveSide, false);
@@ -3527,10 +3522,10 @@ public class SystemMain : MonoBehaviour
         // スキルが2つ以上存在している
         if(chara.sk1 != 0 && chara.sk2 != 0)
         {
-          // With two or more skills, the selection opens if either the first or second is
-          // affordable. The third is not checked here.
+          // With two or more skills, the selection opens if any of them is affordable.
           if((chara.sk1 != 0 && chara.skch >= chara.skillDetail1.skillPoint) ||
-             (chara.sk2 != 0 && chara.skch >= chara.skillDetail2.skillPoint)){
+             (chara.sk2 != 0 && chara.skch >= chara.skillDetail2.skillPoint) ||
+             (chara.sk3 != 0 && chara.skch >= chara.skillDetail3.skillPoint)){
 
               var beBigger = statusOne.BeBiggerEffect(() =>{
 
@@ -3829,16 +3824,6 @@ public class SystemMain : MonoBehaviour
 				playSE("BUTTON_OK");
 
 				Time.timeScale = SystemSetting.TimeScale;
-				if( sceneManager != null )
-				{
-					Singleton<AppCommon>.GetInstance().SetTimeout(
-					  () =>
-					  {
-						 sceneManager.OnRetire("{}");
-					  },
-					  1.0f
-					);
-				}
 				if( sceneManager != null )
 				{
 					Singleton<AppCommon>.GetInstance().SetTimeout(

@@ -107,7 +107,8 @@ namespace UnityEngine
 
 		internal static Coroutine Run(MonoBehaviour owner, IEnumerator e, string method)
 		{
-			var c = new Coroutine { owner = owner, method = method };
+			var c = new Coroutine { owner = owner, method = method, done = e == null };
+			if (c.done) return c;
 			c.stack.Push(e);
 			owner.routines.Add(c);
 			routines.Add(c);
@@ -258,16 +259,17 @@ namespace UnityEngine
 					{
 						var v = f.GetValue(target);
 						if (v == null && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(target, v = Activator.CreateInstance(ft));
-						if (v != null) FillNested(v, comp);
+						if (v != null) FillNested(v, comp, f.Name);
 					}
 				}
 		}
-		static void FillNested(object v, Component owner)
+		// The objects of a nested [Serializable] group lie under a child named after the group's field.
+		static void FillNested(object v, Component owner, string group)
 		{
 			foreach (var f in v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 				if ((f.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)) && !(f.GetValue(v) as Object))
 				{
-					var go = owner.transform.Find(f.Name).gameObject;
+					var go = owner.transform.Find(group + "/" + f.Name).gameObject;
 					f.SetValue(v, f.FieldType == typeof(GameObject) ? (object)go : go.GetComponent(f.FieldType));
 				}
 		}

@@ -169,7 +169,9 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 		public string url { get; private set; }
-		public bool isDone { get { return task.IsCompleted; } }
+		// A frame lasts FrameTime of real time, as in Unity: a poll waits that long for the reply, so the simulated
+		// frames do not outrun a real request (and its timeout).
+		public bool isDone { get { return task.Wait(TimeSpan.FromSeconds(Engine.FrameTime)); } }
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { var t = new Texture2D(8, 8); t.LoadImage(bytes); return t; } }

@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>The app's other requests: a view opened with an empty param (stubs/server's test data), sound, long press.</summary>
+public class AppRequestTests : IDisposable
+{
+	readonly Harness game = new Harness();
+	Process server;
+
+	public void Dispose()
+	{
+		if (server != null) { server.Kill(); server.WaitForExit(); }
+		Environment.SetEnvironmentVariable("BASE_URL", null);
+		Native.setBaseUrl(null);
+		game.Dispose();
+	}
+
+	// BASE_URL on a free loopback port, with stubs/server served there when the server is up.
+	string Serve(bool up)
+	{
+		var free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		Environment.SetEnvironmentVariable("BASE_URL", "http://127.0.0.1:" + port + "/");
+		if (up)
+		{
+			var dir = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "stubs", "server"))) dir = Path.GetDirectoryName(dir);
+			server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory " + Path.Combine(dir, "stubs", "server")) { RedirectStandardError = true, RedirectStandardOutput = true });
+			for (int i = 0; i < 100; i++)
+				try { new TcpClient("127.0.0.1", port).Dispose(); break; }
+				catch (SocketException) { System.Threading.Thread.Sleep(50); }
+		}
+		return Environment.GetEnvironmentVariable("BASE_URL");
+	}
+
+	// A launch is a new process: nothing cached of the base url a quest set before.
+	string Launch(params string[] commands) { Native.setBaseUrl(null); return game.Launch(commands); }
+
+	[Fact]
+	public void EmptyParamOpensTheViewOnTheServersTestData()
+	{
+		var url = Serve(true);
+		var quest = Launch(Commands.Open("Quest", ""), "wait 1", "SceneManager PlaySE BUTTON_OK,0.8,0");
+		Assert.Contains("Ajax Request url:" + url + "ajax/quest/get/wId/3/qId/1/userId/1", quest);
+		Assert.Contains("\"k\":\"SERVER_QUEST\"", quest);
+		Assert.Contains("host: AppHelper.openUnityViewComplete(\"Quest\")", quest);
+		Assert.Contains("not found se key BUTTON_OK", quest);
+
+		var pvp = Launch(Commands.Open("ShadowhazeBattle", ""), "wait 1");
+		Assert.Contains("Ajax Request url:" + url + "ajax/pvp/get/userId/1/tgUserId/2", pvp);
+		Assert.Contains("battle type : 21", pvp);
+	}
+
+	[Fact]
+	public void EmptyParamWithTheServerDownLogsTheFailureAndOpensNothing()
+	{
+		Serve(false);
+		var log = Launch(Commands.Open("Quest", ""), "wait 1");
+		Assert.Contains("Connection refused", log);
+		Assert.DoesNotContain("bgm =>", log);
+		Assert.DoesNotContain("openUnityViewComplete", log);
+	}
+
+	[Fact]
+	public void OnlyATouchHeldOverOneAndAHalfSecondsIsALongPress()
+	{
+		const string LongPress = "host: AppHelper.unityViewLongClicked()";
+		Assert.DoesNotContain(LongPress, Launch("tap SceneManager"));
+		Assert.Single(Regex.Matches(Launch("tap SceneManager 2", "wait 1"), Regex.Escape(LongPress)));
+	}
+}
