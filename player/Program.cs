@@ -20,9 +20,9 @@ public static class Program
 			"MessagePopupManager", typeof(MessagePopupManager), "Background", "BackgroundLayer", "BattleFinishLayer", "BattleInfoLayer", "BattleTitleLayer",
 			"BattleWindow", "CharaStatusBoard", "FilterLayer", "Grid", "Name", "NameEnemy", "NameEnemyShadow", "NameShadow", "CameraManager",
 			"Fade", typeof(Filter), "FilterLayer/Filter", typeof(Filter), "BattleFinishLayer/WinEffect", typeof(WinEffect), "WebRequest", typeof(HTTP), "SystemMain", typeof(SystemMain) }.Concat(Enumerable.Range(0, 30).Select(i => (object)("square" + i / 10 + i % 10))).ToArray() },
-		{ "MiniGame1", new object[] { "GameController", typeof(MiniGame1Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
-		{ "MiniGame2", new object[] { "GameController", typeof(MiniGame2Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
-		{ "MiniGame3", new object[] { "GameController", typeof(MiniGame3Main), "SystemCommon", typeof(SystemCommon), "GameLayer", "TutorialImg", "GameCamera" } },
+		{ "MiniGame1", new object[] { "GameController", typeof(MiniGame1Main), (Action<GameObject>)FairyPrefabs, "SystemCommon", typeof(SystemCommon), "GameLayer", (Action<GameObject>)ShutterController, "TutorialImg", "GameCamera" } },
+		{ "MiniGame2", new object[] { "GameController", typeof(MiniGame2Main), (Action<GameObject>)GuillotineBlades, "SystemCommon", typeof(SystemCommon), "GameLayer", (Action<GameObject>)ShutterController, "TutorialImg", "GameCamera" } },
+		{ "MiniGame3", new object[] { "GameController", typeof(MiniGame3Main), "SystemCommon", typeof(SystemCommon), "GameLayer", (Action<GameObject>)ShutterController, "TutorialImg", "GameCamera" } },
 		{ "Result", new object[] { "Result", typeof(ResultController), (Action<GameObject>)ResultLayouts, "ResultCommon", typeof(ResultCommon) } },
 	};
 
@@ -39,6 +39,27 @@ public static class Program
 			else if (item is Action<GameObject> setUp) setUp(root);
 			else root.AddComponent((Type)item);
 		}
+	}
+
+	// The fairy and skull prefabs: assets carrying Fairy and Skull, which MiniGame1_Active asks for as FairyBase.
+	static void FairyPrefabs(GameObject root)
+	{
+		var main = root.GetComponent<MiniGame1Main>();
+		(main.m_Fairy_Prefab = Resources.Load<GameObject>("Fairy")).AddComponent<Fairy>();
+		(main.m_Skall_Prefab = Resources.Load<GameObject>("Skull")).AddComponent<Skull>();
+	}
+
+	// Each guillotine's "Pos", whose x the bar follows, hangs below the blade's pivot, so the swing moves the bar.
+	static void GuillotineBlades(GameObject root)
+	{
+		var main = root.GetComponent<MiniGame2Main>();
+		foreach (var blade in new[] { main.guillotine1, main.guillotine2, main.guillotine3 }) blade.transform.Find("Pos").localPosition = new Vector3(0f, -300f, 0f);
+	}
+
+	// The shutter sends ChangeState to the minigame's controller.
+	static void ShutterController(GameObject layer)
+	{
+		layer.transform.Find("ShakeLayer/Shutter").gameObject.AddComponent<MiniGameShutter>().m_Controller = GameObject.Find("GameController");
 	}
 
 	// The result layers: each layout (animElements, skipElements) lies in its wrapper, the skip one starts hidden,

@@ -163,7 +163,7 @@ public class DeckManager : Singleton<DeckManager>
 			if (callback != null) {
 				callback();
 			}
-		}, 1f);
+		}, 1000f);
 	}
 
 	/// <summary>
@@ -206,7 +206,7 @@ public class DeckManager : Singleton<DeckManager>
 			if (callback != null) {
 				callback();
 			}
-		}, 1f);
+		}, 1000f);
 	}
 
 	public void InitCharaImg() {

@@ -797,8 +797,11 @@ public class QuestMain : MonoBehaviour {
 				break;
 		}
 		// Only the reward branches reach this point; battle and minigame return early and save
-		// their own status in their callbacks.
+		// their own status in their callbacks. The reward is in playData already, so the event
+		// is saved as ended.
+		eventStatus["isEnd"] = true;
 		data.SetEventStatus(Convert.ToInt32(eventStatus["index"]), eventStatus);
+		data.SavePlayData();
 	}
 
 	/// <summary>
@@ -891,7 +894,7 @@ public class QuestMain : MonoBehaviour {
 		var currentCharaHpDic = data.playData["hp"] as Dictionary<string, object>;
 		var nextCharaMaxHpDic = data.playData["hpm"] as Dictionary<string, object>;
 		int rate = int.Parse(param["rate"].ToString());
-		var nextCharaHpDic = new Dictionary<string, Int32>();
+		var nextCharaHpDic = new Dictionary<string, object>();
 		foreach(var pair in nextCharaMaxHpDic.Keys) {
 			int nextCharaMaxHp  = Convert.ToInt32(nextCharaMaxHpDic[pair]);
 			// The amount of HP restored is a percentage of maximum HP, truncated to an integer and

@@ -276,8 +276,7 @@ public class TextureManager
 
 
     /// <summary>
-    /// The downloaded texture is applied but not stored in cachedTexture, so repeated calls
-    /// download the same URL again.
+    /// The downloaded texture is applied and stored in cachedTexture, so repeated calls use it.
     /// </summary>
     public void loadCacheMemory(GameObject gameObject, string url, Func<int> callback = null)
     {
@@ -304,6 +303,7 @@ public class TextureManager
                 (WWW www, byte[] bytes) =>
                 {
                     tex = www.texture;
+                    cachedTexture[url] = tex;
                     if (gameObject != null)
                     {
                         gameObject.renderer.material.SetTexture("_MainTex", tex);
