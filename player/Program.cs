@@ -153,9 +153,9 @@ public static class Program
 	static GameObject Find(string path)
 	{
 		var found = GameObject.Find(path) ?? UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().FirstOrDefault(t => ("/" + Path(t)).EndsWith("/" + path))?.gameObject;
-		if (found != null || !path.Contains("/")) return found;
-		var root = GameObject.Find(path.Split('/')[0]);
-		return root == null ? null : root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject;
+		if (found != null) return found;
+		var root = GameObject.Find(path.Split('/')[0]) ?? Engine.Blank(path.Split('/')[0]);
+		return path.Contains("/") ? root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject : root;
 	}
 
 	static void Main(string[] args)

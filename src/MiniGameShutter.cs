@@ -252,7 +252,7 @@ public class MiniGameShutter : MonoBehaviour {
 			var dic = playData.ContainsKey("minigameData") ? playData["minigameData"] as Dictionary<string, object> : new Dictionary<string, object>();
 			// Every qualifying time is appended to the list for this game id; nothing here removes
 			// or sorts older entries.
-			var times = dic.ContainsKey(gameId.ToString()) ? dic[gameId.ToString()] as List<string> : new List<string>();
+			var times = dic.ContainsKey(gameId.ToString()) ? dic[gameId.ToString()] as List<object> : new List<object>();
 			times.Add(playTime);
 			dic[gameId.ToString()] = times;
 			this._questData.playData["minigameData"] = dic;

@@ -35,8 +35,8 @@ class UniqueRandom{
 		if(remain==0){
 			return rand_min-1;
 		}
-		// Next's upper bound is exclusive, so next is at most rand_max - 1.
-		int next = rand.Next(rand_min,rand_max);
+		// Next's upper bound is exclusive, so rand_max + 1 lets next reach rand_max.
+		int next = rand.Next(rand_min,rand_max+1);
 		int cnt=last_num+1;
 		int i=rand_min;
 		// Walks around the array from the slot after the last pick and stops at the unused slot

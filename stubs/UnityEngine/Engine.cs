@@ -160,7 +160,7 @@ namespace UnityEngine
 		}
 		internal static void EndOfFrame(Action a) { endOfFrame.Add(a); }
 
-		/// <summary>Ends everything of a previous launch: objects, coroutines, time, loads, taps and assets.</summary>
+		/// <summary>Ends everything of a previous launch: objects, coroutines, time, loads, taps, assets and the random sequence.</summary>
 		public static void Reset()
 		{
 			foreach (var r in roots.ToList()) DestroyNow(r);
@@ -169,6 +169,7 @@ namespace UnityEngine
 			Application.Reset();
 			Input.Tap(null, 0); Input.Release();
 			Resources.assets.Clear();
+			Random.seed = 0;
 		}
 
 		/// <summary>Runs one frame of FrameTime seconds of real time.</summary>

@@ -143,7 +143,10 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static readonly System.Random rng = new System.Random();
+		static System.Random rng = new System.Random();
+		static int seed_;
+		/// <summary>The generator's seed; each launch starts from seed 0 (Engine.Reset), so a run repeats.</summary>
+		public static int seed { get { return seed_; } set { seed_ = value; rng = new System.Random(value); } }
 		public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
 		public static float Range(float min, float max) => min + (max - min) * value;
 		public static float value => (float)(rng.Next(16777217) / 16777216.0);

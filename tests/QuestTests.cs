@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class QuestTests : IDisposable
+{
+	readonly Harness game = new Harness();
+	public void Dispose() { game.Dispose(); }
+
+	const string Rewards = "[{\"et\":\"m\",\"num\":100},{\"et\":\"i\",\"id\":60,\"num\":1},{\"et\":\"c\",\"id\":1000001,\"ev\":1,\"num\":1}]";
+	static readonly string Open = Commands.Open("Quest", Commands.Quest(Rewards));
+	const string Sent = "host: AppHelper.sendJsonDataToServer({\"result\":";
+
+	[Fact]
+	public void RewardQuestWalksToItsClearAndSendsTheResult()
+	{
+		var output = game.Launch(Open, "wait 40");
+		var result = output.Substring(output.IndexOf(Sent));
+		Assert.Contains("\"money\":100,", result);
+		Assert.Contains("\"treasures\":[{\"type\":\"i\",\"id\":60,\"num\":1},{\"type\":\"c\",\"id\":1000001,\"ev\":1,\"num\":1}]", result);
+		Assert.Contains("\"ret\":1},\"url\":\"/ajax/quest/put\"})", result);
+	}
+
+	[Fact]
+	public void SavedQuestResumesAtItsSavedMoneyAfterARelaunch()
+	{
+		game.Launch(Open, "wait 12");
+		var output = game.Launch("SceneManager ResumeUnityView", "wait 3", "tap Resume_btnOkBtn", "wait 40");
+		Assert.Contains("onUnityInitComplete(", output);
+		Assert.DoesNotContain("Add Money", output);
+		Assert.Contains("\"money\":100,", output.Substring(output.IndexOf(Sent)));
+	}
+
+	[Fact]
+	public void OpeningTheSavedQuestResumesItAndAnotherQuestStartsAfresh()
+	{
+		game.Launch(Open, "wait 12");
+		Assert.Contains("Save Data Restore : {\"type\":1,\"k\":\"QUEST_KEY_1\",\"gold\":0,\"money\":100,", game.Launch(Open));
+		var other = game.Launch(Commands.Open("Quest", Commands.Quest(Rewards, q => q["questData"]["qId"] = 2)));
+		Assert.DoesNotContain("Save Data Restore", other);
+		Assert.Contains("\"money\":0,", game.Saved("QuestData:playData"));
+	}
+
+	[Fact]
+	public void PauseReturnAndRetireSendRet2AndTheReplyClosesTheView()
+	{
+		var output = game.Launch(Open, "wait 4", "tap PauseBtn", "screen", "tap ReturnBtn", "wait 6", "SceneManager PushedBackButton",
+			"tap RetireBtn", "tap RetireYesBtn", "wait 1", "SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"RETIRE\",\"result\":{\"ret\":2}}", "wait 1");
+		Assert.Contains("screen: PauseLayer/QuestTitle: はじまりの森", output);
+		Assert.Contains("Add Money : current = 0, add = 100", output);
+		Assert.Contains("\"ret\":2},\"url\":\"/ajax/quest/put\"})", output);
+		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Quest\", 0)", output);
+		Assert.True(string.IsNullOrEmpty(game.Saved("QuestData:firstData")));
+	}
+
+	[Fact]
+	public void NoReplyOpensTheTimeoutPopupWhoseRetrySendsAgain()
+	{
+		var output = game.Launch(Open, "wait 4", "tap PauseBtn", "tap RetireBtn", "tap RetireYesBtn", "wait 9", "screen", "wait 2", "screen", "tap TimeOutError_Retry1Btn");
+		var screens = output.Split("screen: UserStatusManager/treasureText");
+		Assert.DoesNotContain("TimeOutErrorPopup", screens[0]);
+		Assert.Contains("TimeOutErrorPopup/Bg/Message", screens[1]);
+		Assert.Equal(2, output.Split(Sent).Length - 1);
+	}
+
+	[Fact]
+	public void ServerErrorPopupReturnsHome()
+	{
+		var output = game.Launch(Open, "wait 4", "tap PauseBtn", "tap RetireBtn", "tap RetireYesBtn", "wait 1",
+			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"NG\"}", "wait 1", "tap ResultServerError_home1Btn", "wait 1",
+			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"OK\",\"home\":{}}", "wait 1");
+		Assert.Contains("host: AppHelper.sendJsonDataToServer({\"home\":{\"k\":\"QUEST_KEY_1\"},\"url\":\"/ajax/quest/home\"})", output);
+		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Home\", 0)", output);
+	}
+
+	// The mastery list: battles and minigames step evenly to 100, other events sit halfway to the next battle, the last event at 100.
+	[Theory]
+	[InlineData("b,b,b", "34,68,100")]
+	[InlineData("b,m,mg", "50,75,100")]
+	[InlineData("m,i,c", "50,75,100")]
+	[InlineData("m,b,i,c", "50,100,100,100")]
+	public void MasteryList(string kinds, string masteries)
+	{
+		var events = "[" + string.Join(",", kinds.Split(',').Select(k => "{\"et\":\"" + k + "\"}")) + "]";
+		var data = new UnityEngine.GameObject("q").AddComponent<QuestData>();
+		data.jsonElement = new JSONElement();
+		data.jsonElement.setJson(MiniJSON.Json.Deserialize(Commands.Quest(events)));
+		Dictionary<int, double> list = data.GetMasteryList();
+		Assert.Equal(masteries, string.Join(",", list.OrderBy(p => p.Key).Select(p => p.Value)));
+	}
+}
