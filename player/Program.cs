@@ -149,11 +149,11 @@ public static class Program
 
 	static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
 
-	// The active object at that path (or ending in it), else the blank one the missing scene would hold there.
+	// The object at that path (or ending in it), if active; else, where the scene holds none, the blank one it would hold there.
 	static GameObject Find(string path)
 	{
-		var found = GameObject.Find(path) ?? UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().FirstOrDefault(t => ("/" + Path(t)).EndsWith("/" + path))?.gameObject;
-		if (found != null) return found;
+		var found = Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && ("/" + Path(g.transform)).EndsWith("/" + path));
+		if (found != null || Engine.AllObjects().Any(g => ("/" + Path(g.transform)).EndsWith("/" + path))) return found;
 		var root = GameObject.Find(path.Split('/')[0]) ?? Engine.Blank(path.Split('/')[0]);
 		return path.Contains("/") ? root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject : root;
 	}

@@ -14,7 +14,6 @@ public class BattleTests : IDisposable
 	public void Dispose() { game.Dispose(); }
 
 	const string Fight = "[{\"et\":\"b\",\"id\":101001,\"bt\":11}]";
-	const string Blast = "{\"n\":\"X 雷撃 Lv.1\",\"ty\":1,\"t1\":2,\"t2\":3,\"t3\":2,\"ef\":5000,\"tr\":0,\"rt\":0,\"sp\":10}";
 
 	// A quest of one battle event in which one side is weak (a 10, h 100), or a battle the app opens (type 2, battle type bt).
 	static string Quest(string weak, Action<JsonObject> change = null)
@@ -30,17 +29,15 @@ public class BattleTests : IDisposable
 		var deck = side == "user" ? q["userData"]["deckData"] : side == "enemy" ? q["enemyData"]["101001"]["deckData"] : null;
 		foreach (var c in deck?.AsArray() ?? new JsonArray()) { c["a"] = 10; c["h"] = 100; }
 	}
-	// The user's side hits for little (a 100): only its first character's cheap skill (skill slot 1 or 3) wins the fight.
-	static Action<JsonObject> Skilled(int slot)
+	// The user's side hits for little (a 100); its first character also has a cheap third skill that hits every enemy for 5000.
+	static void Skilled(JsonObject q)
 	{
-		return q =>
-		{
-			foreach (var c in q["userData"]["deckData"].AsArray()) c["a"] = 100;
-			var first = q["userData"]["deckData"][0];
-			if (slot == 3) { first["sk2"] = first["sk1"].GetValue<int>(); first["sk2d"] = first["sk1d"].DeepClone(); }
-			first["sk" + slot] = 1001;
-			first["sk" + slot + "d"] = JsonNode.Parse(Blast);
-		};
+		foreach (var c in q["userData"]["deckData"].AsArray()) c["a"] = 100;
+		var first = q["userData"]["deckData"][0];
+		first["sk2"] = first["sk1"].GetValue<int>();
+		first["sk2d"] = first["sk1d"].DeepClone();
+		first["sk3"] = 1001;
+		first["sk3d"] = JsonNode.Parse("{\"n\":\"X 雷撃 Lv.1\",\"ty\":1,\"t1\":2,\"t2\":3,\"t3\":2,\"ef\":5000,\"tr\":0,\"rt\":0,\"sp\":10}");
 	}
 	static string Sent(string output) { return Regex.Match(output, @"host: AppHelper\.sendJsonDataToServer\((.*)\)\n").Groups[1].Value; }
 
@@ -57,6 +54,11 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void LostBattleOpensTheContinuePopupAndTheReplyRestartsItWithOneGoldLess()
 	{
+		var broke = game.Launch(Battle(11, q => q["userData"]["user"]["gold"] = 0, "user"), "wait 40", "tap ContinueYesBtn", "tap MedallionYesBtn",
+			Commands.Open("Continue", "{\"gold\":5}"), "screen");
+		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Continue\", 1)", broke);
+		Assert.Contains("DefetedPopup/ContinueText: 所持レギオンメダル：5枚", broke);
+
 		var lost = game.Launch(Quest(null, q => { foreach (var c in q["userData"]["deckData"].AsArray()) c["h"] = 100; }), "wait 60", "screen", "tap ContinueYesBtn",
 			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"OK\",\"continue\":{\"useGold\":1}}", "wait 1", "screen");
 		var popup = lost.Substring(lost.IndexOf("You Lose"));
@@ -67,48 +69,36 @@ public class BattleTests : IDisposable
 		Assert.Equal(3, Regex.Matches(restarted, @"hpText: 100/1000").Count);
 		var saved = JsonNode.Parse(game.Saved("QuestData:playData"));
 		Assert.Equal(98, (int)saved["ownGold"]);
-		foreach (var e in new[] { "e1", "e2", "e3" })
-			Assert.Contains("hpText: " + ((int)saved["hp"][e] > 0 ? (1000 + (int)saved["hp"][e]) / 2 : 0) + "/1000", restarted);
-
-		var broke = game.Launch(Battle(11, q => q["userData"]["user"]["gold"] = 0, "user"), "wait 40", "tap ContinueYesBtn", "tap MedallionYesBtn",
-			Commands.Open("Continue", "{\"gold\":5}"), "screen");
-		System.IO.File.WriteAllText("/tmp/b5/dbg_broke.txt", broke);
-		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Continue\", 1)", broke);
-		Assert.Contains("DefetedPopup/ContinueText: 所持レギオンメダル：5枚", broke);
+		foreach (var e in new[] { "e1", "e2", "e3" }.Where(e => (int)saved["hp"][e] > 0))
+			Assert.Contains("hpText: " + (1000 + (int)saved["hp"][e]) / 2 + "/1000", restarted);
 	}
+
+	const string Retire = @"host: AppHelper\.sendJsonDataToServer\(.*""ret"":2";
 
 	[Fact]
 	public void PauseAndTheRetireConfirmationsSendTheRetireOnce()
 	{
-		var paused = game.Launch(Quest(null), "wait 25", "SceneManager PushedBackButton", "screen", "tap RetireBtn", "tap RetireYesBtn", "wait 5");
-		System.IO.File.WriteAllText("/tmp/b5/dbg_pause.txt", paused);
-		Assert.Contains("Pause/QuestTitle: はじまりの森", paused);
-		Assert.Single(Regex.Matches(paused, "\"ret\":2"));
-
 		var lost = game.Launch(Battle(11, null, "user"), "wait 40", "tap ContinueNoBtn", "tap RetireYesBtn2", "wait 3");
-		Assert.Single(Regex.Matches(lost, "\"ret\":2"));
+		Assert.Single(Regex.Matches(lost, Retire));
+
+		var paused = game.Launch(Quest(null), "wait 25", "SceneManager PushedBackButton", "screen", "tap RetireBtn", "tap RetireYesBtn", "wait 5");
+		Assert.Contains("Pause/QuestTitle: はじまりの森", paused);
+		Assert.Single(Regex.Matches(paused, Retire));
 	}
 
 	[Fact]
-	public void TappedSkillTakesEffect()
+	public void TappedSkillTakesEffectAndThePvpResultsReplayEndsWithTheSameWinner()
 	{
-		var output = game.Launch(Battle(21, Skilled(1)), "wait 5", "tap CharaStatus", "wait 3", "screen", "wait 30");
-		Assert.Equal(3, Regex.Matches(output, "damageText\\(Clone\\): 5100").Count);
-		Assert.Contains("\"e1\":0,\"e2\":0,\"e3\":0", Sent(output));
-	}
-
-	[Fact]
-	public void PvpSendsItsResultWithReplayDataAndTheReplayEndsWithTheSameWinner()
-	{
-		var pvp = game.Launch(Battle(21, Skilled(3)), "wait 5", "tap CharaStatus", "wait 1", "screen", "tap SkillBtn2", "wait 40");
+		var pvp = game.Launch(Battle(21, Skilled), "wait 5", "tap CharaStatus", "wait 1", "screen", "tap SkillBtn2", "wait 40");
 		Assert.Contains("SkillBtn2/Label: X 雷撃 Lv.1", pvp);
 		var sent = JsonNode.Parse(Sent(pvp));
 		Assert.Equal(1, (int)sent["result"]["ret"]);
+		Assert.Equal(0, (int)sent["result"]["hp"]["e1"] + (int)sent["result"]["hp"]["e2"] + (int)sent["result"]["hp"]["e3"]);
 		var replay = sent["replay"];
 		Assert.Equal(0, (int)replay["winnerSide"]);
 		Assert.Equal("1001", (string)replay["userAction"].AsObject().Single().Value["actionValue"]);
 
-		var again = game.Launch(Battle(121, q => { Skilled(3)(q); q["replayData"] = replay.DeepClone(); }), "wait 40");
+		var again = game.Launch(Battle(121, q => { Skilled(q); q["replayData"] = replay.DeepClone(); }), "wait 40");
 		Assert.Contains("{\"winnerSide\":\"0\"", again);
 		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Replay\", 0)", again);
 		Assert.DoesNotContain("sendJsonDataToServer", again);

@@ -57,7 +57,8 @@ namespace UnityEngine
 		public static Action<string> SceneBuilder;
 		public static float FrameTime = 1f / 30f;
 
-		internal static IEnumerable<GameObject> AllObjects() { return roots.ToList().SelectMany(r => r.transform.Tree()).Select(t => t.gameObject); }
+		/// <summary>Every object of the scene, active or not.</summary>
+		public static IEnumerable<GameObject> AllObjects() { return roots.ToList().SelectMany(r => r.transform.Tree()).Select(t => t.gameObject); }
 
 		internal static MethodInfo FindMethod(Type t, string name, bool withArg)
 		{
@@ -186,7 +187,7 @@ namespace UnityEngine
 			foreach (var b in behaviours.Where(b => b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy)) Call(b, "Update");
 			foreach (var t in timers.Where(t => Time.time >= t.Item1).ToList()) { timers.Remove(t); Guard(t.Item2); }
 			foreach (var c in routines.ToList())
-				if (!c.done && c.wait != null && !(c.wait is WaitForEndOfFrame) && c.owner.enabled && Ready(c)) Advance(c);
+				if (!c.done && c.wait != null && !(c.wait is WaitForEndOfFrame) && Ready(c)) Advance(c);
 			foreach (var c in routines.ToList())
 				if (!c.done && c.wait is WaitForEndOfFrame) Advance(c);
 			Sweep();
