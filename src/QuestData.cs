@@ -748,9 +748,9 @@ public class QuestData : MonoBehaviour
 		int battleCount     = 0;
 		for (int i = 0; i < events.Count; i++) {
 			Dictionary<string, object> dic = events[i] as Dictionary<string, object>;
-			// Only "b" and "mg" events count as battles; all others take a value between their
-			// neighbouring battles.
-			if ("b" == dic["et"].ToString() || "mg" == dic["et"].ToString()) {
+			// Only "b" and "mg" events, and the last event, count as battles; all others take a
+			// value between their neighbouring battles.
+			if ("b" == dic["et"].ToString() || "mg" == dic["et"].ToString() || i == events.Count - 1) {
 				battleCount++;
 			}
 		}
@@ -764,7 +764,7 @@ public class QuestData : MonoBehaviour
 		Dictionary<int, double> dicFirst = new Dictionary<int, double>();
 		for (int i = 0; i < events.Count; i++) {
 			Dictionary<string, object> dic = events[i] as Dictionary<string, object>;
-			if ("b" == dic["et"].ToString() || "mg" == dic["et"].ToString()) {
+			if ("b" == dic["et"].ToString() || "mg" == dic["et"].ToString() || i == events.Count - 1) {
 				if (page > 100) {
 					page = 100;
 				}
@@ -776,14 +776,14 @@ public class QuestData : MonoBehaviour
 		// 直近のページ数を足して間の値を出す
 		for (int i = 0; i < events.Count; i++) {
 			Dictionary<string, object> dic = events[i] as Dictionary<string, object>;
-			if ("b" != dic["et"].ToString() && "mg" != dic["et"].ToString()) {
+			if ("b" != dic["et"].ToString() && "mg" != dic["et"].ToString() && i != events.Count - 1) {
 				// A non-battle event reads the entry directly before it (0 at the start) and the
-				// nearest battle after it (100 when none follows); the last event of all is at 100.
+				// nearest battle after it.
 				double beforePage = dicFirst.ContainsKey(i - 1) ? dicFirst[i - 1] : 0;
-				double nextPage   = dicFirst.Where(p => p.Key > i).Select(p => p.Value).DefaultIfEmpty(100).Min();
+				double nextPage   = dicFirst.Where(p => p.Key > i).Min(p => p.Value);
 				// This is the midpoint rounded up. For example, between 34 and 68 the value is 34
 				// + ceil(17) = 51.
-				page = i == events.Count - 1 ? 100 : (int)beforePage + (int)Math.Ceiling((nextPage - beforePage) / 2);
+				page = (int)beforePage + (int)Math.Ceiling((nextPage - beforePage) / 2);
 				dicFirst.Add(i, page);
 			}
 		}

@@ -74,12 +74,12 @@ public class QuestTests : IDisposable
 		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Home\", 0)", output);
 	}
 
-	// The mastery list: battles and minigames step evenly to 100, other events sit halfway to the next battle, the last event at 100.
+	// The mastery list: battles, minigames and the last event step evenly to 100, other events sit halfway to the next step.
 	[Theory]
 	[InlineData("b,b,b", "34,68,100")]
 	[InlineData("b,m,mg", "50,75,100")]
 	[InlineData("m,i,c", "50,75,100")]
-	[InlineData("m,b,i,c", "50,100,100,100")]
+	[InlineData("b,mg,m,i,c", "34,68,84,92,100")]
 	public void MasteryList(string kinds, string masteries)
 	{
 		var events = "[" + string.Join(",", kinds.Split(',').Select(k => "{\"et\":\"" + k + "\"}")) + "]";
