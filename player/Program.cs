@@ -15,7 +15,7 @@ public static class Program
 		{ "Quest", new object[] { "QuestController", typeof(QuestMain), "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
 			"DeckManager", typeof(DeckManager), "FieldManager", typeof(FieldManager), "ProgressManager", typeof(ProgressManager),
 			"UserStatusManager", typeof(UserStatusManager), "MessagePopupManager", typeof(MessagePopupManager), "Shutter", typeof(Shutter),
-			"WindowFilter", typeof(WindowFilter), "MainLayer", "Cameras", "CharaFrame1", "CharaFrame2", "CharaFrame3", "CharaFrame4", "CharaFrame5", "CharaFrame6", "OrbInfo", "PauseLayer", "Popup", "Title", "BattleEffect" } },
+			"WindowFilter", typeof(WindowFilter), "MainLayer", "Cameras", "CharaFrame1", "CharaFrame2", "CharaFrame3", "CharaFrame4", "CharaFrame5", "CharaFrame6", "OrbInfo", "PauseLayer", "Popup", "Title", "BattleEffect", "UICamera" } },
 		{ "ShadowhazeBattle", new object[] { "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
 			"MessagePopupManager", typeof(MessagePopupManager), "Background", "BackgroundLayer", "BattleFinishLayer", "BattleInfoLayer", "BattleTitleLayer",
 			"BattleWindow", "CharaStatusBoard", "FilterLayer", "Grid", "Name", "NameEnemy", "NameEnemyShadow", "NameShadow", "CameraManager",
