@@ -152,8 +152,8 @@ public static class Program
 	// The object at that path (or ending in it), if active; else, where the scene holds none, the blank one it would hold there.
 	static GameObject Find(string path)
 	{
-		var found = Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && ("/" + Path(g.transform)).EndsWith("/" + path));
-		if (found != null || Engine.AllObjects().Any(g => ("/" + Path(g.transform)).EndsWith("/" + path))) return found;
+		var held = Engine.AllObjects().Where(g => ("/" + Path(g.transform)).EndsWith("/" + path)).ToList();
+		if (held.Count > 0) return held.FirstOrDefault(g => g.activeInHierarchy);
 		var root = GameObject.Find(path.Split('/')[0]) ?? Engine.Blank(path.Split('/')[0]);
 		return path.Contains("/") ? root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject : root;
 	}

@@ -30,7 +30,6 @@ namespace UnityEngine
 		{
 			if (o) Engine.Later(t, () => Engine.DestroyNow(o));
 		}
-		public static void DestroyImmediate(Object o) { if (o) Engine.DestroyNow(o); }
 		public static void DontDestroyOnLoad(Object o)
 		{
 			var go = o as GameObject ?? (o as Component)?.gameObject;
@@ -44,9 +43,6 @@ namespace UnityEngine
 			if (t != null) { t.position = position; t.rotation = rotation; }
 			return o;
 		}
-		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object FindObjectOfType(Type t) { return FindObjectsOfType(t).FirstOrDefault(); }
 		public static Object[] FindObjectsOfType(Type t)
 		{
 			return Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).Where(c => t.IsInstanceOfType(c)).ToArray();
@@ -80,7 +76,6 @@ namespace UnityEngine
 			if (value) Engine.Awaken(this);
 			else Engine.Deactivated(this);
 		}
-		public void SetActiveRecursively(bool value) { SetActive(value); }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type t)
@@ -99,10 +94,7 @@ namespace UnityEngine
 			if (c == null && blank && !t.IsAbstract && typeof(Component).IsAssignableFrom(t)) c = AddComponent(t);
 			return c;
 		}
-		public Component GetComponent(string type) { return components.FirstOrDefault(x => x.GetType().Name == type); }
 		public T[] GetComponents<T>() where T : class { return components.OfType<T>().ToArray(); }
-		public T GetComponentInChildren<T>() where T : class { return GetComponentsInChildren<T>().FirstOrDefault(); }
-		public T[] GetComponentsInChildren<T>() where T : class { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class
 		{
 			return transform.Tree().Where(t => includeInactive || t.gameObject.activeInHierarchy).SelectMany(t => t.gameObject.components.OfType<T>()).ToArray();
@@ -155,8 +147,6 @@ namespace UnityEngine
 		public T GetComponent<T>() where T : class { return gameObject_.GetComponent<T>(); }
 		public Component GetComponent(Type t) { return gameObject_.GetComponent(t); }
 		public T[] GetComponents<T>() where T : class { return gameObject_.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() where T : class { return gameObject_.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() where T : class { return gameObject_.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class { return gameObject_.GetComponentsInChildren<T>(includeInactive); }
 		public void SendMessage(string method) { gameObject_.SendMessage(method); }
 		public void SendMessage(string method, object value) { gameObject_.SendMessage(method, value); }
@@ -188,7 +178,6 @@ namespace UnityEngine
 			if (value != null) value.children.Add(this); else if (!gameObject.asset) Engine.roots.Add(gameObject);
 			if (value != null && !gameObject.asset && gameObject.activeInHierarchy) Engine.Awaken(gameObject);
 		}
-		public void SetParent(Transform p) { parent = p; }
 		public Transform root { get { return parent_ == null ? this : parent_.root; } }
 		public int childCount { get { return children.Count; } }
 		public int GetChildCount() { return children.Count; }
@@ -214,7 +203,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string path) { return Find(path); }
-		public bool IsChildOf(Transform p) { return this == p || (parent_ != null && parent_.IsChildOf(p)); }
 
 		public Vector3 lossyScale { get { return parent_ == null ? localScale : Vector3.Scale(parent_.lossyScale, localScale); } }
 		public Quaternion rotation
@@ -235,19 +223,15 @@ namespace UnityEngine
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public void Translate(Vector3 v) { localPosition += localRotation * v; }
-		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
 	}
 
 	public class Behaviour : Component
 	{
 		public bool enabled = true;
-		public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 	public class ScriptableObject : Object { }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
 			return Engine.Run(this, e, method);
 		}
 		public void StopCoroutine(string method) { foreach (var c in routines.Where(c => c.method == method)) c.done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (var c in routines.Where(c => c.stack.Contains(routine))) c.done = true; }
 		public void StopAllCoroutines() { foreach (var c in routines) c.done = true; }
 		public void Invoke(string method, float time) { Engine.Later(time, () => { if (this) Engine.Call(this, method); }); }
 		public static void print(object message) { Debug.Log(message); }
@@ -159,7 +158,6 @@ namespace UnityEngine
 		{
 			if (seconds <= 0) endOfFrame.Add(a); else timers.Add(Tuple.Create(Time.time + seconds, a));
 		}
-		internal static void EndOfFrame(Action a) { endOfFrame.Add(a); }
 
 		/// <summary>Ends everything of a previous launch: objects, coroutines, time, loads, taps, assets and the random sequence.</summary>
 		public static void Reset()
@@ -201,8 +199,7 @@ namespace UnityEngine
 		static void Guard(Action a) { try { a(); } catch (Exception ex) { LogException(ex); } }
 		static void Sweep()
 		{
-			routines.RemoveAll(c => c.done || !c.owner || !c.owner.gameObject);
-			foreach (var c in routines.Where(c => !c.owner.gameObject.activeInHierarchy)) c.done = true;
+			foreach (var c in routines.Where(c => !c.owner || !c.owner.gameObject.activeInHierarchy)) c.done = true;
 			routines.RemoveAll(c => c.done);
 		}
 

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public bool enabled = true;
 		Material[] mats;
 		public Material material { get { return materials[0]; } set { materials = new[] { value }; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] materials { get { return mats ?? (mats = new[] { new Material() }); } set { mats = value; } }
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 	}
@@ -39,7 +38,6 @@ namespace UnityEngine
 	{
 		public Color color = Color.white;
 		public Shader shader;
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>(), offsets = new Dictionary<string, Vector2>();
 		public Material() { }
@@ -71,7 +69,6 @@ namespace UnityEngine
 	}
 
 	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public class Font : Object
 	{
 		public delegate void FontTextureRebuildCallback();
@@ -87,15 +84,12 @@ namespace UnityEngine
 		public Font font;
 		public FontStyle fontStyle;
 		public Color color = Color.white;
-		public TextAnchor anchor;
 		public float characterSize = 1f;
 	}
 
 	public class Camera : Behaviour
 	{
-		public float orthographicSize = 5f, depth, fieldOfView = 60f;
-		public bool orthographic;
-		public int cullingMask = -1;
+		public float orthographicSize = 5f, depth;
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
 		public static Camera main
@@ -109,13 +103,11 @@ namespace UnityEngine
 		}
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(p, Vector3.forward); }
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
-		public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
 	}
 
 	public class Light : Behaviour
 	{
 		public Color color = Color.white;
-		public float intensity = 1f, range = 10f;
 	}
 	public class Collider : Component
 	{
@@ -136,7 +128,7 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
-		public bool loop, mute, playOnAwake;
+		public bool loop, mute;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
@@ -144,10 +136,7 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volume) { }
 	}
-	public class ParticleEmitter : Component
-	{
-		public bool emit;
-	}
+	public class ParticleEmitter : Component { }
 
 	public static class GUI
 	{

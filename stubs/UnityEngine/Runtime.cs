@@ -38,7 +38,6 @@ namespace UnityEngine
 		static readonly string folder = Environment.GetEnvironmentVariable("UNITY_DATA_DIR") ?? Path.Combine(Path.GetTempPath(), "unity-player");
 		public static string dataPath { get { return Dir("data"); } }
 		public static string temporaryCachePath { get { return Dir("cache"); } }
-		public static string persistentDataPath { get { return Dir("persistent"); } }
 		static string Dir(string name) { var d = Path.Combine(folder, name); Directory.CreateDirectory(d); return d; }
 
 		static List<AsyncOperation> loads = new List<AsyncOperation>();
@@ -58,7 +57,6 @@ namespace UnityEngine
 			Engine.LoadScene(op.scene);
 			op.progress = 1f; op.isDone = true;
 		}
-		public static void Quit() { }
 		internal static void Reset() { loads.Clear(); loadedLevelName = ""; }
 	}
 
@@ -85,12 +83,10 @@ namespace UnityEngine
 		static void Set(string key, object v) { Prefs[key] = v; Save(); }
 		public static void SetString(string key, string v) { Set(key, v); }
 		public static void SetInt(string key, int v) { Set(key, (long)v); }
-		public static void SetFloat(string key, float v) { Set(key, (double)v); }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string d) { return Prefs.TryGetValue(key, out var v) && v is string s ? s : d; }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int d) { return Prefs.TryGetValue(key, out var v) && v is long l ? (int)l : d; }
-		public static float GetFloat(string key) { return Prefs.TryGetValue(key, out var v) && v is double f ? (float)f : 0f; }
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
 		public static void DeleteAll() { Prefs.Clear(); Save(); }
@@ -118,7 +114,6 @@ namespace UnityEngine
 		public static Touch GetTouch(int i) { throw new ArgumentException("Index out of bounds."); }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == downFrame; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && Time.frameCount == upFrame; }
-		public static bool GetMouseButton(int button) { return button == 0 && downFrame > upFrame; }
 		/// <summary>Presses on the object in the next frame and releases it after the seconds held (next frame at least).</summary>
 		public static void Tap(GameObject o, float seconds)
 		{
