@@ -19,7 +19,7 @@ public static class Program
 		{ "ShadowhazeBattle", new object[] { "SystemCommon", typeof(SystemCommon), "AppCommon", typeof(AppCommon),
 			"MessagePopupManager", typeof(MessagePopupManager), "Background", "BackgroundLayer", "BattleFinishLayer", "BattleInfoLayer", "BattleTitleLayer",
 			"BattleWindow", "CharaStatusBoard", "FilterLayer", "Grid", "Name", "NameEnemy", "NameEnemyShadow", "NameShadow", "CameraManager",
-			"Fade", typeof(Filter), "FilterLayer/Filter", typeof(Filter), "BattleFinishLayer/WinEffect", typeof(WinEffect), "WebRequest", typeof(HTTP), "SystemMain", typeof(SystemMain) }.Concat(Enumerable.Range(0, 30).Select(i => (object)("square" + i / 10 + i % 10))).ToArray() },
+			"Fade", typeof(Filter), "FilterLayer/Filter", typeof(Filter), "BattleFinishLayer/WinEffect", typeof(WinEffect), "SystemMain", typeof(SystemMain) }.Concat(Enumerable.Range(0, 30).Select(i => (object)("square" + i / 10 + i % 10))).ToArray() },
 		{ "MiniGame1", new object[] { "GameController", typeof(MiniGame1Main), (Action<GameObject>)FairyPrefabs, "SystemCommon", typeof(SystemCommon), "GameLayer", (Action<GameObject>)ShutterController, "TutorialImg", "GameCamera" } },
 		{ "MiniGame2", new object[] { "GameController", typeof(MiniGame2Main), (Action<GameObject>)GuillotineBlades, "SystemCommon", typeof(SystemCommon), "GameLayer", (Action<GameObject>)ShutterController, "TutorialImg", "GameCamera" } },
 		{ "MiniGame3", new object[] { "GameController", typeof(MiniGame3Main), "SystemCommon", typeof(SystemCommon), "GameLayer", (Action<GameObject>)ShutterController, "TutorialImg", "GameCamera" } },
@@ -77,6 +77,17 @@ public static class Program
 			}
 	}
 
+	// The sound list is data, not art: a line of type, key, asset path and volume for each sound src/ plays.
+	static void LoadSoundList()
+	{
+		const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		var list = new SoundList();
+		typeof(SoundList).GetField("m_Param", Private).SetValue(list, File.ReadLines(System.IO.Path.Combine(AppContext.BaseDirectory, "SoundList.tsv"))
+			.Select(line => line.Split('\t')).Select(p => new SoundList.InnerClass { SoundType = (SoundList.SOUND_TYPE)Enum.Parse(typeof(SoundList.SOUND_TYPE), p[0]),
+				SoundKey = p[1], AssetPath = p[2], Volume = float.Parse(p[3], System.Globalization.CultureInfo.InvariantCulture) }).ToArray());
+		typeof(SoundManager).GetField("m_SoundList", Private).SetValue(Resources.Load<GameObject>("Prefabs/SoundManager").AddComponent<SoundManager>(), list);
+	}
+
 	// The native app: prints each call and answers the getters from settings.
 	static object Host(string className, string method, object[] args)
 	{
@@ -103,11 +114,14 @@ public static class Program
 		Engine.SceneBuilder = BuildScene;
 		AndroidJavaClass.Handler = Host;
 		Resources.Load<GameObject>("Controller/WebRequest").AddComponent<HTTP>();
-		Resources.Load<GameObject>("Controller/DebugController").AddComponent<HTTP>();
+		LoadSoundList();
 		var boot = Engine.Blank("SceneManager");
 		boot.AddComponent<SceneManager>();
 		boot.AddComponent<QuestData>();
 		boot.AddComponent<BkBtnController>();
+		var web = Engine.Blank("WebRequest");
+		web.AddComponent<HTTP>();
+		UnityEngine.Object.DontDestroyOnLoad(web);
 		Engine.Step();
 		foreach (var line in commands)
 		{
@@ -149,13 +163,13 @@ public static class Program
 
 	static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
 
-	// The object at that path (or ending in it), if active; else, where the scene holds none, the blank one it would hold there.
+	// The object at that path (or ending in it), if active; else, below a root that exists, the blank one the scene would hold there.
 	static GameObject Find(string path)
 	{
 		var held = Engine.AllObjects().Where(g => ("/" + Path(g.transform)).EndsWith("/" + path)).ToList();
 		if (held.Count > 0) return held.FirstOrDefault(g => g.activeInHierarchy);
-		var root = GameObject.Find(path.Split('/')[0]) ?? Engine.Blank(path.Split('/')[0]);
-		return path.Contains("/") ? root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject : root;
+		var root = path.Contains("/") ? GameObject.Find(path.Split('/')[0]) : null;
+		return root == null ? null : root.transform.Find(path.Substring(path.IndexOf('/') + 1))?.gameObject;
 	}
 
 	static void Main(string[] args)

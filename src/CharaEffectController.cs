@@ -27,9 +27,9 @@ public class CharaEffectController : MonoBehaviour {
     }
     switch( animName ) {
     case "Attack1":
-      // The Damage effects take the opposite of reversFlag, while the Attack effects and SkillBeam
-      // take it as passed.
-      playParticle( "Attack1a", scale, 1f, reversFlag);
+      // Attack1 and the Damage effects take the opposite of reversFlag, while Attack2, Attack3 and
+      // SkillBeam take it as passed.
+      playParticle( "Attack1a", scale, 1f, !reversFlag);
       break;
     case "Attack2":
       playParticle( "Attack2a", scale, 1f, reversFlag);

@@ -475,8 +475,8 @@ public static class CharaSkill
 			else
 			{
 				List<Chara> list2 = CharaSkill.FindAllTargets(chList, skillUseChara, false);
-				// A single pick prefers enemies for which isDamaged() is true. If none are, it is
-				// made among all of them.
+				// A single pick prefers enemies for which isDamaged() is true. If none are, the
+				// list empties and no one is targeted.
 				if (list2.Count > 0)
 				{
 					List<Chara> list3 = new List<Chara>(list2.Count);
@@ -487,10 +487,7 @@ public static class CharaSkill
 							list3.Add(current);
 						}
 					}
-					if (list3.Count > 0)
-					{
-						list2 = list3;
-					}
+					list2 = list3;
 				}
 				list = new List<Chara>(1);
 				if (list2.Count > 0)

@@ -182,7 +182,9 @@ public class PauseLayer : MonoBehaviour
                     // このドロップはトレジャー
                     if( info["type"].ToString() == "t" && Convert.ToInt32( info["no"] ) > 0 ){
                         string no = info["no"].ToString();
-                        string aId = info["aId"].ToString();
+                        // Throws KeyNotFoundException if the quest hash lacks "aId" while a
+                        // treasure drop exists.
+                        string aId = questInfo["aId"].ToString();
                         string url = URL_BASE + "img/treasure/small/" + aId + "/" + no + ".png";
                         
                         uris.Add(url);

@@ -287,13 +287,13 @@ public class QuestMain : MonoBehaviour {
 		for(int i = 0; i < treasures.Count; i ++) {
 			var treasure = treasures[i] as Dictionary<string, object>;
 			if(Convert.ToString(treasure["type"]) == "c") {
-				cardCount ++;
+				cardCount += Convert.ToInt32(treasure["num"]);
 			}
 			if(Convert.ToString(treasure["type"]) == "i") {
-				itemCount ++;
+				itemCount += Convert.ToInt32(treasure["num"]);
 			}
 			if(Convert.ToString(treasure["type"]) == "t") {
-				treasureCount ++;
+				treasureCount += Convert.ToInt32(treasure["num"]);
 			}
 		}
 		this.userStatusManager.Set(this.userStatusManager.cardText, cardCount);
@@ -797,11 +797,8 @@ public class QuestMain : MonoBehaviour {
 				break;
 		}
 		// Only the reward branches reach this point; battle and minigame return early and save
-		// their own status in their callbacks. The reward is in playData already, so the event
-		// is saved as ended.
-		eventStatus["isEnd"] = true;
+		// their own status in their callbacks.
 		data.SetEventStatus(Convert.ToInt32(eventStatus["index"]), eventStatus);
-		data.SavePlayData();
 	}
 
 	/// <summary>

@@ -51,7 +51,7 @@ public class ResultController : MonoBehaviour
 		GameObject obj = GameObject.Find("SceneManager");
 		if (obj != null) {
 			sceneManager = obj.GetComponent<SceneManager>();
-			questData = obj.GetComponent<QuestData>();
+			questData = sceneManager.QuestData;
 		}
 
 		Dictionary<string, object> jsonData;

@@ -373,9 +373,9 @@ public class Square : MonoBehaviour {
 			case 13:    // オーロラ
 
 				anim = "SkillSingleAttack2";
-				charaEffectsClass.PlayAnimation("SkillSingleAttack2", posY, side == 1, sc != 1);
+				charaEffectsClass.PlayAnimation("SkillAttack2", posY, side == 1, sc != 1);
 				Singleton<AppCommon>.GetInstance().SetTimeout(() =>{
-					charaEffectsClass.PlayAnimation("SkillSingleAttack2", posY, side == 1, sc != 1);
+					charaEffectsClass.PlayAnimation("SkillAttack2", posY, side == 1, sc != 1);
 				},0.4f);
 				Singleton<AppCommon>.GetInstance().SetTimeout(() =>{
 					SystemCommon.Sound.StopSE("ATTACK4");
@@ -403,9 +403,9 @@ public class Square : MonoBehaviour {
 
 		}
 
-		// For kind 12 with "beamDamage", no single animation plays here; any other kind-12 call
+		// For kind 12 with "fireDamage", no single animation plays here; any other kind-12 call
 		// plays anim, which is still empty.
-		if( !( at == "beamDamage" && skillId / 100 == 12))
+		if( !( at == "fireDamage" && skillId / 100 == 12))
 		{
 			charaEffectsClass.PlayAnimation(anim, posY, side == 1, sc != 1);	
 		}

@@ -1815,8 +1815,13 @@ public class SystemMain : MonoBehaviour
     }
     else if(movableLine[0] == movableLine[1])
     {
-      // A gap of exactly 2 would put both fronts in the same column, so only moveSide advances if
-      // a column just emptied; otherwise both sides take a half step.
+      // A gap of exactly 2 would put both fronts in the same column, so only one side advances.
+      // That is moveSide if a column just emptied, otherwise side 0.
+      if(moveSide == -1)
+      {
+        moveSide = 0;
+      }
+
       if(moveSide != -1)
       {
         BattleActionForwardChara(moveSide, false);

@@ -276,7 +276,8 @@ public class TextureManager
 
 
     /// <summary>
-    /// The downloaded texture is applied and stored in cachedTexture, so repeated calls use it.
+    /// The downloaded texture is applied but not stored in cachedTexture, so repeated calls
+    /// download the same URL again.
     /// </summary>
     public void loadCacheMemory(GameObject gameObject, string url, Func<int> callback = null)
     {
@@ -303,7 +304,6 @@ public class TextureManager
                 (WWW www, byte[] bytes) =>
                 {
                     tex = www.texture;
-                    cachedTexture[url] = tex;
                     if (gameObject != null)
                     {
                         gameObject.renderer.material.SetTexture("_MainTex", tex);

@@ -8,7 +8,7 @@ using UnityEngine;
 public class iTween : MonoBehaviour
 {
 	public enum EaseType { linear, easeInQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInQuart, easeOutQuart, easeInOutQuart, easeInQuint, easeInOutQuint, easeInSine, easeInOutSine, easeOutExpo, easeInOutExpo, easeInCirc, easeOutCirc, easeInOutCirc, easeInBack, easeOutBack, easeOutBounce }
-	public enum LoopType { none, loop, pingPong }
+	public enum LoopType { none, pingPong }
 
 	string kind, tweenName;
 	Hashtable args;
@@ -137,12 +137,10 @@ public class iTween : MonoBehaviour
 		return new Vector3(UnityEngine.Random.Range(-b.x, b.x) * k, UnityEngine.Random.Range(-b.y, b.y) * k, UnityEngine.Random.Range(-b.z, b.z) * k);
 	}
 
-	// A delegate gets the current value when it takes one (the progress if it wants a float the tween lacks);
-	// a method name is sent as a message with the "...params" value.
+	// A delegate gets the current value when it takes one (the progress if it wants a float the tween lacks).
 	void Call(string key)
 	{
 		var cb = args[key];
-		if (cb is string method) { (args[key + "target"] as GameObject ?? gameObject).SendMessage(method, args[key + "params"]); return; }
 		var d = cb as Delegate;
 		if (d == null) return;
 		var ps = d.GetType().GetMethod("Invoke").GetParameters();

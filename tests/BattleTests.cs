@@ -54,12 +54,12 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void LostBattleOpensTheContinuePopupAndTheReplyRestartsItWithOneGoldLess()
 	{
-		var broke = game.Launch(Battle(11, q => q["userData"]["user"]["gold"] = 0, "user"), "wait 40", "tap ContinueYesBtn", "tap MedallionYesBtn",
+		var broke = game.Launch(Battle(11, q => q["userData"]["user"]["gold"] = 0, "user"), "wait 40", "tap BattleFinishLayer/DefetedPopup/ContinuePopup/ContinueYesBtn", "tap BattleFinishLayer/DefetedPopup/MedallionPopup/MedallionYesBtn",
 			Commands.Open("Continue", "{\"gold\":5}"), "screen");
 		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Continue\", 1)", broke);
 		Assert.Contains("DefetedPopup/ContinueText: 所持レギオンメダル：5枚", broke);
 
-		var lost = game.Launch(Quest(null, q => { foreach (var c in q["userData"]["deckData"].AsArray()) c["h"] = 100; }), "wait 60", "screen", "tap ContinueYesBtn",
+		var lost = game.Launch(Quest(null, q => { foreach (var c in q["userData"]["deckData"].AsArray()) c["h"] = 100; }), "wait 60", "screen", "tap BattleFinishLayer/DefetedPopup/ContinuePopup/ContinueYesBtn",
 			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"OK\",\"continue\":{\"useGold\":1}}", "wait 1", "screen");
 		var popup = lost.Substring(lost.IndexOf("You Lose"));
 		Assert.Contains("DefetedPopup/ContinueText: 所持レギオンメダル：99枚", popup);
@@ -73,15 +73,22 @@ public class BattleTests : IDisposable
 			Assert.Contains("hpText: " + (1000 + (int)saved["hp"][e]) / 2 + "/1000", restarted);
 	}
 
+	[Fact]
+	public void FrontsAnEvenNumberOfColumnsApartStillMeetAndFight()
+	{
+		var output = game.Launch(Quest("enemy", q => { int fn = 4; foreach (var c in q["userData"]["deckData"].AsArray()) c["fn"] = fn++; }), "wait 60");
+		Assert.Contains("You Win", output);
+	}
+
 	const string Retire = @"host: AppHelper\.sendJsonDataToServer\(.*""ret"":2";
 
 	[Fact]
 	public void PauseAndTheRetireConfirmationsSendTheRetireOnce()
 	{
-		var lost = game.Launch(Battle(11, null, "user"), "wait 40", "tap ContinueNoBtn", "tap RetireYesBtn2", "wait 3");
+		var lost = game.Launch(Battle(11, null, "user"), "wait 40", "tap BattleFinishLayer/DefetedPopup/ContinuePopup/ContinueNoBtn", "tap BattleFinishLayer/DefetedPopup/RetirePopup/RetireYesBtn2", "wait 3");
 		Assert.Single(Regex.Matches(lost, Retire));
 
-		var paused = game.Launch(Quest(null), "wait 25", "SceneManager PushedBackButton", "screen", "tap RetireBtn", "tap RetireYesBtn", "wait 5");
+		var paused = game.Launch(Quest(null), "wait 25", "SceneManager PushedBackButton", "screen", "tap SystemMain/Pause/RetireBtn", "tap SystemMain/Pause/Confirm/RetireYesBtn", "wait 5");
 		Assert.Contains("Pause/QuestTitle: はじまりの森", paused);
 		Assert.Single(Regex.Matches(paused, Retire));
 	}
@@ -170,7 +177,7 @@ public class BattleTests : IDisposable
 			new Chara.SkillDetail(id, new Dictionary<string, object> { { "n", "X Y Lv.1" }, { "ty", 1 }, { "t1", t1 }, { "t2", t2 }, { "t3", t3 }, { "ef", 10 }, { "tr", 2 }, { "rt", 0 }, { "sp", 10 } }))
 			.Select(e => e.ucId).ToArray();
 		Assert.Equal(new[] { "e1", "e2" }, targets(601, 2, 1, 2));
-		Assert.Contains(Assert.Single(targets(601, 2, 1, 1)), new[] { "e1", "e2" });
+		Assert.Empty(targets(601, 2, 1, 1));
 		all[4].h = 900;
 		Assert.Equal(new[] { "e2" }, targets(601, 2, 3, 1));
 		Assert.Equal(new[] { "hurt" }, targets(101, 1, 3, 1));

@@ -12,8 +12,7 @@ public class LaunchTests : IDisposable
 	public void LaunchReportsResumeOnlyForASavedQuestOfTheSameVersion()
 	{
 		var first = game.Launch(Commands.Open("Quest", Commands.Quest(Reward)));
-		Assert.Contains("host: AppHelper.onUnityInitComplete(", first);
-		Assert.Contains(", 0)", first.Substring(first.IndexOf("onUnityInitComplete")));
+		Assert.Matches(@"host: AppHelper\.onUnityInitComplete\("".*"", 0\)", first);
 		UnityEngine.PlayerPrefs.Reload();
 		Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("VERSION_KEY"));
 		Assert.False(string.IsNullOrEmpty(game.Saved("QuestData:firstData")));

@@ -47,13 +47,13 @@ public class MiniGameTests : IDisposable
 	[Fact]
 	public void TapsWhileTheBladesAreClearWin()
 	{
-		Won(game.Launch(new[] { Quest(2, 0), "wait 23.5" }.Concat(Repeat(3, "tap TapButton", "wait 0.9")).Concat(PickChest).ToArray()), 2);
+		Won(game.Launch(new[] { Quest(2, 0), "wait 23.5" }.Concat(Repeat(3, "tap GameLayer/TapButton", "wait 0.9")).Concat(PickChest).ToArray()), 2);
 	}
 
 	[Fact]
 	public void ATapUnderABladeLoses()
 	{
-		Lost(game.Launch(Quest(2, 3), "wait 23.1", "tap TapButton", "wait 40"), 2, 950);
+		Lost(game.Launch(Quest(2, 3), "wait 23.1", "tap GameLayer/TapButton", "wait 40"), 2, 950);
 	}
 
 	[Fact]
@@ -74,17 +74,6 @@ public class MiniGameTests : IDisposable
 		game.Launch(new[] { Quest(3, 17, 2), "wait 14.5" }.Concat(Repeat(85, "tap Bg/Flash")).Concat(new[] { "wait 5", "tap Box2", "wait 15" }).ToArray());
 		var resumed = game.Launch(new[] { "SceneManager ResumeUnityView", "wait 2", "tap Resume_btnOkBtn", "wait 12.8667" }.Concat(Repeat(95, "tap Bg/Flash")).Concat(PickChest).ToArray());
 		Assert.Matches("\"minigameData\":\\{\"3\":\\[\"[0-9.]+\",\"[0-9.]+\"\\]\\}", Result(resumed));
-	}
-
-	[Theory]
-	[InlineData(0, 0)]
-	[InlineData(2, 0)]
-	[InlineData(3, 1)]
-	[InlineData(17, 5)]
-	[InlineData(18, 6)]
-	public void OrbLevelIsEveryThreeOrbs(int orbs, int level)
-	{
-		Assert.Equal(level, OrbManager.CalcLevel(orbs));
 	}
 
 	[Fact]

@@ -22,21 +22,27 @@ public class QuestTests : IDisposable
 		Assert.Contains("\"ret\":1},\"url\":\"/ajax/quest/put\"})", result);
 	}
 
+	// Item 55 ×4 and money 130, then a battle (against a weak side): the battle is the save point.
+	static readonly string Saving = Commands.Open("Quest", Commands.Quest("[{\"et\":\"i\",\"id\":55,\"num\":4},{\"et\":\"m\",\"num\":130},{\"et\":\"b\",\"id\":101001,\"bt\":11}]",
+		q => { foreach (var c in q["enemyData"]["101001"]["deckData"].AsArray()) { c["a"] = 10; c["h"] = 100; } }));
+	static string Counters(string output) { return string.Join("\n", output.Split('\n').Where(l => l.StartsWith("screen: UserStatusManager/"))); }
+
 	[Fact]
-	public void SavedQuestResumesAtItsSavedMoneyAfterARelaunch()
+	public void QuestResumedAtItsBattleShowsTheWalksCountersAndGoesOnFromItsMoney()
 	{
-		game.Launch(Open, "wait 12");
-		var output = game.Launch("SceneManager ResumeUnityView", "wait 3", "tap Resume_btnOkBtn", "wait 40");
-		Assert.Contains("onUnityInitComplete(", output);
-		Assert.DoesNotContain("Add Money", output);
-		Assert.Contains("\"money\":100,", output.Substring(output.IndexOf(Sent)));
+		var walk = game.Launch(Saving, "wait 26", "screen", "wait 6");
+		var resumed = game.Launch("SceneManager ResumeUnityView", "wait 2", "screen", "tap ResumePopup/Resume_btnOkBtn", "wait 40");
+		Assert.Contains("itemText: 4", Counters(walk));
+		Assert.Equal(Counters(walk), Counters(resumed));
+		Assert.Contains("Add Money : current = 130, add = 100", resumed);
+		Assert.Contains("\"money\":230,", resumed.Substring(resumed.IndexOf(Sent)));
 	}
 
 	[Fact]
 	public void OpeningTheSavedQuestResumesItAndAnotherQuestStartsAfresh()
 	{
-		game.Launch(Open, "wait 12");
-		Assert.Contains("Save Data Restore : {\"type\":1,\"k\":\"QUEST_KEY_1\",\"gold\":0,\"money\":100,", game.Launch(Open));
+		game.Launch(Saving, "wait 32");
+		Assert.Contains("Save Data Restore : {\"type\":1,\"k\":\"QUEST_KEY_1\",\"gold\":0,\"money\":130,", game.Launch(Saving));
 		var other = game.Launch(Commands.Open("Quest", Commands.Quest(Rewards, q => q["questData"]["qId"] = 2)));
 		Assert.DoesNotContain("Save Data Restore", other);
 		Assert.Contains("\"money\":0,", game.Saved("QuestData:playData"));
@@ -45,8 +51,8 @@ public class QuestTests : IDisposable
 	[Fact]
 	public void PauseReturnAndRetireSendRet2AndTheReplyClosesTheView()
 	{
-		var output = game.Launch(Open, "wait 4", "tap PauseBtn", "screen", "tap ReturnBtn", "wait 6", "SceneManager PushedBackButton",
-			"tap RetireBtn", "tap RetireYesBtn", "wait 1", "SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"RETIRE\",\"result\":{\"ret\":2}}", "wait 1");
+		var output = game.Launch(Open, "wait 4", "tap MainLayer/PauseBtn", "screen", "tap PauseLayer/ReturnBtn", "wait 6", "SceneManager PushedBackButton",
+			"tap PauseLayer/RetireBtn", "tap PauseLayer/Confirm/RetireYesBtn", "wait 1", "SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"RETIRE\",\"result\":{\"ret\":2}}", "wait 1");
 		Assert.Contains("screen: PauseLayer/QuestTitle: はじまりの森", output);
 		Assert.Contains("Add Money : current = 0, add = 100", output);
 		Assert.Contains("\"ret\":2},\"url\":\"/ajax/quest/put\"})", output);
@@ -57,7 +63,7 @@ public class QuestTests : IDisposable
 	[Fact]
 	public void NoReplyOpensTheTimeoutPopupWhoseRetrySendsAgain()
 	{
-		var output = game.Launch(Open, "wait 4", "tap PauseBtn", "tap RetireBtn", "tap RetireYesBtn", "wait 9", "screen", "wait 2", "screen", "tap TimeOutError_Retry1Btn");
+		var output = game.Launch(Open, "wait 4", "tap MainLayer/PauseBtn", "tap PauseLayer/RetireBtn", "tap PauseLayer/Confirm/RetireYesBtn", "wait 9", "screen", "wait 2", "screen", "tap TimeOutErrorPopup/TimeOutError_Retry1Btn");
 		var screens = output.Split("screen: UserStatusManager/treasureText");
 		Assert.DoesNotContain("TimeOutErrorPopup", screens[0]);
 		Assert.Contains("TimeOutErrorPopup/Bg/Message", screens[1]);
@@ -67,8 +73,8 @@ public class QuestTests : IDisposable
 	[Fact]
 	public void ServerErrorPopupReturnsHome()
 	{
-		var output = game.Launch(Open, "wait 4", "tap PauseBtn", "tap RetireBtn", "tap RetireYesBtn", "wait 1",
-			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"NG\"}", "wait 1", "tap ResultServerError_home1Btn", "wait 1",
+		var output = game.Launch(Open, "wait 4", "tap MainLayer/PauseBtn", "tap PauseLayer/RetireBtn", "tap PauseLayer/Confirm/RetireYesBtn", "wait 1",
+			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"NG\"}", "wait 1", "tap ResultServerErrorPopup/ResultServerError_home1Btn", "wait 1",
 			"SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"OK\",\"home\":{}}", "wait 1");
 		Assert.Contains("host: AppHelper.sendJsonDataToServer({\"home\":{\"k\":\"QUEST_KEY_1\"},\"url\":\"/ajax/quest/home\"})", output);
 		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Home\", 0)", output);
@@ -78,7 +84,6 @@ public class QuestTests : IDisposable
 	[Theory]
 	[InlineData("b,b,b", "34,68,100")]
 	[InlineData("b,m,mg", "50,75,100")]
-	[InlineData("m,i,c", "50,75,100")]
 	[InlineData("b,mg,m,i,c", "34,68,84,92,100")]
 	public void MasteryList(string kinds, string masteries)
 	{

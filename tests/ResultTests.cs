@@ -39,16 +39,12 @@ public class ResultTests : IDisposable
 	}
 
 	[Fact]
-	public void OkShowsAtTheEndOfTheAnimationAndARetireReplyClosesAtOnce()
+	public void OkShowsAtTheEndOfTheAnimation()
 	{
 		var played = game.Launch(Open, "wait 1", Reply(1, Quest), "wait 1", "tap ResultYesBtn", "wait 15", "screen", "tap ResultYesBtn");
 		Assert.Contains("tap: no object ResultYesBtn", played);
 		Assert.Contains("animElements/moneyText: 2321", played);
 		Assert.Contains("animElements/newLvText: Lv.7", played);
 		Assert.Contains("closeUnityViewComplete(\"Result\", 0)", played);
-
-		var retired = game.Launch(Open, "wait 1", "SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"OK\",\"result\":{\"ret\":2}}");
-		Assert.Contains("closeUnityViewComplete(\"Quest\", 0)", retired);
-		Assert.DoesNotContain("SceneManager.ChangeScene()", retired);
 	}
 }

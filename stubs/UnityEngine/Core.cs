@@ -68,7 +68,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return activeSelf_; } }
 		public bool activeInHierarchy { get { return !destroyed && !asset && activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool value)
 		{
 			if (activeSelf_ == value) return;
@@ -103,8 +102,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>() ?? (blank ? AddComponent<MeshRenderer>() : null); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Collider collider { get { return GetComponent<Collider>() ?? (blank ? AddComponent<BoxCollider>() : null); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
 
 		public void SendMessage(string method) { SendMessage(method, null); }
 		public void SendMessage(string method, object value)
@@ -142,8 +139,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return gameObject_.renderer; } }
 		public Camera camera { get { return gameObject_.camera; } }
 		public Collider collider { get { return gameObject_.collider; } }
-		public AudioSource audio { get { return gameObject_.audio; } }
-		public Light light { get { return gameObject_.light; } }
 		public T GetComponent<T>() where T : class { return gameObject_.GetComponent<T>(); }
 		public Component GetComponent(Type t) { return gameObject_.GetComponent(t); }
 		public T[] GetComponents<T>() where T : class { return gameObject_.GetComponents<T>(); }

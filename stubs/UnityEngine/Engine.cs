@@ -12,7 +12,6 @@ namespace UnityEngine
 	{
 		internal bool awoken, started;
 		internal List<Coroutine> routines = new List<Coroutine>();
-		public bool useGUILayout = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.Run(this, routine, null); }
 		public Coroutine StartCoroutine(string method) { return StartCoroutine(method, null); }
@@ -23,7 +22,6 @@ namespace UnityEngine
 			return Engine.Run(this, e, method);
 		}
 		public void StopCoroutine(string method) { foreach (var c in routines.Where(c => c.method == method)) c.done = true; }
-		public void StopAllCoroutines() { foreach (var c in routines) c.done = true; }
 		public void Invoke(string method, float time) { Engine.Later(time, () => { if (this) Engine.Call(this, method); }); }
 		public static void print(object message) { Debug.Log(message); }
 	}
@@ -273,15 +271,18 @@ namespace UnityEngine
 				}
 		}
 
-		// Instantiate: a deep copy of the object's tree whose references into the tree point into the copy.
+		// Instantiate: a copy of the object's tree whose references into the tree point into the copy. A script is
+		// made anew (its field initializers run) and gets only the serialized fields, lists and [Serializable]
+		// classes copied, not shared; the engine's own components are copied whole.
 		internal static Object Clone(Object original, Transform parent)
 		{
 			var go = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			var copy = CopyTree(go, map);
-			foreach (var c in map.Values.OfType<Component>().ToList())
-				foreach (var f in Fields(c.GetType()))
-					f.SetValue(c, Remap(f.GetValue(c), map));
+			foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)).ToList())
+				foreach (var f in Fields(pair.Key.GetType()))
+					if (f.DeclaringType.Assembly == typeof(Engine).Assembly ? f.DeclaringType != typeof(MonoBehaviour) : Serialized(f))
+						f.SetValue(pair.Value, Copy(f.GetValue(pair.Key), map, f.DeclaringType.Assembly != typeof(Engine).Assembly));
 			copy.name = go.name + "(Clone)";
 			Awaken(copy);
 			return original is GameObject ? copy : (Object)map[original];
@@ -290,6 +291,17 @@ namespace UnityEngine
 		{
 			for (; t != null && t != typeof(Object); t = t.BaseType)
 				foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly)) yield return f;
+		}
+		static bool Serialized(FieldInfo f)
+		{
+			return !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && Serializable(f.FieldType);
+		}
+		static bool Serializable(Type t)
+		{
+			if (t.IsArray) return Serializable(t.GetElementType());
+			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || (t.IsValueType && t.Namespace == "UnityEngine")
+				|| (t.IsDefined(typeof(SerializableAttribute)) && t.Assembly != typeof(string).Assembly);
 		}
 		static GameObject CopyTree(GameObject go, Dictionary<object, object> map)
 		{
@@ -300,9 +312,8 @@ namespace UnityEngine
 			map[t] = ct;
 			foreach (var c in go.components.Skip(1))
 			{
-				var cc = (Component)MemberwiseCopy(c);
+				var cc = (Component)Activator.CreateInstance(c.GetType());
 				cc.gameObject_ = copy;
-				if (cc is MonoBehaviour b) { b.awoken = b.started = false; b.routines = new List<Coroutine>(); }
 				copy.components.Add(cc);
 				map[c] = cc;
 			}
@@ -313,25 +324,28 @@ namespace UnityEngine
 			}
 			return copy;
 		}
-		static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", All);
-		static object MemberwiseCopy(object o) { return memberwise.Invoke(o, null); }
-		static object Remap(object v, Dictionary<object, object> map)
+		// A reference into the tree goes to its copy; with deep, lists, arrays and [Serializable] classes are copied too.
+		static object Copy(object v, Dictionary<object, object> map, bool deep)
 		{
-			if (v == null) return null;
+			if (v == null || v is string || v.GetType().IsValueType) return v;
 			if (map.TryGetValue(v, out var m)) return m;
-			if (v is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()))
+			if (!deep || v is Object) return v;
+			if (v is Array a)
 			{
 				var n = (Array)a.Clone();
-				for (int i = 0; i < n.Length; i++) n.SetValue(Remap(n.GetValue(i), map), i);
+				for (int i = 0; i < n.Length; i++) n.SetValue(Copy(a.GetValue(i), map, true), i);
 				return n;
 			}
-			if (v is IList l && v.GetType().IsGenericType && typeof(Object).IsAssignableFrom(v.GetType().GetGenericArguments()[0]))
+			if (v is IList l)
 			{
 				var n = (IList)Activator.CreateInstance(v.GetType());
-				foreach (var x in l) n.Add(Remap(x, map));
+				foreach (var x in l) n.Add(Copy(x, map, true));
 				return n;
 			}
-			return v;
+			var c = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
+			if (v.GetType().GetConstructor(All, Type.EmptyTypes) != null) c = Activator.CreateInstance(v.GetType(), true);
+			foreach (var f in Fields(v.GetType()).Where(Serialized)) f.SetValue(c, Copy(f.GetValue(v), map, true));
+			return c;
 		}
 	}
 }

@@ -141,7 +141,6 @@ namespace UnityEngine
 	{
 		public Collider collider;
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Vector3 point;
 	}
 
 	public static class Physics
@@ -152,8 +151,6 @@ namespace UnityEngine
 			hit = new RaycastHit { collider = t == null ? null : t.GetComponent<Collider>() ?? t.AddComponent<BoxCollider>() };
 			return t != null;
 		}
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, -1); }
-		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity, -1); }
 	}
 
 	public static class Debug
@@ -162,9 +159,7 @@ namespace UnityEngine
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void Break() { }
 	}
 
@@ -189,7 +184,6 @@ namespace UnityEngine
 			return o;
 		}
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
 	}
 
 	public class AndroidJavaClass : IDisposable
