@@ -16,11 +16,13 @@ public class AppRequestTests : IDisposable
 	{
 		if (server != null) { server.Kill(); server.WaitForExit(); }
 		Environment.SetEnvironmentVariable("BASE_URL", null);
+		Environment.SetEnvironmentVariable("IMAGE_BASE_URL", null);
 		Native.setBaseUrl(null);
+		Native.setImageBaseUrl(null);
 		game.Dispose();
 	}
 
-	// BASE_URL on a free loopback port, with stubs/server served there when the server is up.
+	// BASE_URL and IMAGE_BASE_URL on a free loopback port, with stubs/server served there when the server is up.
 	string Serve(bool up)
 	{
 		var free = new TcpListener(IPAddress.Loopback, 0);
@@ -28,6 +30,7 @@ public class AppRequestTests : IDisposable
 		int port = ((IPEndPoint)free.LocalEndpoint).Port;
 		free.Stop();
 		Environment.SetEnvironmentVariable("BASE_URL", "http://127.0.0.1:" + port + "/");
+		Environment.SetEnvironmentVariable("IMAGE_BASE_URL", "http://127.0.0.1:" + port + "/");
 		if (up)
 		{
 			var dir = AppContext.BaseDirectory;
@@ -40,22 +43,50 @@ public class AppRequestTests : IDisposable
 		return Environment.GetEnvironmentVariable("BASE_URL");
 	}
 
-	// A launch is a new process: nothing cached of the base url a quest set before.
-	string Launch(params string[] commands) { Native.setBaseUrl(null); return game.Launch(commands); }
+	// A launch is a new process: nothing cached of the base urls a quest set before.
+	string Launch(params string[] commands) { Native.setBaseUrl(null); Native.setImageBaseUrl(null); return game.Launch(commands); }
 
 	[Fact]
-	public void EmptyParamOpensTheViewOnTheServersTestData()
+	public void EmptyParamOpensTheViewOnTheServersTestDataThroughToItsResult()
 	{
 		var url = Serve(true);
-		var quest = Launch(Commands.Open("Quest", ""), "wait 1", "SceneManager PlaySE BUTTON_OK,0.8,0");
+		var quest = Launch(Commands.Open("Quest", ""), "wait 30", ResultTests.Reply(1, ResultTests.Quest), "wait 1", "tap Result/QuestResultLayer", "screen",
+			"tap Result/QuestResultLayer/skipElements/ResultYesBtn");
 		Assert.Contains("Ajax Request url:" + url + "ajax/quest/get/wId/3/qId/1/userId/1", quest);
-		Assert.Contains("\"k\":\"SERVER_QUEST\"", quest);
-		Assert.Contains("host: AppHelper.openUnityViewComplete(\"Quest\")", quest);
-		Assert.Contains("not found se key BUTTON_OK", quest);
+		Assert.Contains("host: AppHelper.sendJsonDataToServer({\"result\":{\"type\":1,\"k\":\"SERVER_QUEST\"", quest);
+		Assert.Contains("QuestResultLayer/skipElements/moneyText: 2321", quest);
+		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Result\", 0)", quest);
 
-		var pvp = Launch(Commands.Open("ShadowhazeBattle", ""), "wait 1");
+		var pvp = Launch(Commands.Open("ShadowhazeBattle", ""), "wait 50");
 		Assert.Contains("Ajax Request url:" + url + "ajax/pvp/get/userId/1/tgUserId/2", pvp);
 		Assert.Contains("battle type : 21", pvp);
+		Assert.Contains("host: AppHelper.sendJsonDataToServer({\"result\":{\"type\":2,\"k\":\"SERVER_PVP\"", pvp);
+	}
+
+	[Fact]
+	public void AQuestsImagesArePreloadedThroughTheWebRequestMadeAtBoot()
+	{
+		var url = Serve(true);
+		var output = Launch(Commands.Open("Quest", Commands.Quest("[{\"et\":\"m\",\"num\":100}]", q => q["imageBaseUrl"] = url)), "wait 1");
+		Assert.DoesNotContain("Object reference not set", output);
+		var preloads = Regex.Matches(output, "Preload : (.*)\n");
+		Assert.NotEmpty(preloads);
+		foreach (Match preload in preloads) Assert.Contains("Error: " + preload.Groups[1].Value + "\n", output);
+	}
+
+	[Fact]
+	public void WithBgmTheFieldBattleAndClearSendTheirMusicAndEverySeKeyIsFound()
+	{
+		var open = Commands.Open("Quest", Commands.Quest("[{\"et\":\"b\",\"id\":101001,\"bt\":11}]", q =>
+		{
+			q["bgm"] = 1; q["se"] = 1;
+			foreach (var c in q["enemyData"]["101001"]["deckData"].AsArray()) { c["a"] = 10; c["h"] = 100; }
+		}));
+		var output = Launch(open, "wait 60", "SceneManager PlaySE BUTTON_OK,0.5,0");
+		Assert.Matches(@"host: AppHelper\.playBGM\(""FIELD_TEN_[1-4]""", output);
+		Assert.Contains("host: AppHelper.playBGM(\"BATTLE\"", output);
+		Assert.Contains("host: AppHelper.playBGM(\"QUEST_RESULT\"", output);
+		Assert.DoesNotContain("not found se key", output);
 	}
 
 	[Fact]

@@ -26,4 +26,13 @@ public class LaunchTests : IDisposable
 		Assert.True(string.IsNullOrEmpty(game.Saved("QuestData:firstData")));
 		Assert.Equal(2, UnityEngine.PlayerPrefs.GetInt("VERSION_KEY"));
 	}
+
+	[Fact]
+	public void ABareNameThatNothingHoldsTapsNothingAndMakesNoBlank()
+	{
+		var output = game.Launch(Commands.Open("Quest", Commands.Quest(Reward)), "tap ContinueYesBtn", "tap Nowhere/ContinueYesBtn");
+		Assert.Contains("tap: no object ContinueYesBtn\n", output);
+		Assert.Contains("tap: no object Nowhere/ContinueYesBtn\n", output);
+		Assert.Null(UnityEngine.GameObject.Find("ContinueYesBtn"));
+	}
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Collections.Generic;
 using System.Text.Json.Nodes;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Minigames 1-3 from a quest's "mg" event: won by taps or lost, the chest, the orbs and HP, back to the quest.</summary>
@@ -57,9 +59,29 @@ public class MiniGameTests : IDisposable
 	}
 
 	[Fact]
-	public void FlashTapsDefeatTheMonster()
+	public void FlashTapsDefeatTheMonsterAndThePlayTimeIsOnTheGamesClock()
 	{
-		Won(game.Launch(new[] { Quest(3, 5), "wait 22.5" }.Concat(Repeat(45, "tap Bg/Flash")).Concat(PickChest).ToArray()), 3);
+		var output = game.Launch(new[] { Quest(3, 17), "wait 22.5" }.Concat(Repeat(110, "tap Bg/Flash")).Concat(new[] { "wait 5", "screen", "tap Box2", "wait 25" }).ToArray());
+		Won(output, 3);
+		Assert.Matches(@"PlayTime: <i>7\.\d\d</i>", output);
+		Assert.Matches("\"minigameData\":\\{\"3\":\\[\"7\\.\\d\\d\"\\]\\}", Result(output));
+	}
+
+	[Fact]
+	public void TwoFairiesOnScreenEachTimeTheirOwnCatch()
+	{
+		game.Launch(Quest(1, 0), "wait 22.5");
+		var main = GameObject.Find("GameController").GetComponent<MiniGame1Main>();
+		var fairies = main.GameLayer.GetComponentsInChildren<FairyBase>(false).ToList();
+		var second = ((GameObject)UnityEngine.Object.Instantiate(main.m_Fairy_Prefab)).GetComponent<FairyBase>();
+		second.Init();
+		second.StartAnim(main.genParam());
+		for (int i = 0; i < 10; i++) Engine.Step();
+		Assert.Single(fairies).OnTouched();
+		second.OnTouched();
+		var times = (List<long>)typeof(MiniGame1Main).GetField("playTimes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+		Assert.Equal(2, times.Count);
+		Assert.True(times[0] > times[1] && times[1] > 300, string.Join(",", times));
 	}
 
 	[Fact]

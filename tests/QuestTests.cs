@@ -16,6 +16,7 @@ public class QuestTests : IDisposable
 	public void RewardQuestWalksToItsClearAndSendsTheResult()
 	{
 		var output = game.Launch(Open, "wait 40");
+		Assert.DoesNotContain("playBGM", output);
 		var result = output.Substring(output.IndexOf(Sent));
 		Assert.Contains("\"money\":100,", result);
 		Assert.Contains("\"treasures\":[{\"type\":\"i\",\"id\":60,\"num\":1},{\"type\":\"c\",\"id\":1000001,\"ev\":1,\"num\":1}]", result);

@@ -8,12 +8,12 @@ public class ResultTests : IDisposable
 
 	static readonly string Open = Commands.Open("Quest", Commands.Quest("[{\"et\":\"m\",\"num\":100}]"));
 	const string Exp = "\"beforeExp\":{\"lv\":5,\"exp\":14,\"upExp\":38,\"ap\":1,\"bp\":2},\"afterExp\":{\"lv\":7,\"exp\":20,\"upExp\":48,\"ap\":2,\"bp\":5},\"clearIncentives\":[]";
-	static string Reply(int type, string sendResult)
+	internal static string Reply(int type, string sendResult)
 	{
 		return "SceneManager ReceiveJsonDataFromServer {\"returnCode\":\"OK\",\"result\":{\"type\":" + type + ",\"ret\":1,\"money\":2321,\"treasures\":[{\"type\":\"i\",\"id\":60,\"num\":2}],"
 			+ "\"replayData\":{\"winnerSide\":0},\"sendResult\":{\"exp\":100," + Exp + sendResult + "}}}";
 	}
-	const string Quest = ",\"questData\":{\"stageTitle\":\"S\",\"questTitle\":\"Q\",\"wId\":2}";
+	internal const string Quest = ",\"questData\":{\"stageTitle\":\"S\",\"questTitle\":\"Q\",\"wId\":2}";
 
 	[Fact]
 	public void QuestResultShowsTheReplyAndOkClosesTheViewWithTheSaveCleared()
