@@ -242,7 +242,7 @@ namespace UnityEngine
 			for (var t = target.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
 				foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute))) continue;
+					if (!Serialized(f)) continue;
 					var ft = f.FieldType;
 					if (typeof(GameObject) == ft || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
 					{
@@ -281,8 +281,10 @@ namespace UnityEngine
 			var copy = CopyTree(go, map);
 			foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)).ToList())
 				foreach (var f in Fields(pair.Key.GetType()))
-					if (f.DeclaringType.Assembly == typeof(Engine).Assembly ? f.DeclaringType != typeof(MonoBehaviour) : Serialized(f))
-						f.SetValue(pair.Value, Copy(f.GetValue(pair.Key), map, f.DeclaringType.Assembly != typeof(Engine).Assembly));
+				{
+					bool engine = f.DeclaringType.Assembly == typeof(Engine).Assembly;
+					if (engine ? f.DeclaringType != typeof(MonoBehaviour) : Serialized(f)) f.SetValue(pair.Value, Copy(f.GetValue(pair.Key), map, !engine));
+				}
 			copy.name = go.name + "(Clone)";
 			Awaken(copy);
 			return original is GameObject ? copy : (Object)map[original];
