@@ -283,6 +283,7 @@ public class SoundManager : MonoBehaviour
 		}
 
 		string key = GetBGMKey( uniqueNumber );
+		if( key == null )return false;
 		return FadeBGM( key,fadeTime,SOUND_KIND.BGM_00);
 	}
 
@@ -331,8 +332,7 @@ public class SoundManager : MonoBehaviour
 			}
 		}
 
-		PlayBGM( key,fadeTime,kind);
-		return true;
+		return PlayBGM( key,fadeTime,kind) != ERROR_HANDLE;
 	}
 
 	//! BGMを停止する
@@ -476,7 +476,7 @@ public class SoundManager : MonoBehaviour
 		}
 
 
-		if( !work.Play( SOUND_KIND.MAX_BGM_NUM, key,setting.Clip,fadeTime, setting.Volume, loop ) ) return -8;
+		if( !work.Play( SOUND_KIND.MAX_BGM_NUM, key,setting.Clip,fadeTime, volume < 0.0f ? setting.Volume : volume, loop ) ) return -8;
 
 		return work.GetHandle();
 	}
@@ -561,18 +561,18 @@ public class SoundManager : MonoBehaviour
 	public bool SetPitch(string str,float pitch)
 	{
 		SoundObject		work = null;
+		bool ret = false;
 		for( int i = 0; i < m_Object.Length; i++ )
 		{
 			work = m_Object[i];
 			if( work == null )continue;
 			if( work.IsSoundName(str) )
 			{
-				work.SetPitch( pitch );
+				ret = work.SetPitch( pitch );
 			}
 		}
 
-		// Always returns false, even when players matching the key were changed.
-		return false;
+		return ret;
 
 	}
 
@@ -614,18 +614,18 @@ public class SoundManager : MonoBehaviour
 	
 		if( flg == false )
 		{
-			// Resume restarts each remembered name on channel 0 with no fade, whatever channel it
-			// was stored from; empty names fail the lookup.
-			foreach(var pair in m_LastBGMName )
+			// Resume restarts each remembered name on its own channel with no fade; empty names
+			// fail the lookup.
+			for( int i = 0; i < m_LastBGMName.Length; i++ )
 			{
-				FadeBGM( pair,0.0f,SOUND_KIND.BGM_00);
+				FadeBGM( m_LastBGMName[i],0.0f,(SOUND_KIND)i);
 			}
 		}
 		else
 		{
-			foreach(var pair in m_LastBGMName )
+			for( int i = 0; i < m_LastBGMName.Length; i++ )
 			{
-				StopBGM( pair,0.0f,SOUND_KIND.BGM_00);
+				StopBGM( m_LastBGMName[i],0.0f,(SOUND_KIND)i);
 			}
 
 		}
@@ -773,9 +773,8 @@ public class SoundManager : MonoBehaviour
 			return false;
 		}
 
-		// Only the clip is dropped; the entry stays, so later plays of that key fail on the null
-		// clip check and reloading the key throws.
-		buff[str].Clip = null;
+		// The entry is dropped, so the key can be loaded again.
+		buff.Remove(str);
 		return true;
 	}
 
@@ -796,6 +795,6 @@ public class SoundManager : MonoBehaviour
 		return string.Empty;
 	}
 
-	private string[] m_LastBGMName = new string[(int)SOUND_KIND.MAX_BGM_NUM];
+	private string[] m_LastBGMName = Enumerable.Repeat(string.Empty, (int)SOUND_KIND.MAX_BGM_NUM).ToArray();
 
 }

@@ -427,9 +427,9 @@ public class SoundObject
 			return true;
 		}
 
-		// A busy player of another kind is restarted at once on this channel instead of
-		// crossfading.
-		if( !IsReady() && !IsSounKind( kind ) )
+		// A ready player, or a busy one of another kind, is started at once on this channel
+		// instead of crossfading.
+		if( IsReady() || !IsSounKind( kind ) )
 		{
 			Release();
 			Init(sound.GetAudioSource( kind ) );
