@@ -153,6 +153,7 @@ public class BattleLog
 		dictionary.Add("winnerSide", this.winnerSide);
 		dictionary.Add("detail", this.actionData);
 		dictionary.Add("point_d", list);
+		dictionary.Add("userHp", this.userHp);
 		dictionary.Add("enemyHp", this.enemyHp);
 		dictionary.Add("userAfter", this.userAfter);
 		return MiniJSON.Json.Serialize(dictionary);

@@ -877,8 +877,8 @@ public class Chara : MonoBehaviour {
         ));
         
         if(deltaH < 0) {
-            // A fresh copy of the damage text template is made per hit and only deactivated
-            // afterwards, never destroyed.
+            // A fresh copy of the damage text template is made per hit and destroyed once it has
+            // been shown.
             GameObject damageText = (GameObject)Instantiate(this.damageText, new Vector3(0,0,0), Quaternion.identity);
             damageText.transform.parent = this.gameObject.transform;
             damageText.transform.localPosition = new Vector3(0,0,0);
@@ -935,7 +935,7 @@ public class Chara : MonoBehaviour {
                         }),
                         "oncomplete", (Action)(()=>{
                             Singleton<AppCommon>.GetInstance().SetTimeout(()=>{
-                                damageText.SetActive(false);
+                                Destroy(damageText);
                             },0.1f * timeRate);
                         })
                     ));

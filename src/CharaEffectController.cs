@@ -111,21 +111,21 @@ public class CharaEffectController : MonoBehaviour {
         // so the first strike keeps 0.2.
         float idy = 0.2f;
         Singleton<AppCommon>.GetInstance().SetTimeout( () => {
-          // Moves the children of the loaded prefab asset itself, so every strike is cloned from
-          // the last random placement.
-          int childCount = singleAttack3.transform.GetChildCount();
+          // Moves the children of this strike's own copy, so the loaded prefab asset keeps its
+          // layout.
+          GameObject strike = playParticle( singleAttack3, scale, 1f, false);
+          int childCount = strike.transform.GetChildCount();
           float ms = 0.3f;
           // The offsets are drawn inside the delayed callback, so each strike gets its own values.
           float r = Singleton<AppCommon>.I().getRandomNumber( -ms , ms );
           float t = Singleton<AppCommon>.I().getRandomNumber( -ms , ms );
           for (int i = 0; i < childCount; i++) {
-            Transform child = singleAttack3.transform.GetChild(i);
+            Transform child = strike.transform.GetChild(i);
             float vy = child.localPosition.z;
             child.localPosition = new Vector3( r , t , vy );
           }
           // Five strikes start at 0.2 s and follow every 0.2 s (0.2, 0.4, ... 1.0), each offset by
           // up to ±0.3 in x and y and each shaking the camera.
-          playParticle( singleAttack3, scale, 1f, false);
           SkillShake( 100, 0.1f );
         }, idx );
         idx += idy;
@@ -155,17 +155,17 @@ public class CharaEffectController : MonoBehaviour {
       for ( y = 0; y < 5; y++){
         float ids = 0.3f;
         Singleton<AppCommon>.GetInstance().SetTimeout( () => {
-          int childCount = singleAttack1.transform.GetChildCount();
+          GameObject strike = playParticle( singleAttack1, scale, 1f , false );
+          int childCount = strike.transform.GetChildCount();
           float yw = 50f;
           // Only x is randomised here, within ±50; the children keep their y and z.
           float vq = Singleton<AppCommon>.I().getRandomNumber( -yw , yw );
           for (int i = 0; i < childCount; i++) {
-            Transform child = singleAttack1.transform.GetChild(i);
+            Transform child = strike.transform.GetChild(i);
             float gh = child.localPosition.y;
             float wq = child.localPosition.z;
             child.localPosition = new Vector3( vq , gh , wq );
           }
-          playParticle( singleAttack1, scale, 1f , false );
           Singleton<AppCommon>.GetInstance().SetTimeout(() => {
             SkillShake( 50, 0.2f );
           }, 0.2f);
@@ -189,7 +189,7 @@ public class CharaEffectController : MonoBehaviour {
     GameObject particle = (GameObject)Resources.Load( "Prefabs/Skill/" + name );
     playParticle( particle , scale , time , reversFlag );
   }
-  void playParticle( GameObject particle, float scale = 1.0f , float time = 1f , bool reversFlag = false ) {
+  GameObject playParticle( GameObject particle, float scale = 1.0f , float time = 1f , bool reversFlag = false ) {
     // The clone is parented and put at local zero right away, so the spawn position it gets here
     // is overwritten.
     GameObject effect = (GameObject)Instantiate(particle, new Vector3(1f, 1f, 1f), Quaternion.identity);
@@ -219,6 +219,7 @@ public class CharaEffectController : MonoBehaviour {
     Singleton<AppCommon>.GetInstance().SetTimeout(() => {
       Destroy(effect);
       }, time);
+    return effect;
   }
 
   static Dictionary<string, int> oz;

@@ -403,9 +403,9 @@ public class Square : MonoBehaviour {
 
 		}
 
-		// For kind 12 with "fireDamage", no single animation plays here; any other kind-12 call
-		// plays anim, which is still empty.
-		if( !( at == "fireDamage" && skillId / 100 == 12))
+		// Flare (kind 11) plays its pillars in the loop above and beam (kind 12) through
+		// setEffectSkill, so neither plays a single animation here.
+		if( !( skillId / 100 == 11 || skillId / 100 == 12))
 		{
 			charaEffectsClass.PlayAnimation(anim, posY, side == 1, sc != 1);	
 		}
@@ -483,7 +483,7 @@ public class Square : MonoBehaviour {
 					},2.0f);
                 	break;
                 case "beamDamage":
-					waitTime = 1.4f;
+					waitTime = 1.9f;
 
 					damage = calcSkillAttackValue(fromChara, targetChara, amount);
 					Singleton<AppCommon>.GetInstance().SetTimeout(() =>{

@@ -67,7 +67,7 @@ public class WinEffect : MonoBehaviour
 
 				this.sprite.scale = new Vector2(scale, scale);
 
-				this.sprite.color = new Color(3f, 3f, 3f, 1);
+				this.sprite.color = new Color(3f, 3f, 3f, 1f - nowValue / 2f);
 
 			}),
 			"oncomplete", (Action) (() => {

@@ -185,6 +185,49 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void ASkillHitReleasesTheStepOnceItsLastDamageLandedAndFlarePlaysOnePillarAtATime()
+	{
+		Seeded();
+		var square = Engine.Blank("square00").AddComponent<Square>();
+		var from = Engine.Blank("From").AddComponent<Chara>();
+		var to = Engine.Blank("To").AddComponent<Chara>();
+		Engine.Step();
+		foreach (var skill in new[] { (1101, "fireDamage"), (1201, "beamDamage"), (1401, "singleAttack1") })
+		{
+			to.h = to.hm = 1000;
+			int seen = 0;
+			square.ReciveSkill(skill.Item1, skill.Item2, 400, "400", 0, from, to, () => seen = to.h);
+			Engine.Step();
+			Assert.True(Engine.AllObjects().Count(g => g.name.StartsWith("SkillPillarOfFire")) < 2);
+			for (int i = 0; i < 90; i++) Engine.Step();
+			Assert.Equal(600, seen);
+		}
+	}
+
+	[Fact]
+	public void StrikesScatterTheirOwnCopyAndLeaveThePrefabsLayout()
+	{
+		Seeded();
+		Engine.Blank("CameraManager").AddComponent<CameraManager>();
+		var effects = Engine.Blank("CharaEffects").AddComponent<CharaEffectController>();
+		Func<string, Transform> part = name => ((GameObject)Resources.Load("Prefabs/Skill/" + name)).transform.Find("Part");
+		part("SkillAttack1").localPosition = part("SkillAttack3").localPosition = new Vector3(1, 2, 3);
+		effects.PlayAnimation("SkillSingleAttack1", 0, false);
+		effects.PlayAnimation("SkillSingleAttack3", 0, false);
+		for (int i = 0; i < 45; i++) Engine.Step();
+		Assert.Equal(new Vector3(1, 2, 3), part("SkillAttack1").localPosition);
+		Assert.Equal(new Vector3(1, 2, 3), part("SkillAttack3").localPosition);
+	}
+
+	[Fact]
+	public void TheBattleLogKeepsThePlayersHitPoints()
+	{
+		var log = new BattleLog();
+		log.SetUserHp("1", 300);
+		Assert.Contains("\"userHp\":{\"1\":300}", log.GetBattleLogJson());
+	}
+
+	[Fact]
 	public void EachRoundAFighterActsItsSpeedLessTwoTimesAndSpeedTwoEveryOtherRound()
 	{
 		Seeded();
