@@ -240,9 +240,9 @@ public class BattleResult : MonoBehaviour
 			dispRestExp(bExp,bUpExp,bLv,aExp,aUpExp,aLv );
 		}, timeCounter);
 
-		// This waits for the bar animation to finish: 1.2 seconds plus 0.5 seconds for each level
+		// This waits for the bar animation to finish: 1.2 seconds plus 1 second for each level
 		// gained. The final values below are set again once it is done.
-		timeCounter += 1.2f + (aLv - bLv)*0.5f;
+		timeCounter += 1.2f + (aLv - bLv)*1f;
 		skipElements.dispRestExp( aUpExp  - aExp);
 
 		Singleton<ResultCommon>.I().SetTimeout(() => {
@@ -423,14 +423,15 @@ public class BattleResult : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Acts only while the popup is active. This keeps the timed close and a manual close from both
-	/// starting the fade and the treasure display.
+	/// Acts only while the popup is active. A popup stays active off screen and during its fade, so
+	/// islevelUpPopupClosePlay lets only the first close start the treasure display.
 	/// </summary>
 	public void levelUpPopupClose(GameObject levelUpPopupObject) {
 		if(levelUpPopupObject.activeSelf) {
-			islevelUpPopupClosePlay = true;
 			levelPopupFadeOut(levelUpPopupObject);
-			treasuresShow();
+			if(!islevelUpPopupClosePlay)
+				treasuresShow();
+			islevelUpPopupClosePlay = true;
 		}
 	}
 
@@ -743,12 +744,11 @@ public class BattleResult : MonoBehaviour
 					animElements.expBar.transform.localScale = new Vector3(160.0f*nowValue, 1.0f, 1.0f);
 					if(transTo == 1){
 						// On a full segment the remaining amount counts down from bUpExp. On the
-						// last segment it counts from aExp, which only matches aUpExp - aExp when
-						// the next level needs no more than this. The oncomplete below sets the
-						// exact remaining value afterwards.
+						// last segment it is what is left of aUpExp at the current fill. The
+						// oncomplete below sets the exact remaining value afterwards.
 						animElements.dispRestExp( Mathf.FloorToInt(bUpExp * (1 - (nowValue / transTo))));
 					} else {
-						animElements.dispRestExp( Mathf.FloorToInt(aExp * (1 - (nowValue / transTo))));
+						animElements.dispRestExp( Mathf.FloorToInt(aUpExp * (1 - nowValue)));
 					}
 				}),
 				// 移動終了後の処理

@@ -347,9 +347,9 @@ public class QuestResult : MonoBehaviour {
 
         // db Exp
         this.skipElements.dispRestExp(aUpExp - aExp);
-        // Leaves half a second more per level gained so the final labels land after the bar
+        // Leaves one second more per level gained so the final labels land after the bar
         // sweeps.
-        timing += 1.2f + (aLv - bLv) * 0.5f;
+        timing += 1.2f + (aLv - bLv) * 1f;
 
         Singleton<ResultCommon>.I().SetTimeout(() =>
         {
@@ -619,19 +619,21 @@ public class QuestResult : MonoBehaviour {
     /// </summary>
     public void levelUpPopupClose(GameObject levelUpPopupObject)
     {
-        // A popup that is already hidden is skipped, so a second close, or a close on the skip
-        // popup that was never shown, does not start the reward sequence again.
+        // A popup that is already hidden is skipped. A popup stays active off screen and during
+        // its fade, so only the first close starts the reward sequence.
         if (!levelUpPopupObject.activeSelf)
         {
             return;
         }
 
-        this.islevelUpPopupClosePlay = true;
-
         this.levelPopupFadeOut(levelUpPopupObject);
         // When a level was gained, the reward sequence only starts from here, after the popup
         // closes.
-        this.treasuresShow();
+        if (!this.islevelUpPopupClosePlay)
+        {
+            this.treasuresShow();
+        }
+        this.islevelUpPopupClosePlay = true;
     }
 
 
@@ -862,8 +864,8 @@ public class QuestResult : MonoBehaviour {
 
             if (type == "g")
             {
-                // Once a medal popup has been opened the flag stays set and later "g" entries are
-                // skipped, so the popup opens at most once per result.
+                // Only the first "g" entry gets a popup, as in skip; none when skip has already
+                // opened one.
                 if (!this.isMedalionPopupOpen)
                 {
                     int num = incentive.getValueInt("num");
@@ -886,6 +888,7 @@ public class QuestResult : MonoBehaviour {
                     // Only the close is pushed 4 seconds later; timing is restored so the OK
                     // button is not held back by the medal popup.
                     timing -= 4f;
+                    break;
 
                 }
 
@@ -1200,12 +1203,12 @@ public class QuestResult : MonoBehaviour {
                 if (to == 1f)
                 {
                     // Full-bar sweeps count down the pre-battle requirement; the final sweep
-                    // counts down from aExp.
+                    // shows what is left of aUpExp at the current fill.
                     this.animElements.dispRestExp(Mathf.FloorToInt((this.bUpExp) * (1f - (nowValue / to))));
                 }
                 else
                 {
-                    this.animElements.dispRestExp(Mathf.FloorToInt((this.aExp) * (1f - (nowValue / to))));
+                    this.animElements.dispRestExp(Mathf.FloorToInt((this.aUpExp) * (1f - nowValue)));
                 }
             })),
         "oncomplete", ((Action)(() =>

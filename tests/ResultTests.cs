@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class ResultTests : IDisposable
@@ -46,5 +47,16 @@ public class ResultTests : IDisposable
 		Assert.Contains("animElements/moneyText: 2321", played);
 		Assert.Contains("animElements/newLvText: Lv.7", played);
 		Assert.Contains("closeUnityViewComplete(\"Result\", 0)", played);
+	}
+
+	[Theory]
+	[InlineData(2, "BattleResultLayer")]
+	[InlineData(1, "QuestResultLayer")]
+	public void TappingTheLevelUpPopupTwiceShowsTheTreasuresOnce(int type, string layer)
+	{
+		var reply = Reply(type, Quest + ",\"charas\":[]").Replace("\"type\":\"i\",\"id\":60", "\"type\":\"t\",\"aId\":1,\"no\":1");
+		var popup = "tap Result/" + layer + "/animElements/levelUpPopupObject/levelUpPopup";
+		var output = game.Launch(Open, "wait 1", reply, "wait 8", popup, "wait 0.2", popup, "wait 3", "screen");
+		Assert.Single(Regex.Matches(output, "animElements/treasureObjects/Treasure\\(Clone\\)/Num: x2"));
 	}
 }
