@@ -30,7 +30,7 @@ public class AnimationSprite : MonoBehaviour {
 		this.playCount = playCount;
 		// curentFrame counts updates, not sheet frames; the sheet frame is curentFrame / frameRate
 		// in integer division.
-		this.curentFrame = isInversion ? 0 : (maxFrameNum - 1);
+		this.curentFrame = 0;
 
 		// A negative inversion makes scaleX negative, which mirrors the texture horizontally.
 		float scaleX = this.inversion * (1f / maxFrameNum);
@@ -70,9 +70,9 @@ public class AnimationSprite : MonoBehaviour {
 				this.maxFrameNum = frameNum;
 			} else {
 				Texture mainTex = this.gameObject.renderer.material.GetTexture("_MainTex");
-				// With no frame count given, the count comes from the sheet's aspect ratio plus
-				// one; a 512×64 sheet gives 9.
-				this.maxFrameNum = mainTex.width / mainTex.height + 1;
+				// With no frame count given, the count comes from the sheet's aspect ratio; a
+				// 512×64 sheet gives 8.
+				this.maxFrameNum = mainTex.width / mainTex.height;
 			}
 			return 0;
 		});

@@ -23,8 +23,8 @@ public class FontManager : MonoBehaviour {
 		if (isRebuild == false)
 		{
 			// Fixed sample characters at size 999, requested before the target texts refresh.
-			this.font.RequestCharactersInTexture("ABCD", 999);
 			this.isRebuild = true;
+			this.font.RequestCharactersInTexture("ABCD", 999);
 		}
 		
 		UpdateText(this.targetObj);

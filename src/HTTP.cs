@@ -154,6 +154,7 @@ public class RequestNode
         while(retryCount --> 0)
         {
             this.Status = RequestStatus.CONNECTING;
+            time = 0;
 
             float progress = 0;
 
@@ -214,6 +215,7 @@ public class RequestNode
                         wwwFailed(www.error);
                         Debug.LogError(www.error);
                         Debug.LogError(URL);
+                        www.Dispose();
                         break;
                     }
                     else
@@ -244,7 +246,7 @@ public class RequestNode
                 }
                 else if (wwwJsonResponce != null)
                 {
-                    string str = System.Text.RegularExpressions.Regex.Unescape(www.text);
+                    string str = www.text;
                     T data = JSONSerializer.Deserialize<T>(str);
                     wwwJsonResponce(www, data);
                 }

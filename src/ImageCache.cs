@@ -86,6 +86,7 @@ public static class ImageCache
 		
 		string path = GetCachePath4FileIO (imgName);
 		if (File.Exists (path)) {
+			if(action!=null){ action(); }
 			return;
 		}
 
@@ -109,7 +110,10 @@ public static class ImageCache
 		//まだ実際のパスにファイルがなければ保存
 		if(!ImageCache.ExistsImage(imgName)){
 			File.Move(tmpPath,path);
+		}else{
+			File.Delete(tmpPath);
 		}
+		if(action!=null){ action(); }
 	}
 
 	static string GetCachePath4FileIO(string imgName){

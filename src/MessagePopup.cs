@@ -128,9 +128,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 					onComplete();
 				}
 				
-				// With a null callback this popup never closes, and its name stays marked as
-				// showing.
-				if(callback != null)
+				// The popup closes after closeTime whether or not a callback is given.
 				{
 					// 一定時間後に縮小→消滅
 					SystemCommon.GetInstance().SetTimeout (() =>
@@ -331,9 +329,8 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 		float scale = messagePopup.Scale;
 		
 		GameObject popup = UnityEngine.Object.Instantiate(Resources.Load("Models/Popup/PopupBtnTwo") as GameObject) as GameObject;
-		// Placed at z -100, unlike the -450 used by the others, and the popup and filter keep
-		// their prefab names.
-		popup.transform.position = new Vector3(camera.transform.position.x, camera.transform.position.y + 100.0f, -100.0f);
+		// Unlike the others, the popup and filter keep their prefab names.
+		popup.transform.position = new Vector3(camera.transform.position.x, camera.transform.position.y + 100.0f, -450.0f);
 		popup.transform.localScale = Vector3.zero;
 		
 		GameObject filter = UnityEngine.Object.Instantiate(Resources.Load("Models/Popup/Filter") as GameObject) as GameObject;

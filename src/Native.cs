@@ -240,7 +240,8 @@ public static class Native
         }
         return DateTime.MinValue;
         #else
-        return System.DateTime.SpecifyKind( DateTime.UtcNow , DateTimeKind.Local );
+        isNativeTimeReceived = true;
+        return DateTime.Now;
         #endif
     }
 

@@ -75,7 +75,7 @@ public class Popup : MonoBehaviour
 		iTween.ValueTo(this.gameObject, iTween.Hash(
 			"from", 0f,
 			"to", 2f,
-			"time", 0.5f,
+			"time", time,
 			"easetype", iTween.EaseType.easeInCubic,
 			// iTweenからプロパティを更新されたら、ここで変更を反映する
 			"onupdate", (System.Action<float>)((nowValue) =>

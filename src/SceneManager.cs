@@ -263,6 +263,7 @@ public class SceneManager : MonoBehaviour {
 		// view without sending. Other battles return to Quest.
 		if( m_questData.IsPlayPvp() )
 		{
+			serverRequestStatus = ServerRequestStatus.QUEST_FINISH;
 			this.QuestData.playData["ret"] = 1;
 			SendResultData();
 		}

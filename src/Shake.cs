@@ -53,9 +53,8 @@ public class Shake : MonoBehaviour {
     }
 
     private void SetTransform() {
-		// Only x is set from the cycle; y and z come from the world position but are written as
-		// local, so they agree only when the parent has no offset.
-		transform.localPosition = new Vector3(currentPositionX, transform.position.y, transform.position.z);
+		// Only x is set from the cycle; y and z keep their local values.
+		transform.localPosition = new Vector3(currentPositionX, transform.localPosition.y, transform.localPosition.z);
     }
 
     private void ResetPosition() {

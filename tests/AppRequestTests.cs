@@ -64,6 +64,32 @@ public class AppRequestTests : IDisposable
 	}
 
 	[Fact]
+	public void AStalledRequestIsRetriedWithAFreshTimeoutAndItsReplyReadAsSent()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		Environment.SetEnvironmentVariable("BASE_URL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+		var dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
+		var body = System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(dir, "stubs/server/ajax/quest/get/wId/3/qId/1/userId/1")).Replace("\"questTitle\":\"", "\"questTitle\":\"\\\"Q\\\" "));
+		// The first request stalls past the timeout; the retry is answered a second later, with a quoted title.
+		System.Threading.Tasks.Task.Run(async () =>
+		{
+			using (var stalled = await listener.AcceptTcpClientAsync())
+			using (var retry = await listener.AcceptTcpClientAsync())
+			{
+				await retry.GetStream().ReadAsync(new byte[65536], 0, 65536);
+				await System.Threading.Tasks.Task.Delay(1000);
+				await retry.GetStream().WriteAsync(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: " + body.Length + "\r\n\r\n"));
+				await retry.GetStream().WriteAsync(body);
+			}
+		});
+		var output = Launch(Commands.Open("Quest", ""), "wait 8");
+		listener.Stop();
+		Assert.Contains("host: AppHelper.openUnityViewComplete(\"Quest\")", output);
+	}
+
+	[Fact]
 	public void AQuestsImagesArePreloadedThroughTheWebRequestMadeAtBoot()
 	{
 		var url = Serve(true);

@@ -85,6 +85,16 @@ public class MiniGameTests : IDisposable
 	}
 
 	[Fact]
+	public void TheShakeLayerKeepsItsPlaceUnderAGameLayerOffTheOrigin()
+	{
+		game.Launch(Quest(3, 5), "wait 22.5");
+		var layer = GameObject.Find("GameLayer/ShakeLayer").transform;
+		layer.parent.position = new Vector3(0f, 100f, -50f);
+		for (int i = 0; i < 4; i++) Engine.Step();
+		Assert.Equal((0f, 0f), (layer.localPosition.y, layer.localPosition.z));
+	}
+
+	[Fact]
 	public void TheMeterRunningOutLoses()
 	{
 		Lost(game.Launch(Quest(3, 5), "wait 60"), 3, 950);
