@@ -65,11 +65,11 @@ public class QuestData : MonoBehaviour
 				Resume();
 				return;
 			}
-			
-			// A different quest clears both saved entries and every cached node before the new
-			// quest is stored.
-			Reset();
 		}
+		
+		// A different quest, or none saved, clears both saved entries and every cached node
+		// before the new quest is stored.
+		Reset();
 		
 		// This must be assigned before any GetRoot call, because GetRoot and the other getters
 		// cache the nodes they read from jsonElement.
@@ -170,7 +170,7 @@ public class QuestData : MonoBehaviour
 		this.questType = (QuestType)EnumWrapper<QuestType>.Parse(Convert.ToString(GetRoot().getValueInt("type")));
 		this.resultData = new Dictionary<string, object>();
 		this.IsFirst = true;
-		// IsResume is set only on this path; Init never clears it.
+		// IsResume is set only on this path; Reset clears it.
 		this.IsResume = true;
 
 		// The saved quest JSON is written back unchanged, so the resumed session stays resumable.
@@ -459,6 +459,7 @@ public class QuestData : MonoBehaviour
 		playData = null;
 		resultData = null;
 		IsFirst = false;
+		IsResume = false;
 		
 		root = null;
 		userData = null;
