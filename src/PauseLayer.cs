@@ -287,6 +287,8 @@ public class PauseLayer : MonoBehaviour
 
     private void dispCards(List<string> urls){
         GameObject defaultObj = cardObjects.transform.FindChild("Chara").gameObject;
+        // The thumbnails of an earlier opening are removed before this one's are made.
+        foreach( Transform old in cardObjects.transform ){ if( old.name == defaultObj.name + "(Clone)" ) GameObject.Destroy( old.gameObject ); }
         
         int num = urls.Count;
         for( int i = 0 ; i < num ; i++ ){
@@ -307,6 +309,7 @@ public class PauseLayer : MonoBehaviour
     }
     private void dispItems(List<string> urls){
         GameObject defaultObj = itemObjects.transform.FindChild("Item").gameObject;
+        foreach( Transform old in itemObjects.transform ){ if( old.name == defaultObj.name + "(Clone)" ) GameObject.Destroy( old.gameObject ); }
         
         int num = urls.Count;
         for( int i = 0 ; i < num ; i++ ){
@@ -323,6 +326,7 @@ public class PauseLayer : MonoBehaviour
     }
     private void dispTreasures(List<string> urls){
         GameObject defaultObj = treasureObjects.transform.FindChild("Treasure").gameObject;
+        foreach( Transform old in treasureObjects.transform ){ if( old.name == defaultObj.name + "(Clone)" ) GameObject.Destroy( old.gameObject ); }
         
         int num = urls.Count;
         for( int i = 0 ; i < num ; i++ ){
