@@ -401,6 +401,7 @@ public class BattleEffect : MonoBehaviour {
 					incentiveImg.transform.localScale = new Vector3(4.0f,4.0f, 4.0f);
 				}
 				chest.SetActive(false);
+				Destroy(chest);
             })
         ));
 

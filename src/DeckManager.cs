@@ -217,13 +217,14 @@ public class DeckManager : Singleton<DeckManager>
 	}
 
 	/// <summary>
-	/// Destroys the panels but leaves them in charaStatusList, so a later AddCharaStatus counts
-	/// them and picks the next frame number.
+	/// Destroys the panels and empties charaStatusList, so a later AddCharaStatus starts again at
+	/// CharaFrame1.
 	/// </summary>
 	public void Reset() {
 		for (int i = 0; i < charaStatusList.Count; i++) {
 			Destroy (charaStatusList[i]);
 		}
+		charaStatusList.Clear();
 	}
 
 	private DeckManager SetCharaImg(GameObject imageObj, UserChara userChara) {

@@ -91,7 +91,9 @@ public class Fairy : FairyBase
 			),
 			"oncomplete", (Action)(() =>
 				{
-					GameObject.Destroy( this.gameObject );
+					// Only the glass and sparkle go here; the figure's own catch tween removes the fairy.
+					GameObject.Destroy( m_Sprite_Glass.gameObject );
+					GameObject.Destroy( m_Sprite_Sparkle.gameObject );
 				}
 			)
 		}));

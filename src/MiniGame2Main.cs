@@ -338,6 +338,7 @@ public class MiniGame2Main : MiniGameBase {
 			// Cleared first so that later frames do not start the game-over animation again while
 			// it plays.
 			this.isGameStart = false;
+			this.EndGuillotine ();
 			
 			this.PlayGameOverAnimation(
 				()=>{
@@ -613,6 +614,7 @@ public class MiniGame2Main : MiniGameBase {
 		// Failure is reported at the start of the animation; endCall runs after the 0.2 s delay
 		// plus 0.8 s.
 		Native.miniGameFinished (false);
+		this.sw.Reset();
 		
 		iTween.ValueTo (this.bg, 
 		                iTween.Hash ("from", (float)0.0f,

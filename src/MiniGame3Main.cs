@@ -343,6 +343,7 @@ public class MiniGame3Main : MiniGameBase {
 					// The time-up path; it reports failure only if still ACTIVE, so a clear that
 					// already left ACTIVE is not overturned.
 					this.m_ZombiBehaviour.m_Shake.Inactivate();
+					this.sw.Reset();
 
 					//ゾンビのアニメーションなどをここに
 					if (GetCurrentStateNo () == StateParam.GameState.ACTIVE) {

@@ -149,6 +149,7 @@ public class ProgressManager : Singleton<ProgressManager>
 		{
 			Destroy(this.eventObjects[i]);
 		}
+		this.eventObjects.Clear();
 	}
 	#endregion
 }

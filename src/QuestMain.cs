@@ -254,6 +254,9 @@ public class QuestMain : MonoBehaviour {
 		foreach(var key in this.userOrb.Keys) {
 			int prop = Convert.ToInt32(key);
 			int value = Convert.ToInt32(this.userOrb[key]);
+			// An orb from an earlier call is replaced, so its count doesn't show under the new one.
+			var oldOrb = orbInfo.transform.FindChild("Orb" + key);
+			if(oldOrb != null) Destroy(oldOrb.gameObject);
 			var orb = (GameObject)Instantiate(Resources.Load("Models/Orb") as GameObject);
 			orb.name = "Orb" + key;
 			orb.transform.parent = orbInfo.transform;

@@ -70,9 +70,10 @@ public class QuestTitleManager : MonoBehaviour {
 			"oncomplete"	, (System.Action<float>)((nowValue) => {
 				// 透明度が適用されないので無理矢理設定する
 				this.propTxt.renderer.material.color = new Color(1f, 1f, 1f, 1f);
-				// On completion only propTxt is reset to full opacity, so titleTxt and the
-				// underline stay at the final tween value of 0.
-				this.propTxt.renderer.material.color = new Color(1f, 1f, 1f, 1f);
+				// On completion the texts and the underline are reset to full opacity, so the
+				// overlay shows again after the next SetTitle.
+				this.titleTxt.renderer.material.color = new Color(1f, 1f, 1f, 1f);
+				sprite.color = new Color(1f, 1f, 1f, 1f);
 			})
 		)
 		);

@@ -61,8 +61,8 @@ public class TreasureBoxManager : MonoBehaviour {
 		boxes.Add(box2.name, box2);
 		GameObject itemObj2 = CreateItemObject(treasures.get(value));
 		itemObj2.name = "Item";
-		itemObj2.transform.localPosition = new Vector3(0, 0, -200);
 		itemObj2.transform.parent = box2.transform;
+		itemObj2.transform.localPosition = new Vector3(0, 0, -200);
 
 		value = rand.Urand();
 		GameObject box3 = GameObject.Instantiate (prefab) as GameObject;

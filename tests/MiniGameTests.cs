@@ -12,11 +12,11 @@ public class MiniGameTests : IDisposable
 	readonly Harness game = new Harness();
 	public void Dispose() { game.Dispose(); }
 
-	// A quest of minigame events of this game (its orb type the same), with this many orbs of it; the chests hold items 61-63.
-	static string Quest(int id, int orbs, int events = 1)
+	// A quest of minigame events of this game (its orb type the same), with this many orbs of it and these changes; the chests hold items 61-63.
+	static string Quest(int id, int orbs, int events = 1, Action<JsonObject> change = null)
 	{
 		var mg = "{\"et\":\"mg\",\"id\":" + id + ",\"p\":" + id + ",\"treasures\":[" + string.Join(",", new[] { 61, 62, 63 }.Select(i => "{\"type\":\"i\",\"id\":" + i + ",\"num\":1,\"name\":\"Item" + i + "\"}")) + "]}";
-		return Commands.Open("Quest", Commands.Quest("[" + string.Join(",", Enumerable.Repeat(mg, events)) + "]", q => q["userData"]["orbData"][id.ToString()] = orbs));
+		return Commands.Open("Quest", Commands.Quest("[" + string.Join(",", Enumerable.Repeat(mg, events)) + "]", q => { q["userData"]["orbData"][id.ToString()] = orbs; change?.Invoke(q); }));
 	}
 	static string[] Repeat(int n, params string[] commands) { return Enumerable.Repeat(commands, n).SelectMany(c => c).ToArray(); }
 	static readonly string[] PickChest = { "wait 5", "tap Box2", "wait 25" };
@@ -96,6 +96,19 @@ public class MiniGameTests : IDisposable
 		game.Launch(new[] { Quest(3, 17, 2), "wait 14.5" }.Concat(Repeat(85, "tap Bg/Flash")).Concat(new[] { "wait 5", "tap Box2", "wait 15" }).ToArray());
 		var resumed = game.Launch(new[] { "SceneManager ResumeUnityView", "wait 2", "tap Resume_btnOkBtn", "wait 12.8667" }.Concat(Repeat(95, "tap Bg/Flash")).Concat(PickChest).ToArray());
 		Assert.Matches("\"minigameData\":\\{\"3\":\\[\"[0-9.]+\",\"[0-9.]+\"\\]\\}", Result(resumed));
+	}
+
+	// The first game's chest heals 30 % (500 of 1000 HP become 800), then the second game is lost: its penalty cuts the healed HP.
+	[Fact]
+	public void AnHpChestHealsAndALostGameThenCutsTheHealedHp()
+	{
+		var quest = Quest(3, 17, 2, q =>
+		{
+			foreach (var t in q["questData"]["events"][0]["treasures"].AsArray()) { t["type"] = "hp"; t["rate"] = 30; }
+			foreach (var c in q["userData"]["deckData"].AsArray()) c["h"] = 500;
+		});
+		var output = game.Launch(new[] { quest, "wait 14.5" }.Concat(Repeat(110, "tap Bg/Flash")).Concat(new[] { "wait 5", "tap Box2", "wait 75" }).ToArray());
+		Assert.Contains("\"hp\":{\"1\":600,\"2\":600,\"3\":600}", Result(output));
 	}
 
 	[Fact]

@@ -81,6 +81,22 @@ public class QuestTests : IDisposable
 		Assert.Contains("host: AppHelper.closeUnityViewComplete(\"Home\", 0)", output);
 	}
 
+	[Fact]
+	public void AQuestOpenedAfterASingleBattleIsSavedAsItself()
+	{
+		game.Launch(Commands.Open("ShadowhazeBattle", Commands.Quest("[{\"et\":\"b\",\"id\":101001,\"bt\":11}]", q => q["type"] = 2)), "wait 2",
+			Commands.Open("Quest", Commands.Quest(Rewards, q => q["k"] = "QUEST_KEY_2")), "wait 2");
+		Assert.Contains("{\"type\":1,\"k\":\"QUEST_KEY_2\",", game.Saved("QuestData:playData"));
+	}
+
+	[Fact]
+	public void PauseOpenedTwiceShowsEachDropOnce()
+	{
+		game.Launch(Open, "wait 25", "tap MainLayer/PauseBtn", "tap PauseLayer/ReturnBtn", "tap MainLayer/PauseBtn");
+		var items = UnityEngine.GameObject.Find("PauseLayer").GetComponent<PauseLayer>().itemObjects.transform;
+		Assert.Single(items.Cast<UnityEngine.Transform>(), t => t.name == "Item(Clone)");
+	}
+
 	// The mastery list: battles, minigames and the last event step evenly to 100, other events sit halfway to the next step.
 	[Theory]
 	[InlineData("b,b,b", "34,68,100")]
