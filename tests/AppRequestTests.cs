@@ -22,6 +22,14 @@ public class AppRequestTests : IDisposable
 		game.Dispose();
 	}
 
+	// stubs/server, found up from the test's build folder.
+	static string ServerDir()
+	{
+		var dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "stubs", "server"))) dir = Path.GetDirectoryName(dir);
+		return Path.Combine(dir, "stubs", "server");
+	}
+
 	// BASE_URL and IMAGE_BASE_URL on a free loopback port, with stubs/server served there when the server is up.
 	string Serve(bool up)
 	{
@@ -33,9 +41,7 @@ public class AppRequestTests : IDisposable
 		Environment.SetEnvironmentVariable("IMAGE_BASE_URL", "http://127.0.0.1:" + port + "/");
 		if (up)
 		{
-			var dir = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "stubs", "server"))) dir = Path.GetDirectoryName(dir);
-			server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory " + Path.Combine(dir, "stubs", "server")) { RedirectStandardError = true, RedirectStandardOutput = true });
+			server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory " + ServerDir()) { RedirectStandardError = true, RedirectStandardOutput = true });
 			for (int i = 0; i < 100; i++)
 				try { new TcpClient("127.0.0.1", port).Dispose(); break; }
 				catch (SocketException) { System.Threading.Thread.Sleep(50); }
@@ -69,9 +75,7 @@ public class AppRequestTests : IDisposable
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
 		Environment.SetEnvironmentVariable("BASE_URL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
-		var dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
-		var body = System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(dir, "stubs/server/ajax/quest/get/wId/3/qId/1/userId/1")).Replace("\"questTitle\":\"", "\"questTitle\":\"\\\"Q\\\" "));
+		var body = System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(ServerDir(), "ajax/quest/get/wId/3/qId/1/userId/1")).Replace("\"questTitle\":\"", "\"questTitle\":\"\\\"Q\\\" "));
 		// The first request stalls past the timeout; the retry is answered a second later, with a quoted title.
 		System.Threading.Tasks.Task.Run(async () =>
 		{
