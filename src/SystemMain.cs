@@ -71,7 +71,7 @@ public class SystemMain : MonoBehaviour
 	// 自機キャラデータのリスト
 	private List<Chara> charaList = new List<Chara>();
 	// 行動順で並び替えたキャラ情報
-	private List<Chara> charaTrunOrderList = new List<Chara>();
+	private List<Chara> charaTurnOrderList = new List<Chara>();
 
 	// キャララベルのプレハブ
 	public GameObject CharaStatus;
@@ -841,17 +841,17 @@ public class SystemMain : MonoBehaviour
 	  skillStopSet.Clear();
 
       // 行動順
-      for( int i = charaTrunOrderList.Count - 1; i >= 0; i -- )
+      for( int i = charaTurnOrderList.Count - 1; i >= 0; i -- )
       {
         // The order list is consumed from the end. Each call removes and acts for exactly one
         // living entry, then returns. Dead entries are skipped and stay until the round ends and
         // the list is rebuilt.
-        var atkChara = charaTrunOrderList[i];
+        var atkChara = charaTurnOrderList[i];
 
         // 生きているとき
         if( atkChara.isAlive() )
         {
-          charaTrunOrderList.RemoveAt(i);
+          charaTurnOrderList.RemoveAt(i);
 
           // 行動を取らせる必要のある陣営
           var moveSide = atkChara.side == 1?true:false;
@@ -952,7 +952,7 @@ public class SystemMain : MonoBehaviour
   /// </summary>
   private void determineTurnOrder()
   {
-    charaTrunOrderList.Clear();
+    charaTurnOrderList.Clear();
 
     // キャラデータのコピー
     List<Chara> workList = new List<Chara>(charaList.Count);
@@ -996,7 +996,7 @@ public class SystemMain : MonoBehaviour
       Chara tempChara = workList[randomIndex];
       workList.RemoveAt(randomIndex);
 
-      charaTrunOrderList.Add(tempChara);
+      charaTurnOrderList.Add(tempChara);
     }
   }
 

@@ -234,7 +234,7 @@ public class BattleTests : IDisposable
 		var main = new SystemMain();
 		var charas = (List<Chara>)typeof(SystemMain).GetField("charaList", Private).GetValue(main);
 		charas.AddRange(new[] { 4, 3, 2 }.Select((s, i) => { var c = Fighter("s" + s, 0, i); c.s = s; return c; }));
-		var order = (List<Chara>)typeof(SystemMain).GetField("charaTrunOrderList", Private).GetValue(main);
+		var order = (List<Chara>)typeof(SystemMain).GetField("charaTurnOrderList", Private).GetValue(main);
 		var counts = new List<string>();
 		for (int round = 0; round < 3; round++)
 		{
