@@ -238,10 +238,10 @@ public class SystemMain : MonoBehaviour
 		var debugObject = string.Empty;
 
 		// Without a SceneManager, the battle starts only after the debug JSON arrives.
-		GameObject obj = GameObject.Find("SceneManager");
-		if (obj != null)
+		GameObject sceneManagerObj = GameObject.Find("SceneManager");
+		if (sceneManagerObj != null)
 		{
-			sceneManager = obj.GetComponent<SceneManager>();
+			sceneManager = sceneManagerObj.GetComponent<SceneManager>();
 			questData = sceneManager.QuestData;
 
 			StartBattle(debugObject);
@@ -330,7 +330,7 @@ public class SystemMain : MonoBehaviour
   /// <summary>
   /// ゲーム開始
   /// </summary>
-  public void StartBattle(string something = "")
+  public void StartBattle(string debugObject = "")
   {
 
     turn = 1;
@@ -487,8 +487,8 @@ public class SystemMain : MonoBehaviour
 
 				// Two events are queued on the same handler: the battle after-effect first, then
 				// the incentives.
-				EventHandler gachaEventHandler = EventHandlerManager.GetInstance().factory("afterEventHandler");
-				gachaEventHandler.SetEvent(new Dictionary<string, object>()
+				EventHandler afterEventHandler = EventHandlerManager.GetInstance().factory("afterEventHandler");
+				afterEventHandler.SetEvent(new Dictionary<string, object>()
 				{
 					{ "action", "AfterEffectBattle" }
 				});
@@ -497,7 +497,7 @@ public class SystemMain : MonoBehaviour
 					{ "incentives", incentives },
 					{ "incentiveMoney", incentiveMoney }
 				};
-				gachaEventHandler.SetEvent(new Dictionary<string, object>()
+				afterEventHandler.SetEvent(new Dictionary<string, object>()
 				{
 					{ "action", "IncentiveAfterBattle" },
 					{ "param", param }
@@ -876,19 +876,19 @@ public class SystemMain : MonoBehaviour
             float skillRateSum = 0;
             int rand = AppCommon.I().getRandomNumber(0, 10000);
             var atkCharaType = atkChara.GetType();
-            for(int i2 = 1;i2 <= 3; i2 ++)
+            for(int slot = 1;slot <= 3; slot ++)
             {
               // Reflection requires public fields named sk1..sk3 and skillDetail1..skillDetail3 on
               // the runtime type. Renaming them makes GetField return null and the next call
               // throw.
-              FieldInfo sk = atkCharaType.GetField("sk" + i2);
+              FieldInfo sk = atkCharaType.GetField("sk" + slot);
               int skillId = (int)sk.GetValue(atkChara);
               if(skillId < 1)
               {
                 continue;
               }
 
-              sk = atkCharaType.GetField("skillDetail" + i2);
+              sk = atkCharaType.GetField("skillDetail" + slot);
               var skillDetail = (Chara.SkillDetail)sk.GetValue(atkChara);
 
               if(skillDetail==null)
@@ -1123,8 +1123,8 @@ public class SystemMain : MonoBehaviour
 
         // The zoom is chosen from the spread between the caster and the farthest targets.
         var distance = Mathf.Abs(maxPosX - minPosX);
-        var posX2 = ( maxPosX + minPosX ) / 2 - 0.5f;
-        this.moveCamera(posX2, 0.2f, iTween.EaseType.easeOutQuart);
+        var centerPosX = ( maxPosX + minPosX ) / 2 - 0.5f;
+        this.moveCamera(centerPosX, 0.2f, iTween.EaseType.easeOutQuart);
 
         if(distance <= 1.5)
         {
@@ -1147,11 +1147,11 @@ public class SystemMain : MonoBehaviour
         {
           Square s = null;
           // 対象がキャラの場合
-          Chara toChara2 = null;
+          Chara toChara = null;
           if(skillTargetEffect.ucId != null)
           {
-            toChara2 = findChara(skillTargetEffect.ucId);
-            s = Square.getComponentFromChara(toChara2);
+            toChara = findChara(skillTargetEffect.ucId);
+            s = Square.getComponentFromChara(toChara);
           }
           // 対象がセルの場合
           else
@@ -1161,13 +1161,13 @@ public class SystemMain : MonoBehaviour
             s = Square.getComponentFromXY(x, y);
           }
 
-          // ste arrives as a parameter, and s and toChara2 are declared inside the loop body. Each
+          // ste arrives as a parameter, and s and toChara are declared inside the loop body. Each
           // delayed reaction therefore keeps its own target.
           System.Action<SkillTargetEffect> action = (ste) => {
 
             s.setSide(chara.side == 1?0:1);
-            if(toChara2!=null){
-              s.setScale(toChara2.sc);
+            if(toChara!=null){
+              s.setScale(toChara.sc);
             }else{
               s.setScale(1);
             }
@@ -1182,19 +1182,19 @@ public class SystemMain : MonoBehaviour
                     ste.ams,
                     ste.tn,
                     chara,
-                    toChara2,
+                    toChara,
                     () => {
                       // A defeated target redraws the floor. If its column emptied, the other side
                       // gets the next advance.
-                      if(toChara2 != null && toChara2.h <= 0)
+                      if(toChara != null && toChara.h <= 0)
                       {
                         this.drawFloorColor();
 
                         // 前衛のキャラクターがやられた場合の処理
                         // 前衛キャラが倒れた場合、前衛キャラのポジションチェックを行う
-                        if( this.isDefeatedFrontLine(toChara2.side, toChara2.posX) )
+                        if( this.isDefeatedFrontLine(toChara.side, toChara.posX) )
                         {
-                          this.moveSide = toChara2.side == 0?1:0;
+                          this.moveSide = toChara.side == 0?1:0;
                         }
                       }
 
@@ -1328,8 +1328,8 @@ public class SystemMain : MonoBehaviour
 		questData.playData["hp"] = charaHp;
 	}
 
-    MainGauge mainGuage = this.MainGauge.GetComponent<MainGauge>();
-    mainGuage.setGauge(side, hSum, hmSum);
+    MainGauge mainGauge = this.MainGauge.GetComponent<MainGauge>();
+    mainGauge.setGauge(side, hSum, hmSum);
 
     // A side counts as wiped only when its summed HP is exactly 0.
     if(hSum == 0) {
@@ -3294,7 +3294,7 @@ public class SystemMain : MonoBehaviour
       // 20 adds 90, giving 540. Correction -50 halves it to 225. Correction -100 gives 0, which
       // falls through to the fallback below.
       int correctionRate = Mathf.Min(correction, 100);
-      damage += Mathf.FloorToInt((float)(damage * correctionRate / 100));
+      damage += Mathf.FloorToInt(damage * correctionRate / 100);
     }
 
     if(damage <= 0)
