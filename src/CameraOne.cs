@@ -22,10 +22,10 @@ public class CameraOne : MonoBehaviour
 	public void init(float rate = 1f)
 	{
 		// Half the screen height times rate; e.g. a 960-pixel screen with rate 0.85 gives 408.
-		base.gameObject.camera.orthographicSize = (this.defaultSize = rate * (float)Screen.height / 2f);
+		base.gameObject.camera.orthographicSize = (this.defaultSize = rate * Screen.height / 2f);
 		// Centers the camera on the screen in pixel units; width and height are halved as integers
 		// before conversion.
-		base.gameObject.camera.transform.localPosition = (this.defaultPosition = new Vector3((float)(Screen.width / 2), (float)(Screen.height / 2), -500f));
+		base.gameObject.camera.transform.localPosition = (this.defaultPosition = new Vector3(Screen.width / 2, Screen.height / 2, -500f));
 	}
 
 	public void StopShake(bool isUI)
@@ -90,8 +90,8 @@ public class CameraOne : MonoBehaviour
 		}
 		float orthographicSize = base.gameObject.camera.orthographicSize;
 		// A larger rate means a smaller size, so rate 2 zooms in to half the default.
-		float num = this.defaultSize / rate;
-		if (Mathf.Approximately(orthographicSize, num))
+		float targetSize = this.defaultSize / rate;
+		if (Mathf.Approximately(orthographicSize, targetSize))
 		{
 			return false;
 		}
@@ -102,7 +102,7 @@ public class CameraOne : MonoBehaviour
 			"from",
 			orthographicSize,
 			"to",
-			num,
+			targetSize,
 			"time",
 			t,
 			"easetype",
@@ -125,8 +125,8 @@ public class CameraOne : MonoBehaviour
 			return false;
 		}
 		float orthographicSize = base.gameObject.camera.orthographicSize;
-		float num = this.defaultSize / rate;
-		return !Mathf.Approximately(orthographicSize, num);
+		float targetSize = this.defaultSize / rate;
+		return !Mathf.Approximately(orthographicSize, targetSize);
 	}
 
 	public bool Reset(float t)

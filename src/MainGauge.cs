@@ -13,9 +13,9 @@ public class MainGauge : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        var exSpYelow = mainGaugeYellow.GetComponent<exSprite>();
+        var exSpYellow = mainGaugeYellow.GetComponent<exSprite>();
 
-        baseWidth = exSpYelow.width;
+        baseWidth = exSpYellow.width;
     }
 
     // Update is called once per frame
