@@ -68,9 +68,9 @@ public class BattleTitleLayer : MonoBehaviour
 				new Action<float>(delegate(float nowValue)
 				{
 					// Logo scale shrinks from 3 to 1 as it fades in.
-					float d = 3f - 2f * nowValue;
+					float scale = 3f - 2f * nowValue;
 					this.TitleLoge.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, nowValue);
-					this.TitleLoge.transform.localScale = new Vector3(d, d, 1f);
+					this.TitleLoge.transform.localScale = new Vector3(scale, scale, 1f);
 				}),
 				"oncomplete",
 				new Action(delegate
@@ -108,9 +108,9 @@ public class BattleTitleLayer : MonoBehaviour
 						new Action<float>(delegate(float nowValue)
 						{
 							// Spark grows from scale 1 to 2 while fading out.
-							float d = 1f + 1f * nowValue;
+							float scale = 1f + 1f * nowValue;
 							this.TitleSpark.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 1f - nowValue);
-							this.TitleSpark.transform.localScale = new Vector3(d, d, 1f);
+							this.TitleSpark.transform.localScale = new Vector3(scale, scale, 1f);
 						})
 					}));
 				})
@@ -133,9 +133,9 @@ public class BattleTitleLayer : MonoBehaviour
 				{
 					this.TitleBase.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 1f - nowValue);
 					this.TitleLoge.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 1f - nowValue);
-					float d = 1f + 0.5f * nowValue;
-					this.TitleBase.transform.localScale = new Vector3(d, d, 1f);
-					this.TitleLoge.transform.localScale = new Vector3(d, d, 1f);
+					float scale = 1f + 0.5f * nowValue;
+					this.TitleBase.transform.localScale = new Vector3(scale, scale, 1f);
+					this.TitleLoge.transform.localScale = new Vector3(scale, scale, 1f);
 				}),
 				"oncomplete",
 				new Action(delegate

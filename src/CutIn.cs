@@ -38,7 +38,7 @@ public class CutIn : MonoBehaviour {
     /// <summary>
     /// f's return value is ignored.
     /// </summary>
-    private IEnumerator runWithDeray(float delay, Func< int > f) {
+    private IEnumerator runWithDelay(float delay, Func< int > f) {
         yield return new WaitForSeconds(delay);
         f();
     }
@@ -180,8 +180,8 @@ public class CutIn : MonoBehaviour {
     }
 
     private void ClearText() {
-        TextMesh temp = m_Text.GetComponent< TextMesh >();
-        temp.fontSize = 0;
-        temp.text = string.Empty;
+        TextMesh textMesh = m_Text.GetComponent< TextMesh >();
+        textMesh.fontSize = 0;
+        textMesh.text = string.Empty;
     }
 }
