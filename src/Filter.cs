@@ -15,9 +15,6 @@ public class Filter : MonoBehaviour {
 		get{ return sprite.color; }
 	}
 
-	
-	static System.Action pl;
-
 	public void FadeIn(float time, System.Action onComplete) {
 
 		// Time scales with the speed rate, e.g. time 1 at rate 0.5 runs for 0.5 seconds.

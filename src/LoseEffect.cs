@@ -14,8 +14,6 @@ public class LoseEffect : MonoBehaviour
     private exSprite sprite;
     private GrayscaleEffect grayScale;
 
-    private static Action ps;
-
     // Use this for initialization
     void Start()
     {
