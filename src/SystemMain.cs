@@ -683,10 +683,10 @@ public class SystemMain : MonoBehaviour
     this.ActionUpdateStatus();
 
     //攻撃実行
-    this.battleArgo();
+    this.battleAlgo();
   }
 
-  private void afterBattleArgo(float time)
+  private void afterBattleAlgo(float time)
   {
     // The next step is scheduled after the whole accumulated timeline. Its logic therefore runs
     // only after every animation queued in this step has had its time.
@@ -698,7 +698,7 @@ public class SystemMain : MonoBehaviour
     {
       // Turn counts steps, not rounds. Every attack, skill, skipped action and end-of-round pass
       // adds one. Skills are recorded under this number, and replays look them up by it. Any
-      // change to when afterBattleArgo runs renumbers recorded skills.
+      // change to when afterBattleAlgo runs renumbers recorded skills.
       this.turn++;
       Singleton<AppCommon>.GetInstance().SetTimeout(
         () =>
@@ -713,7 +713,7 @@ public class SystemMain : MonoBehaviour
   /// <summary>
   /// 戦闘引数 Turn制用
   /// </summary>
-  private void battleArgo()
+  private void battleAlgo()
   {
     // 現時点ターンの行を取得
     for( int side = 0; side < 2; side ++ )
@@ -760,7 +760,7 @@ public class SystemMain : MonoBehaviour
 	     	  {
 	     		var skillDetail = chara.getSkillDetail( actionValue );
             	this.BattleActivateCharaSkill( chara, skillDetail );
-	  			this.afterBattleArgo(0.1f);
+	  			this.afterBattleAlgo(0.1f);
 
 	  			return;
 	     	  }
@@ -823,7 +823,7 @@ public class SystemMain : MonoBehaviour
 
 				if( isSkillUse == true )
 				{
-					this.afterBattleArgo(0.1f);
+					this.afterBattleAlgo(0.1f);
 					isSkillUse = false;
 					return;
 				}
@@ -910,7 +910,7 @@ public class SystemMain : MonoBehaviour
                   battleSaveRecord.SetSkill(turn, atkChara.id, skillDetail.skillId);
                   atkChara.sk++;
 
-                  this.afterBattleArgo(0.05f);
+                  this.afterBattleAlgo(0.05f);
                   return;
                 }
               }
@@ -921,10 +921,10 @@ public class SystemMain : MonoBehaviour
           var result = this.BattleAttack(atkChara);
 
           // 攻撃できないときは、行動順の次へ回す
-          // ダメージの場合、BattleAttack内でafterBattleArgoを呼び出す
+          // ダメージの場合、BattleAttack内でafterBattleAlgoを呼び出す
           if(!result)
           {
-            this.afterBattleArgo(0.0f);
+            this.afterBattleAlgo(0.0f);
           }
 
           // 一度だけ実行したい
@@ -944,7 +944,7 @@ public class SystemMain : MonoBehaviour
   	// ターンの終りに行動順を決める
   	this.determineTurnOrder();
 
-    this.afterBattleArgo(0.05f);
+    this.afterBattleAlgo(0.05f);
   }
 
   /// <summary>
@@ -1693,7 +1693,7 @@ public class SystemMain : MonoBehaviour
             // The timeline is reset first, so the next step waits only t seconds after the hit.
             // That is 0, or 0.9 when a column has just emptied.
             this.resetTimeLine();
-            this.afterBattleArgo(t); // ターン終了
+            this.afterBattleAlgo(t); // ターン終了
           },
           attackWait
         );
