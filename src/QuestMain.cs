@@ -184,21 +184,21 @@ public class QuestMain : MonoBehaviour {
 			var deck = deckList[i] as Dictionary<string, object>;
 			//　スキル1
 			var viewSkill1 = deck["sk1d"] as Dictionary<string, object>;
-			string skll1Name = (viewSkill1 == null || !viewSkill1.ContainsKey("n")) ?  string.Empty : viewSkill1["n"].ToString();
+			string skillName1 = (viewSkill1 == null || !viewSkill1.ContainsKey("n")) ?  string.Empty : viewSkill1["n"].ToString();
 			// スキル2
 			var viewSkill2 = deck["sk2d"] as Dictionary<string, object>;
-			string skll2Name = (viewSkill2 == null || !viewSkill2.ContainsKey("n")) ?  string.Empty : viewSkill2["n"].ToString();
+			string skillName2 = (viewSkill2 == null || !viewSkill2.ContainsKey("n")) ?  string.Empty : viewSkill2["n"].ToString();
 			// スキル3
 			var viewSkill3 = deck["sk3d"] as Dictionary<string, object>;
-			string skll3Name = (viewSkill3 == null || !viewSkill3.ContainsKey("n")) ?  string.Empty : viewSkill3["n"].ToString();
+			string skillName3 = (viewSkill3 == null || !viewSkill3.ContainsKey("n")) ?  string.Empty : viewSkill3["n"].ToString();
 			UserChara chara = new UserChara
 			{
 				CharaId		 	=	int.Parse(deck["cId"].ToString()),
 				Evol		 	=	int.Parse(deck["ev"].ToString()),
 				Level		 	=	int.Parse(deck["lv"].ToString()),
-				SkillName1		=	skll1Name,
-				SkillName2		=	skll2Name,
-				SkillName3		=	skll3Name,
+				SkillName1		=	skillName1,
+				SkillName2		=	skillName2,
+				SkillName3		=	skillName3,
 				SkillPoint		=	Convert.ToInt32(spDict[deck["id"].ToString()]),
 				MaxSkillPoint   =   int.Parse(deck["spm"].ToString()),
 				Hp		  	    =	Convert.ToInt32(hpDict[deck["id"].ToString()]),
@@ -232,22 +232,22 @@ public class QuestMain : MonoBehaviour {
 		var orbData = data.GetUserData().getHash()["orbData"]as Dictionary<string, object>;
 		// クエスト中のオーブ数
 		var playOrb = data.playData.ContainsKey("orbNum") ? data.playData["orbNum"] as Dictionary<string, object> : new Dictionary<string, object>();
-		foreach(var pair in orbData.Keys) {
-			var addProb = Convert.ToInt32(orbData[pair]);
-			if(playOrb.ContainsKey(pair)) {
-				var nowOrb = Convert.ToInt32(playOrb[pair]);
+		foreach(var key in orbData.Keys) {
+			var ownOrb = Convert.ToInt32(orbData[key]);
+			if(playOrb.ContainsKey(key)) {
+				var nowOrb = Convert.ToInt32(playOrb[key]);
 				var maxOrb = OrbManager.GetMaxNum();
 				//　マイナス値がきたら
-				if(nowOrb + addProb < 0){
-					this.userOrb[pair] = 0;
-				} else if(nowOrb + addProb > maxOrb) {
+				if(nowOrb + ownOrb < 0){
+					this.userOrb[key] = 0;
+				} else if(nowOrb + ownOrb > maxOrb) {
 					// オーブ取得上限
-					this.userOrb[pair] = maxOrb;
+					this.userOrb[key] = maxOrb;
 				}else {
-					this.userOrb[pair] = nowOrb + addProb;
+					this.userOrb[key] = nowOrb + ownOrb;
 				}
 			} else {
-				this.userOrb.Add(pair, addProb);
+				this.userOrb.Add(key, ownOrb);
 			}
 		}
 		var orbInfo = GameObject.Find("OrbInfo");
@@ -336,11 +336,11 @@ public class QuestMain : MonoBehaviour {
 				// Restored statuses are keyed by their stored mastery cast to int, while new
 				// statuses use the raw double. Both keys match only when mastery values are whole
 				// numbers.
-				this.questEventStatementDic[(int)Convert.ToInt32(questEventStatement["mastery"])] = questEventStatement;
+				this.questEventStatementDic[Convert.ToInt32(questEventStatement["mastery"])] = questEventStatement;
 			}
 			var questEvent = events[key] as Dictionary<string, object>;
 			this.progressManager.SetEvent(Convert.ToInt32(questEventStatement["mastery"]), questEvent["et"].ToString());
-			this.masteryList.Add((int)Convert.ToInt32(questEventStatement["mastery"]));
+			this.masteryList.Add(Convert.ToInt32(questEventStatement["mastery"]));
 		}
 	}
 
@@ -352,7 +352,7 @@ public class QuestMain : MonoBehaviour {
 		playQuestBGM();
 		float playDelay = 1.5f;//Delay BG
 		// SetTimeout takes milliseconds, so this matches the 1.5 second fade delay.
-		float subFrame = playDelay * 1000;
+		float playDelayMs = playDelay * 1000;
 		iTween.ValueTo(
 			gameObject, iTween.Hash(
 				"delay",	playDelay,
@@ -396,7 +396,7 @@ public class QuestMain : MonoBehaviour {
 								// An orb of the minigame's type is spent before the resume penalty
 								// is worked out, then InitOrb rebuilds userOrb. The damage level
 								// therefore uses the count after this reduction.
-								data.UpdateOrbNum((Prop)EnumWrapper<Prop>.Parse(Convert.ToString(eventData["p"])), -1);
+								data.UpdateOrbNum(EnumWrapper<Prop>.Parse(Convert.ToString(eventData["p"])), -1);
 								InitOrb();
 								OpenResumePopup(()=> {
 									var userOrbNum = Convert.ToInt32(userOrb[eventData["p"].ToString()]);
@@ -440,7 +440,7 @@ public class QuestMain : MonoBehaviour {
 				data.IsResume = false;
 			}
 			Move();
-		}, subFrame);		
+		}, playDelayMs);		
 	}
 
 	protected void Move() {
@@ -492,7 +492,7 @@ public class QuestMain : MonoBehaviour {
 					// The final event is keyed by the integer 100, which boxes to the same double
 					// key as 100.0, so the mastery list must contain an event at exactly 100 or
 					// this lookup throws when the tween completes.
-					var finalMaster = questEventStatementDic[(int)100];
+					var finalMaster = questEventStatementDic[100];
 					if (!Convert.ToBoolean(finalMaster["isStart"]) && !Convert.ToBoolean(finalMaster["isEnd"])) {
 						this.lapsedTime = 100.0f;
 						this.nowPosition = 1;
@@ -517,7 +517,7 @@ public class QuestMain : MonoBehaviour {
 		this.isMovingField = false;
 		this.isAbleTouch = false;
 		this.Pause();
-		float randomDeviation = 100f;
+		float effectOffset = 100f;
 		// エフェクト
 		var questClear = GameObject.Find("Popup/Clear");
 		var questClearEffectA = (GameObject)Instantiate(Resources.Load("Models/QuestClear") as GameObject);
@@ -527,11 +527,11 @@ public class QuestMain : MonoBehaviour {
 
 		var questClearEffectB = (GameObject)Instantiate(Resources.Load("Models/QuestClear") as GameObject);
 		questClearEffectB.transform.parent = GameObject.Find("Popup").transform;
-		questClearEffectB.transform.localPosition = new Vector3(questClear.transform.localPosition.x + randomDeviation, questClear.transform.localPosition.y + randomDeviation, questClear.transform.localPosition.z);
+		questClearEffectB.transform.localPosition = new Vector3(questClear.transform.localPosition.x + effectOffset, questClear.transform.localPosition.y + effectOffset, questClear.transform.localPosition.z);
 
 		var questClearEffectC = (GameObject)Instantiate(Resources.Load("Models/QuestClear") as GameObject);
 		questClearEffectC.transform.parent = GameObject.Find("Popup").transform;
-		questClearEffectC.transform.localPosition = new Vector3(questClear.transform.localPosition.x - randomDeviation, questClear.transform.localPosition.y - randomDeviation, questClear.transform.localPosition.z);
+		questClearEffectC.transform.localPosition = new Vector3(questClear.transform.localPosition.x - effectOffset, questClear.transform.localPosition.y - effectOffset, questClear.transform.localPosition.z);
 		
 		// クリアポップアップ
 		var clearHash = data.GetQuestData().getHash();
@@ -616,7 +616,6 @@ public class QuestMain : MonoBehaviour {
 	}
 
 	public void OpenTimeoutPopup(ServerRequestStatus serverRequestStatus) {
-		var _serverRequestStatus = serverRequestStatus;
 		var name = "TimeOutError";
 		var popupController = MessagePopupManager.GetInstance().Init(name, GUICamera, 1f);
 		popupController.Show(new Dictionary<string, object>() {
@@ -625,7 +624,7 @@ public class QuestMain : MonoBehaviour {
 			{"btn", "Retry1"},
 			{"callback", new Action(()=>{
 				if(sceneManager != null) {
-					switch(_serverRequestStatus) {
+					switch(serverRequestStatus) {
 						case ServerRequestStatus.CONTINUE:
 							sceneManager.OnContinue(string.Empty);
 							break;
@@ -712,7 +711,7 @@ public class QuestMain : MonoBehaviour {
 								SystemCommon.GetInstance().SetTimeout(() => {
 									eventStatus["isEnd"] = true;
 									deckManager.InitCharaImg();
-									if(100 <= (int)Convert.ToInt32(eventStatus["mastery"])) {
+									if(100 <= Convert.ToInt32(eventStatus["mastery"])) {
 										OnComplete();
 									} else {	
 										this.Resume();
@@ -728,12 +727,12 @@ public class QuestMain : MonoBehaviour {
 				this.Pause();
 				if(sceneManager != null) {
 					this.isAbleTouch = false;
-					var minigameId =  "{\"scene\": \"MiniGame" 
+					var sceneParam =  "{\"scene\": \"MiniGame" 
 									+ eventData["id"] 
 									+ "\", \"param\":\"" 
 									+ Convert.ToInt32(userOrb[eventData["p"].ToString()]) 
 									+ "\"}";
-					sceneManager.LoadScene(minigameId);
+					sceneManager.LoadScene(sceneParam);
 				}
 				
 				this.shutter.Close(0.2f, ()=>{
@@ -895,16 +894,16 @@ public class QuestMain : MonoBehaviour {
 		var nextCharaMaxHpDic = data.playData["hpm"] as Dictionary<string, object>;
 		int rate = int.Parse(param["rate"].ToString());
 		var nextCharaHpDic = new Dictionary<string, object>();
-		foreach(var pair in nextCharaMaxHpDic.Keys) {
-			int nextCharaMaxHp  = Convert.ToInt32(nextCharaMaxHpDic[pair]);
+		foreach(var id in nextCharaMaxHpDic.Keys) {
+			int nextCharaMaxHp  = Convert.ToInt32(nextCharaMaxHpDic[id]);
 			// The amount of HP restored is a percentage of maximum HP, truncated to an integer and
 			// capped at the maximum. For example, a maximum of 250 at a rate of 30 restores 75.
 			int addHp   = (int)((float)nextCharaMaxHp * rate / 100f);
-			int nextCharaCurrentHp = Convert.ToInt32(currentCharaHpDic[pair]) + addHp;
+			int nextCharaCurrentHp = Convert.ToInt32(currentCharaHpDic[id]) + addHp;
 			if(nextCharaCurrentHp > nextCharaMaxHp) {
 				nextCharaCurrentHp = nextCharaMaxHp;
 			}
-			nextCharaHpDic[pair] = nextCharaCurrentHp;
+			nextCharaHpDic[id] = nextCharaCurrentHp;
 		}
 		// The HP hash is rebuilt from playData on every change, rather than patching the existing
 		// hash in place.
@@ -935,14 +934,14 @@ public class QuestMain : MonoBehaviour {
 		var modCharaMaxHpDic = data.playData["hpm"] as Dictionary<string, object>;
 
 		var nextCharaHpDic = new Dictionary<string, object>();
-		foreach(var pair in modCharaMaxHpDic.Keys) {
-			int modCharaMaxHp  = Convert.ToInt32(modCharaMaxHpDic[pair]);
-			int addHp   = (int)((float)modCharaMaxHp * rate / 100f);
-			int nextCharaCurrentHp = Convert.ToInt32(modCharaHpDic[pair]) - addHp;
+		foreach(var id in modCharaMaxHpDic.Keys) {
+			int modCharaMaxHp  = Convert.ToInt32(modCharaMaxHpDic[id]);
+			int lostHp   = (int)((float)modCharaMaxHp * rate / 100f);
+			int nextCharaCurrentHp = Convert.ToInt32(modCharaHpDic[id]) - lostHp;
 			if(nextCharaCurrentHp < 0) {
 				nextCharaCurrentHp = 0;
 			}
-			nextCharaHpDic[pair] = nextCharaCurrentHp;
+			nextCharaHpDic[id] = nextCharaCurrentHp;
 		}
 		data.playData["hp"] = nextCharaHpDic;
 	}
