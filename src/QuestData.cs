@@ -101,7 +101,7 @@ public class QuestData : MonoBehaviour
 	
 		// The numeric "type" is turned into a string so it can be parsed into QuestType by its
 		// underlying value.
-		questType = (QuestType)EnumWrapper<QuestType>.Parse(Convert.ToString(GetRoot().getValueInt("type")));
+		questType = EnumWrapper<QuestType>.Parse(Convert.ToString(GetRoot().getValueInt("type")));
 	
 		this.resultData = new Dictionary<string, object>();
 
@@ -167,7 +167,7 @@ public class QuestData : MonoBehaviour
 		// orb counts and event states carry over from the saved session.
 		this.playData = Json.Deserialize(savePlayData) as Dictionary<string, object>;
 		
-		this.questType = (QuestType)EnumWrapper<QuestType>.Parse(Convert.ToString(GetRoot().getValueInt("type")));
+		this.questType = EnumWrapper<QuestType>.Parse(Convert.ToString(GetRoot().getValueInt("type")));
 		this.resultData = new Dictionary<string, object>();
 		this.IsFirst = true;
 		// IsResume is set only on this path; Reset clears it.
@@ -375,15 +375,13 @@ public class QuestData : MonoBehaviour
 	public bool ExistsQuestData()
 	{
 		string saveQuestData = GetSaveQuestData();
-		bool flag = saveQuestData != null && saveQuestData.Length > 0;
-		return flag;
+		return saveQuestData != null && saveQuestData.Length > 0;
 	}
 	
 	public bool ExistsPlayData()
 	{
 		string savePlayData = GetSavePlayData();
-		bool flag = savePlayData != null && savePlayData.Length > 0;
-		return flag;
+		return savePlayData != null && savePlayData.Length > 0;
 	}
 	
 	/// <summary>
@@ -536,16 +534,16 @@ public class QuestData : MonoBehaviour
 	/// <returns><c>true</c> if this instance is play pvp; otherwise, <c>false</c>.</returns>
 	public bool IsPlayPvp()
 	{
-		bool flag = false;
+		bool isPvp = false;
 		if (IsSingleBattle()) {
 			// The battle type is taken from the first event only.
 			BattleType battleType = GetBattleType(0);
 			if (battleType == BattleType.PVP_NORMAL || battleType == BattleType.PVP_TREASURE) {
-				flag = true;
+				isPvp = true;
 			}
 		}
 		
-		return flag;
+		return isPvp;
 	}
 	
 	/// <summary>
@@ -554,15 +552,15 @@ public class QuestData : MonoBehaviour
 	/// <returns><c>true</c> if this instance is play replay; otherwise, <c>false</c>.</returns>
 	public bool IsPlayReplay()
 	{
-		bool flag = false;
+		bool isReplay = false;
 		if (IsSingleBattle()) {
 			BattleType battleType = GetBattleType(0);
 			if (battleType == BattleType.REPLAY_NORMAL || battleType == BattleType.REPLAY_TREASURE) {
-				flag = true;
+				isReplay = true;
 			}
 		}
 		
-		return flag;
+		return isReplay;
 	}
 	
 	/// <summary>
@@ -571,15 +569,15 @@ public class QuestData : MonoBehaviour
 	/// <returns><c>true</c> if this instance is play opening battle; otherwise, <c>false</c>.</returns>
 	public bool IsPlayOpeningBattle()
 	{
-		bool flag = false;
+		bool isOpeningBattle = false;
 		if (IsSingleBattle()) {
 			BattleType battleType = GetBattleType(0);
 			if (battleType == BattleType.OPENING) {
-				flag = true;
+				isOpeningBattle = true;
 			}
 		}
 		
-		return flag;
+		return isOpeningBattle;
 	}
 	
 	#region クエスト情報取得
@@ -679,7 +677,7 @@ public class QuestData : MonoBehaviour
 	{
 		JSONElement ev = GetEvents().get(i);
 		Debug.Log ("battle type : " + ev.getValueInt("bt"));
-		return (BattleType)EnumWrapper<BattleType>.Parse(Convert.ToString(ev.getValueInt("bt")));
+		return EnumWrapper<BattleType>.Parse(Convert.ToString(ev.getValueInt("bt")));
 	}
 	
 	/// <summary>
