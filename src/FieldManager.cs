@@ -29,7 +29,7 @@ public class FieldManager : Singleton<FieldManager> {
         int bg = int.Parse(fieldData["bg"].ToString());
         int tex = int.Parse(fieldData["tex"].ToString());
 
-        int t8 = int.Parse(fieldData["bt"].ToString());
+        int bt = int.Parse(fieldData["bt"].ToString());
 
         string objectUrl = null;
         string fieldTexUrl = null;
@@ -127,11 +127,11 @@ public class FieldManager : Singleton<FieldManager> {
             // A copy that passes z = 10 is moved 180 behind the previous index (wrapping 0 to 5),
             // keeping the chain contiguous.
             if (fieldObject[i].transform.localPosition.z > 10) {
-                int num = (i - 1);
-                if (num < 0) {
-                    num = fieldObject.Length - 1;
+                int prev = (i - 1);
+                if (prev < 0) {
+                    prev = fieldObject.Length - 1;
                 }
-                fieldObject[i].transform.localPosition = new Vector3(fieldObject[num].transform.localPosition.x, fieldObject[num].transform.localPosition.y, fieldObject[num].transform.localPosition.z - 180);
+                fieldObject[i].transform.localPosition = new Vector3(fieldObject[prev].transform.localPosition.x, fieldObject[prev].transform.localPosition.y, fieldObject[prev].transform.localPosition.z - 180);
             }
         }
     }
