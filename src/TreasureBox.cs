@@ -35,8 +35,8 @@ public class TreasureBox : MonoBehaviour {
 		this.flash = transform.FindChild("Flash").gameObject;
 		this.flashOrt = this.flash.GetComponent<OrthographicTransform>();
 
-		GameObject UICamera = GameObject.Find("GameCamera");
-		Camera cam = UICamera.camera;
+		GameObject gameCamera = GameObject.Find("GameCamera");
+		Camera cam = gameCamera.camera;
 
 		shine1Ort.m_camera = cam;
 		shine2Ort.m_camera = cam;
@@ -91,8 +91,8 @@ public class TreasureBox : MonoBehaviour {
 							}),
 							"onupdate", (Action<float>)((nowValue) => {
 								// Over 1 s each shine turns 180°, in opposite directions.
-								this.shine1.transform.rotation = Quaternion.Euler(0, 0, (float)(360f * nowValue) / 2);
-								this.shine2.transform.rotation = Quaternion.Euler(0, 0, (float)(-360f * nowValue) / 2);
+								this.shine1.transform.rotation = Quaternion.Euler(0, 0, (360f * nowValue) / 2);
+								this.shine2.transform.rotation = Quaternion.Euler(0, 0, (-360f * nowValue) / 2);
 							}),
 							"oncomplete", (Action)(() => {
 								this.shine1.SetActive(false);
@@ -102,7 +102,7 @@ public class TreasureBox : MonoBehaviour {
 
 						// Fires 500 ms in, before the 1 s shine ends.
 						Singleton<SystemCommon>.GetInstance().SetTimeout(() => {
-							callback((JSONElement)_incentive);
+							callback(_incentive);
 						}, 500);
 					});
 				});

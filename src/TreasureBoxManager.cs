@@ -22,12 +22,12 @@ public class TreasureBoxManager : MonoBehaviour {
 	/// Builds three boxes from the treasures of the event chosen by playData "eventIndex".
 	/// </summary>
 	public TreasureBoxManager Init(ref QuestData questData) {
-		int idx = int.Parse(questData.playData["eventIndex"].ToString());
-		JSONElement treasures = questData.jsonElement.get("quest").get("questData").get("events").get(idx).get("treasures");
+		int eventIndex = int.Parse(questData.playData["eventIndex"].ToString());
+		JSONElement treasures = questData.jsonElement.get("quest").get("questData").get("events").get(eventIndex).get("treasures");
 		UniqueRandom rand = new UniqueRandom(0, 2);
 		// Each box takes the treasure at the next Urand value, so treasures needs an entry for
 		// every value Urand can give.
-		int value = rand.Urand();
+		int treasureIndex = rand.Urand();
 
 		boxes = new Dictionary<string, GameObject>();
 
@@ -41,15 +41,15 @@ public class TreasureBoxManager : MonoBehaviour {
 		box1.transform.localRotation = Quaternion.Euler(0, 0, -10);
 		// Boxes start invisible; ShowBoxAll fades them in.
 		box1.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 0f);
-		box1.GetComponent<TreasureBox>().Init(ref questData.playData, treasures.get(value));
+		box1.GetComponent<TreasureBox>().Init(ref questData.playData, treasures.get(treasureIndex));
 		boxes.Add(box1.name, box1);
-		GameObject itemObj = CreateItemObject(treasures.get(value));
+		GameObject itemObj = CreateItemObject(treasures.get(treasureIndex));
 		itemObj.name = "Item";
 		itemObj.transform.parent = box1.transform;
 		// Item waits at local z -200; OpenBox brings it to z -20.
 		itemObj.transform.localPosition = new Vector3(0, 0, -200);
 
-		value = rand.Urand();
+		treasureIndex = rand.Urand();
 		GameObject box2 = GameObject.Instantiate (prefab) as GameObject;
 		box2.name = "Box2";
 		box2.transform.parent = this.transform;
@@ -57,14 +57,14 @@ public class TreasureBoxManager : MonoBehaviour {
 		box2.transform.localPosition = new Vector3(0f, 100f, -10f);
 		box2.transform.localRotation = Quaternion.Euler(0, 0, -8);
 		box2.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 0f);
-		box2.GetComponent<TreasureBox>().Init(ref questData.playData, treasures.get(value));
+		box2.GetComponent<TreasureBox>().Init(ref questData.playData, treasures.get(treasureIndex));
 		boxes.Add(box2.name, box2);
-		GameObject itemObj2 = CreateItemObject(treasures.get(value));
+		GameObject itemObj2 = CreateItemObject(treasures.get(treasureIndex));
 		itemObj2.name = "Item";
 		itemObj2.transform.parent = box2.transform;
 		itemObj2.transform.localPosition = new Vector3(0, 0, -200);
 
-		value = rand.Urand();
+		treasureIndex = rand.Urand();
 		GameObject box3 = GameObject.Instantiate (prefab) as GameObject;
 		box3.name = "Box3";
 		box3.transform.parent = this.transform;
@@ -72,9 +72,9 @@ public class TreasureBoxManager : MonoBehaviour {
 		box3.transform.localPosition = new Vector3(200f, 100f, -10f);
 		box3.transform.localRotation = Quaternion.Euler(0, 0, -8);
 		box3.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 0f);
-		box3.GetComponent<TreasureBox>().Init(ref questData.playData, treasures.get(value));
+		box3.GetComponent<TreasureBox>().Init(ref questData.playData, treasures.get(treasureIndex));
 		boxes.Add(box3.name, box3);
-		GameObject itemObj3 = CreateItemObject(treasures.get(value));
+		GameObject itemObj3 = CreateItemObject(treasures.get(treasureIndex));
 		itemObj3.name = "Item";
 		itemObj3.transform.parent = box3.transform;
 		itemObj3.transform.localPosition = new Vector3(0, 0, -200);
