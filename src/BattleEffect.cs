@@ -167,7 +167,7 @@ public class BattleEffect : MonoBehaviour {
         exSprite spriteEnemyBack = enemyBack.GetComponent<exSprite>();
         exSprite spriteChara     = chara.GetComponent<exSprite>();
         exSprite spriteBlack     = black.GetComponent<exSprite>();
-        exSpriteBorder spriteIncetivePopup     = incentivePopup.GetComponent<exSpriteBorder>();
+        exSpriteBorder spriteIncentivePopup     = incentivePopup.GetComponent<exSpriteBorder>();
 		
 		// Card rewards use the IncentiveCard child; items and treasures share IncentiveImg. When
 		// incentiveType is empty, incentiveImg and incentiveName stay null.
@@ -179,8 +179,7 @@ public class BattleEffect : MonoBehaviour {
 				// cleanup restores 4.
 				incentiveImg.transform.localScale = new Vector3(4.0f, 4.0f, 4.0f);
 				incentiveName       = incentivePopup.transform.FindChild("IncentiveName").gameObject;
-				TextMesh tm = incentiveName.GetComponent<TextMesh>();
-				tm.text = dName;
+				incentiveName.GetComponent<TextMesh>().text = dName;
 				TextureManager.Instance.load(incentiveImg, incentiveImgUrl ,null );
 				incentiveImg.SetActive (false);
 				incentiveName.SetActive (false);
@@ -190,8 +189,7 @@ public class BattleEffect : MonoBehaviour {
 				incentiveImg        = incentivePopup.transform.FindChild("IncentiveImg").gameObject;
 				incentiveImg.transform.localScale = new Vector3(4.0f, 4.0f, 4.0f);
 				incentiveName       = incentivePopup.transform.FindChild("IncentiveName").gameObject;
-				TextMesh tm2 = incentiveName.GetComponent<TextMesh>();
-				tm2.text = dName;
+				incentiveName.GetComponent<TextMesh>().text = dName;
 				TextureManager.Instance.load(incentiveImg, incentiveImgUrl ,null );
 				incentiveImg.SetActive (false);
 				incentiveName.SetActive (false);
@@ -222,7 +220,7 @@ public class BattleEffect : MonoBehaviour {
 			//最低限暗さ
 			float blackAlfaBase = 0.70f;
 			// Target Y scale of the popup frame. The popup opens from Y scale 0 up to this value.
-			float initIncetivePopupScaleY = 2.0f;
+			float initIncentivePopupScaleY = 2.0f;
 
 			// 準備
 			chara.SetActive(false);
@@ -239,10 +237,10 @@ public class BattleEffect : MonoBehaviour {
 			//thunder
 			thunder.SetActive(false);
 			incentivePopup.SetActive(false);
-			spriteIncetivePopup.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+			spriteIncentivePopup.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 			// Only Y is collapsed to 0, so the popup can grow vertically while its width stays the
 			// same.
-			spriteIncetivePopup.scale = new Vector2(spriteIncetivePopup.scale.x, 0.0f);
+			spriteIncentivePopup.scale = new Vector2(spriteIncentivePopup.scale.x, 0.0f);
 			chest.SetActive(false);
 
 			//2 ボス表示
@@ -330,7 +328,7 @@ public class BattleEffect : MonoBehaviour {
 			"easetype", iTween.EaseType.easeInOutQuint,
 			"onupdate", (System.Action<float>)((nowValue) =>
 			{
-				spriteIncetivePopup.scale = new Vector2(spriteIncetivePopup.scale.x, initIncetivePopupScaleY * nowValue);
+				spriteIncentivePopup.scale = new Vector2(spriteIncentivePopup.scale.x, initIncentivePopupScaleY * nowValue);
 			}),
 			"oncomplete", (System.Action)(() =>
 			{
@@ -391,7 +389,7 @@ public class BattleEffect : MonoBehaviour {
                 spriteBlack.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
 
 				//4 報酬背景を表示
-				spriteIncetivePopup.scale = new Vector2(spriteIncetivePopup.scale.x, 0.0f);
+				spriteIncentivePopup.scale = new Vector2(spriteIncentivePopup.scale.x, 0.0f);
 				incentivePopup.SetActive(false);
 				//報酬
 				if (incentiveImg != null)
