@@ -84,7 +84,7 @@ public class ProgressManager : Singleton<ProgressManager>
 				return;
 		}
 
-		if (mastery < 100)
+		if (mastery < Const.QUEST_MAX_MASTERY)
 		{
 			// 進歩状況
 			GameObject eventObj = (GameObject)Instantiate(Resources.Load(resName) as GameObject);

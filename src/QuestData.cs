@@ -764,8 +764,8 @@ public class QuestData : MonoBehaviour
 		for (int i = 0; i < events.Count; i++) {
 			Dictionary<string, object> dic = events[i] as Dictionary<string, object>;
 			if ("b" == dic["et"].ToString() || "mg" == dic["et"].ToString() || i == events.Count - 1) {
-				if (page > 100) {
-					page = 100;
+				if (page > Const.QUEST_MAX_MASTERY) {
+					page = Const.QUEST_MAX_MASTERY;
 				}
 				dicFirst.Add(i, page);
 				page += measure;

@@ -446,7 +446,7 @@ public class QuestMain : MonoBehaviour {
 	protected void Move() {
 		// Reaching 100 mastery ends the quest instead of starting a new tween. This matters when
 		// play is resumed after the last event.
-		if(progressManager.CalcMastery(nowPosition) >= 100) {
+		if(progressManager.CalcMastery(nowPosition) >= Const.QUEST_MAX_MASTERY) {
 			OnComplete();
 			return;
 		}
@@ -492,7 +492,7 @@ public class QuestMain : MonoBehaviour {
 					// The final event is keyed by the integer 100, which boxes to the same double
 					// key as 100.0, so the mastery list must contain an event at exactly 100 or
 					// this lookup throws when the tween completes.
-					var finalMaster = questEventStatementDic[100];
+					var finalMaster = questEventStatementDic[Const.QUEST_MAX_MASTERY];
 					if (!Convert.ToBoolean(finalMaster["isStart"]) && !Convert.ToBoolean(finalMaster["isEnd"])) {
 						this.lapsedTime = 100.0f;
 						this.nowPosition = 1;
@@ -711,7 +711,7 @@ public class QuestMain : MonoBehaviour {
 								SystemCommon.GetInstance().SetTimeout(() => {
 									eventStatus["isEnd"] = true;
 									deckManager.InitCharaImg();
-									if(100 <= Convert.ToInt32(eventStatus["mastery"])) {
+									if(Const.QUEST_MAX_MASTERY <= Convert.ToInt32(eventStatus["mastery"])) {
 										OnComplete();
 									} else {	
 										this.Resume();
@@ -1093,7 +1093,7 @@ public class QuestMain : MonoBehaviour {
 		this.isAbleTouch = true;
 		iTween.Resume(gameObject);
 		// After the event at 100 nothing is left to walk, so the quest is cleared.
-		if(progressManager.CalcMastery(this.nowPosition) >= 100) {
+		if(progressManager.CalcMastery(this.nowPosition) >= Const.QUEST_MAX_MASTERY) {
 			OnComplete();
 		}
 	}
@@ -1140,7 +1140,7 @@ public class QuestMain : MonoBehaviour {
 		// Mastery 100 is matched exactly because the range loop below uses a strict upper bound
 		// and can never return the last entry; any other value outside the listed ranges falls
 		// back to 0.
-		if(nowMastery == 100 && masteryList.Contains(nowMastery)) {
+		if(nowMastery == Const.QUEST_MAX_MASTERY && masteryList.Contains(nowMastery)) {
 			return nowMastery;
 		}
 		// Assumes masteryList is in ascending order, as built from the mastery dictionary's key
