@@ -7,7 +7,7 @@ public class ProgressManager : Singleton<ProgressManager>
 	// プログレスバーの開始位置
 	private const float START_POSITION = 14f;
 	// プログレスバーの占める長さ
-	private const float PRIOD = 73.5f;
+	private const float BAR_LENGTH = 73.5f;
 	// プログレスバーに設置されているクエスト内のイベント画像の調整
 	private const float EVENT_IMG_ADJUSTMENT_VALUE = 0f;
 
@@ -57,10 +57,10 @@ public class ProgressManager : Singleton<ProgressManager>
 		}
 
 		// プログレスバーの始点の矩形コリジョンの初期位置
-		OrthographicTransform o_pos = this.pointObj.GetComponent<OrthographicTransform>();
+		OrthographicTransform pointOrt = this.pointObj.GetComponent<OrthographicTransform>();
 		if (startPos == 0f)
 		{
-			this.startPos = o_pos.posX;
+			this.startPos = pointOrt.posX;
 		}
 		return this;
 	}
@@ -91,11 +91,11 @@ public class ProgressManager : Singleton<ProgressManager>
 			eventObj.transform.parent = this.gameObject.transform;
 
 			// Sprite の位置を調整する
-			OrthographicTransform o = eventObj.GetComponent<OrthographicTransform>();
-			o.m_camera = uiCamera;
+			OrthographicTransform eventOrt = eventObj.GetComponent<OrthographicTransform>();
+			eventOrt.m_camera = uiCamera;
 
 			// カメラの座標が取れていないので、直値を入れている
-			o.posX = (START_POSITION + PRIOD * this.CalcNowValue(mastery));
+			eventOrt.posX = (START_POSITION + BAR_LENGTH * this.CalcNowValue(mastery));
 
 			// 同じPrefabから種類を画像を決める
 			exSprite sprite = eventObj.GetComponent<exSprite>();
@@ -112,10 +112,10 @@ public class ProgressManager : Singleton<ProgressManager>
 	public double OnUpdate(float nowValue)
 	{
 		OrthographicTransform target = this.masteryObj.GetComponent<OrthographicTransform>();
-		target.width = startWidth + (PRIOD * nowValue);
+		target.width = startWidth + (BAR_LENGTH * nowValue);
 		this.mastery = this.CalcMastery(nowValue);
-		OrthographicTransform o_pos = this.pointObj.GetComponent<OrthographicTransform>();
-		o_pos.posX = startPos + (PRIOD * nowValue);
+		OrthographicTransform pointOrt = this.pointObj.GetComponent<OrthographicTransform>();
+		pointOrt.posX = startPos + (BAR_LENGTH * nowValue);
 		return this.mastery;
 	}
 
