@@ -39,7 +39,7 @@ public class MiniGameShutter : MonoBehaviour {
 	Transform m_Treasure;
 
 	TextMesh m_BestTime;
-	TextMesh m_GrobalBestTime;
+	TextMesh m_GlobalBestTime;
 	TextMesh m_PlayTime;
 
 	public GameObject m_Controller;
@@ -84,8 +84,8 @@ public class MiniGameShutter : MonoBehaviour {
 		m_ResultBestEx = bestTimeObj.GetComponent<exSprite>();
 		m_BestTime = resultObj.transform.FindChild("BestTime/Parsonal").gameObject.GetComponent<TextMesh>();
 		m_BestTime.text = string.Empty;
-		m_GrobalBestTime = resultObj.transform.FindChild("BestTime/Global").gameObject.GetComponent<TextMesh>();
-		m_GrobalBestTime.text = string.Empty;
+		m_GlobalBestTime = resultObj.transform.FindChild("BestTime/Global").gameObject.GetComponent<TextMesh>();
+		m_GlobalBestTime.text = string.Empty;
 		m_PlayTime = resultObj.transform.FindChild("PlayTime").gameObject.GetComponent<TextMesh>();
 		m_PlayTime.text = string.Empty;
 
@@ -263,10 +263,10 @@ public class MiniGameShutter : MonoBehaviour {
 			if (this._questData.jsonElement.get("quest").hasKey("minigameData") && this._questData.jsonElement.get("quest").get("minigameData").hasKey(gameId.ToString())) {
 				var minigameData = this._questData.jsonElement.get("quest").get("minigameData").get(gameId.ToString());
 				m_BestTime.text = RichTextUtil.Italic(minigameData.getValueString("bt"));
-				m_GrobalBestTime.text = RichTextUtil.Italic(minigameData.getValueString("gt"));
+				m_GlobalBestTime.text = RichTextUtil.Italic(minigameData.getValueString("gt"));
 			} else {
 				m_BestTime.text = string.Empty;
-				m_GrobalBestTime.text = string.Empty;
+				m_GlobalBestTime.text = string.Empty;
 			}
 		}
 
@@ -277,7 +277,7 @@ public class MiniGameShutter : MonoBehaviour {
 			"easetype", iTween.EaseType.easeInCubic,
 			"onupdate", (Action<float>)((nowValue) => {
 				// The tutorial message slides right from x 320 to 960 over 1 s.
-				mTutorialMsg.transform.localPosition = new Vector3(OPEN_POSITION_Y + 640 * nowValue, mTutorialMsg.transform.localPosition.y, mTutorialMsg.transform.localPosition.z);
+				mTutorialMsg.transform.localPosition = new Vector3(320f + 640 * nowValue, mTutorialMsg.transform.localPosition.y, mTutorialMsg.transform.localPosition.z);
 			})
 		));
 
@@ -787,7 +787,7 @@ public class OrbManager : MonoBehaviour {
 		// マックス以外の場合
 		if (this.level < MAX_LEVEL) {
 			// For example, num 7 gives level 2 and shows 1 orb in the group.
-			this.dispOrb = this.num % 3;
+			this.dispOrb = this.num % LEVEL_CALCULATED_VALUE;
 			for (int i = 1; i <= this.dispOrb; i++) {
 				// スプライトオブジェ
 				exSprite iSprite = this._orbs[i].GetComponent<exSprite>();
