@@ -252,7 +252,7 @@ public class MiniGame2Main : MiniGameBase {
 		GameObject positionObj = GameObject.Find ("GameLayer/ShakeLayer/GamePos");
 		// Shifts the play area vertically by screen aspect on a 640-wide layout, e.g. 640x1136
 		// gives 1136*640/640/2-450 = 118.
-		positionObj.transform.localPosition = new Vector3 (0, (float)Screen.height * 640f / (float)Screen.width / 2f - 450f, 0);
+		positionObj.transform.localPosition = new Vector3 (0, Screen.height * 640f / Screen.width / 2f - 450f, 0);
 
 	}
 
@@ -349,7 +349,7 @@ public class MiniGame2Main : MiniGameBase {
 			);
 		} else {
 			//時間表示メーターを動かす
-			float rest = (float)this.restTime / (float)this.param_timeLimit;
+			float rest = this.restTime / this.param_timeLimit;
 			this.materHiddenEx.scale = new Vector2(this.materHiddenMax - this.materHiddenMax * rest , this.materHiddenEx.scale.y );
 		}
 	}
@@ -380,32 +380,32 @@ public class MiniGame2Main : MiniGameBase {
 				);
 			}
 			
-			exSprite tmpExObj;
+			exSprite barEx;
 			// Stays true only if every active bar has moved clear of the centre.
-			bool tmpManager=true;
+			bool allBarsClear=true;
 			//それぞれのギロチンが何処まで送り出されているかチェック　↓
 			if(param_duration.Length>0){
-				tmpExObj = this.barOut1.GetComponent<exSprite>();//out1
+				barEx = this.barOut1.GetComponent<exSprite>();//out1
 				// A bar is clear when its centre is at least half its width from x=0, so no part
 				// of it crosses the centre; the int casts cut off fractions on both sides.
-				if(Mathf.Abs((int)barOut1.transform.localPosition.x)<(int)(tmpExObj.scale.x/2)){
-					tmpManager=false;
+				if(Mathf.Abs((int)barOut1.transform.localPosition.x)<(int)(barEx.scale.x/2)){
+					allBarsClear=false;
 				}
 			}
 			if(param_duration.Length>1){
-				tmpExObj = this.barOut2.GetComponent<exSprite>();//out2
-				if(Mathf.Abs((int)barOut2.transform.localPosition.x)<(int)(tmpExObj.scale.x/2)){
-					tmpManager=false;
+				barEx = this.barOut2.GetComponent<exSprite>();//out2
+				if(Mathf.Abs((int)barOut2.transform.localPosition.x)<(int)(barEx.scale.x/2)){
+					allBarsClear=false;
 				}
 			}
 			if(param_duration.Length>2){
-				tmpExObj = this.barOut3.GetComponent<exSprite>();//out3
-				if(Mathf.Abs((int)barOut3.transform.localPosition.x)<(int)(tmpExObj.scale.x/2)){
-					tmpManager=false;
+				barEx = this.barOut3.GetComponent<exSprite>();//out3
+				if(Mathf.Abs((int)barOut3.transform.localPosition.x)<(int)(barEx.scale.x/2)){
+					allBarsClear=false;
 				}
 			}
 			
-			 if(tmpManager){
+			 if(allBarsClear){
 
 				// セーフ音
 				SystemCommon.Sound.StopSE( "SE_MINIGAME_GUILLOTINE_OK", 0f);
@@ -469,7 +469,7 @@ public class MiniGame2Main : MiniGameBase {
 	/// </summary>
 	private void StartGuillotine() {
 		// Shared by the delayed lambdas, but each one assigns it right before use.
-		exSprite tmpExObj;
+		exSprite barEx;
 		if(param_duration.Length>0){
 			// Each blade starts after a random 0-1000 ms delay so the blades swing out of phase.
 			SystemCommon.GetInstance().SetTimeout(
@@ -479,9 +479,9 @@ public class MiniGame2Main : MiniGameBase {
 					this.guillotine1.renderer.enabled = true;
 
 				this.barOut1.renderer.enabled = true;
-				tmpExObj = this.barOut1.GetComponent<exSprite>();
+				barEx = this.barOut1.GetComponent<exSprite>();
 				// The bar is sized again each round, since param_width can change with the level.
-				tmpExObj.scale = new Vector2(this.param_width * BAR_OUT_WIDTH, tmpExObj.scale.y);
+				barEx.scale = new Vector2(this.param_width * BAR_OUT_WIDTH, barEx.scale.y);
 
 				// Starts at -42 degrees and ping-pongs to +42; the time is half the duration, so
 				// one full back-and-forth takes the duration, e.g. 2000 ms gives 1 s each way.
@@ -489,8 +489,8 @@ public class MiniGame2Main : MiniGameBase {
 				
 				iTween.RotateTo(guillotine1, 
 					iTween.Hash(
-						"z", (float)GUILLOTINE_ROTATE,
-						"time", (float)this.param_duration[0] / 2000f,
+						"z", GUILLOTINE_ROTATE,
+						"time", this.param_duration[0] / 2000f,
 						"easetype", iTween.EaseType.easeInOutQuad,
 						"looptype", iTween.LoopType.pingPong,
 						"onupdate",(Action)(() => {
@@ -510,15 +510,15 @@ public class MiniGame2Main : MiniGameBase {
 					
 					this.guillotine2.renderer.enabled = true;
 					this.barOut2.renderer.enabled = true;
-					tmpExObj = this.barOut2.GetComponent<exSprite>();
-					tmpExObj.scale = new Vector2(this.param_width * BAR_OUT_WIDTH, tmpExObj.scale.y);
+					barEx = this.barOut2.GetComponent<exSprite>();
+					barEx.scale = new Vector2(this.param_width * BAR_OUT_WIDTH, barEx.scale.y);
 
 					this.guillotine2.transform.localRotation = Quaternion.Euler(0, 0, -GUILLOTINE_ROTATE);
 					
 					iTween.RotateTo(guillotine2, 
 						iTween.Hash(
-						"z", (float)GUILLOTINE_ROTATE,
-						"time", (float)this.param_duration[1] / 2000f,
+						"z", GUILLOTINE_ROTATE,
+						"time", this.param_duration[1] / 2000f,
 						"easetype", iTween.EaseType.easeInOutQuad,
 						"looptype", iTween.LoopType.pingPong,
 						"onupdate",(Action)(() => {
@@ -535,15 +535,15 @@ public class MiniGame2Main : MiniGameBase {
 					
 					this.guillotine3.renderer.enabled = true;
 					this.barOut3.renderer.enabled = true;
-					tmpExObj = this.barOut3.GetComponent<exSprite>();
-					tmpExObj.scale = new Vector2(this.param_width * BAR_OUT_WIDTH, tmpExObj.scale.y);
+					barEx = this.barOut3.GetComponent<exSprite>();
+					barEx.scale = new Vector2(this.param_width * BAR_OUT_WIDTH, barEx.scale.y);
 					
 					this.guillotine3.transform.localRotation = Quaternion.Euler(0, 0, -GUILLOTINE_ROTATE);
 					
 					iTween.RotateTo(guillotine3, 
 						iTween.Hash(
-						"z", (float)GUILLOTINE_ROTATE,
-						"time", (float)this.param_duration[2] / 2000f,
+						"z", GUILLOTINE_ROTATE,
+						"time", this.param_duration[2] / 2000f,
 						"easetype", iTween.EaseType.easeInOutQuad,
 						"looptype", iTween.LoopType.pingPong,
 						"onupdate",(Action)(() => {
@@ -587,9 +587,9 @@ public class MiniGame2Main : MiniGameBase {
 			// The second tween only waits 0.4 s, then puts the safe and frame back to their idle
 			// look.
 			iTween.ValueTo (this.safe, 
-			                iTween.Hash ("from", (float)0.0f,
-			            "to", (float)1.0f,
-			                             "time", (float)0.4f,
+			                iTween.Hash ("from", 0.0f,
+			            "to", 1.0f,
+			                             "time", 0.4f,
 			                             "onupdate",(Action)(() => {
 			}), 
 			                "oncomplete",(Action)(() => {
@@ -617,10 +617,10 @@ public class MiniGame2Main : MiniGameBase {
 		this.sw.Reset();
 		
 		iTween.ValueTo (this.bg, 
-		                iTween.Hash ("from", (float)0.0f,
-		             "to", (float)1.0f,
-		             "delay", (float)0.2f,
-		             "time", (float)0.8f,
+		                iTween.Hash ("from", 0.0f,
+		             "to", 1.0f,
+		             "delay", 0.2f,
+		             "time", 0.8f,
 		             "easetype", iTween.EaseType.easeOutBack,
 		             "onupdate",(Action<float>)((nowValue) => {
 			// Fades green and blue to 0 so the background turns red; easeOutBack may overshoot
@@ -648,7 +648,7 @@ public class MiniGame2Main : MiniGameBase {
 	/// </summary>
 	public string GetPlayTime(){
 		// ゲームの時間を取得する
-		double seconds = (double)this.playTime / 1000d;
+		double seconds = this.playTime / 1000d;
 		
 		// Seconds with two decimals, e.g. 3456 ms gives "3.46".
 		return string.Format ("{0:0.00}", seconds);
