@@ -174,7 +174,7 @@ public class MiniGame3Main : MiniGameBase {
 		GameObject positionObj = GameObject.Find("GameLayer/ShakeLayer/GamePos");
 		// Shifts the play area vertically by screen aspect on a 640-wide layout, e.g. 640x960
 		// gives 960*640/640/2-450 = 30.
-		positionObj.transform.localPosition = new Vector3(0, (float)Screen.height * 640f / (float)Screen.width / 2f - 450f, 0);
+		positionObj.transform.localPosition = new Vector3(0, Screen.height * 640f / Screen.width / 2f - 450f, 0);
 
 		
 		// ゲーム開始.
@@ -326,8 +326,8 @@ public class MiniGame3Main : MiniGameBase {
 
 		iTween.ValueTo (this.m_TimeMeterHidden.gameObject,
 			iTween.Hash("from", 0.0f,
-				"to", (float)TIME_SCALE_MAX,
-				"time", (float)TIME_LIMIT,
+				"to", TIME_SCALE_MAX,
+				"time", TIME_LIMIT,
 				"easetype", iTween.EaseType.linear,
 				"onstart",(Action<float>)((nowValue) => {
 					// The stopwatch starts when the tween really starts, matching the meter's
@@ -372,7 +372,7 @@ public class MiniGame3Main : MiniGameBase {
 	/// </summary>
 	public string GetPlayTime(){
 		// ゲームの時間を取得する
-		double seconds = (double)this.playTime / 1000d;
+		double seconds = this.playTime / 1000d;
 		
 		return string.Format ("{0:0.00}", seconds);
 	}

@@ -16,9 +16,9 @@ public class MiniGame3_Finish : State<MiniGame3Main> {
 		//チュートリアル画像を消す
 		iTween.ValueTo(Owner.mTutorialImg, 
 		               iTween.Hash (
-			"from", (float)0.0f,
-			"to", (float)1.0f,
-			"time", (float)0.5f,
+			"from", 0.0f,
+			"to", 1.0f,
+			"time", 0.5f,
 			"easetype", iTween.EaseType.easeInCubic,
 			"onupdate",(System.Action<float>)((nowValue) => {
 				Owner.mTutorialMsg.transform.localPosition = new Vector3(320f-640f*nowValue, Owner.mTutorialMsg.transform.localPosition.y, Owner.mTutorialMsg.transform.localPosition.z);

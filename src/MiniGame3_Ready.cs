@@ -18,9 +18,9 @@ public class MiniGame3_Ready : State<MiniGame3Main> {
 		//チュートリアル画像を表示
 		iTween.ValueTo(Owner.mTutorialImg, 
 		               iTween.Hash (
-			"from", (float)0.0f,
-			"to", (float)1.0f,
-			"time", (float)0.5f,
+			"from", 0.0f,
+			"to", 1.0f,
+			"time", 0.5f,
 			"easetype", iTween.EaseType.easeInCubic,
 			"onupdate",(System.Action<float>)((nowValue) => {
 				// The message slides in from -320 to 320 while the image and meter parts fade in.
@@ -36,10 +36,10 @@ public class MiniGame3_Ready : State<MiniGame3Main> {
 		//数秒後に消す
 		iTween.ValueTo(Owner.mTutorialImg, 
 		               iTween.Hash (
-			"from", (float)1.0f,
-			"to", (float)0.0f,
-			"delay", (float)4.0f,
-			"time", (float)0.2f,
+			"from", 1.0f,
+			"to", 0.0f,
+			"delay", 4.0f,
+			"time", 0.2f,
 			"easetype", iTween.EaseType.easeInCubic,
 			"onupdate",(System.Action<float>)((nowValue) => {
 				
