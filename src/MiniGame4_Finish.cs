@@ -6,9 +6,8 @@ public class MiniGame4_Finish : State<MiniGame4Main> {
 
 	public override void OnEnter () {
 
-		// Passes game id 4 literally, not GAME_ID; the shutter shows the number and the base
-		// class's result.
-		Owner.Shutter.CloseShutter(4, Owner.Num, Owner.Result, "----");
+		// The shutter shows the number and the base class's result.
+		Owner.Shutter.CloseShutter(GAME_ID, Owner.Num, Owner.Result, "----");
 
 		// チュートリアル終了
 		iTween.ValueTo(Owner.mTutorialImg, iTween.Hash(
