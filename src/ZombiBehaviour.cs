@@ -37,7 +37,7 @@ public class ZombiBehaviour : MonoBehaviour {
 	public bool isActive			= false;
 
 	// Zombi位置・倍率
-	private float positonYCurrent;
+	private float positionYCurrent;
 	private float scaleCurrent		= SCALE_MIN;
 	private float scaleSpeed		= 0.001f;
 	private float scaleAcceleration	= 0.0004f;
@@ -75,7 +75,7 @@ public class ZombiBehaviour : MonoBehaviour {
 
 		// シェイク設定
 		m_Shake = GameObject.Find( "GameLayer/ShakeLayer" ).GetComponent<Shake>();
-		positonYCurrent = POSITION_Y_START;
+		positionYCurrent = POSITION_Y_START;
 		sprite = gameObject.GetComponent<exSprite>();
 		red = GameObject.Find( "GameLayer/ShakeLayer/GamePos/Bg/Red" ).GetComponent<exSprite>();
 
@@ -101,7 +101,7 @@ public class ZombiBehaviour : MonoBehaviour {
 		// start only once the cap is reached.
 		float scaleRatio = (scaleCurrent - SCALE_MIN) / (SCALE_MIN);
 		// At ratio 1 the sprite sits at -100 + -600 = -700.
-		positonYCurrent = POSITION_Y_START + POSITION_Y_OFFSET * scaleRatio;
+		positionYCurrent = POSITION_Y_START + POSITION_Y_OFFSET * scaleRatio;
 
 		// 回転
 		rotationCurrent = GenerateRotation() * ROTATION_BASE;
@@ -123,8 +123,8 @@ public class ZombiBehaviour : MonoBehaviour {
 		{
 			// Millisecond wraps each second, so the pulse restarts every second; negative sine
 			// values give a zero or negative alpha, hiding the overlay for part of the cycle.
-			float b = Mathf.Sin(System.DateTime.Now.Millisecond / 500.0f );
-			red.color = new Color(1, 1, 1, b * scaleRatio * 2.0f / 3.0f);
+			float pulse = Mathf.Sin(System.DateTime.Now.Millisecond / 500.0f );
+			red.color = new Color(1, 1, 1, pulse * scaleRatio * 2.0f / 3.0f);
 		}
 	}
 	
@@ -215,7 +215,7 @@ public class ZombiBehaviour : MonoBehaviour {
 		sprite.scale = new Vector2(scaleCurrent, scaleCurrent);
 
 		// 座標
-		transform.localPosition = new Vector3(transform.localPosition.x, positonYCurrent, transform.localPosition.z);
+		transform.localPosition = new Vector3(transform.localPosition.x, positionYCurrent, transform.localPosition.z);
 
 		// 回転
 		transform.localRotation = Quaternion.Euler(transform.localRotation.x, transform.localRotation.y, rotationCurrent);
