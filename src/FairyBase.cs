@@ -40,14 +40,14 @@ public class FairyBase : MonoBehaviour
             "time", time,
             "easetype", iTween.EaseType.easeInOutQuad,
             "onupdate", new System.Action<float> (delegate(float nowValue) {
-                Color th_color = new Color (1, 1, 1, 1);
+                Color fadeColor = new Color (1, 1, 1, 1);
                 if (nowValue < 1) {
-                    th_color = new Color (1, 1, 1, nowValue);
+                    fadeColor = new Color (1, 1, 1, nowValue);
                 } else if (nowValue > 9) {
-                    th_color = new Color (1, 1, 1, 10 - nowValue);
+                    fadeColor = new Color (1, 1, 1, 10 - nowValue);
                 }
-                m_Sprite_Glass.color		= th_color;
-            m_Sprite_Figure.color		= th_color;
+                m_Sprite_Glass.color		= fadeColor;
+            m_Sprite_Figure.color		= fadeColor;
             })
         ));
         // Nothing shown here reads or stops this stopwatch.
