@@ -261,14 +261,14 @@ public class MiniGame1Main : MiniGameBase
     /// </summary>
     public string GetAvgPlayTime ()
     {
-        long result = 0;
+        long total = 0;
         int count = playTimes.Count;
         for (int i = 0; i < playTimes.Count; i++) {
-            result += playTimes [i];
+            total += playTimes [i];
         }
         playTimes = new List<long> ();
         // Milliseconds to seconds. 3000+4000 over 2 gives "3.50".
-        double sec = (double)result / count / 1000;
+        double sec = (double)total / count / 1000;
         return string.Format ("{0:0.00}", sec);
     }
 }
