@@ -147,10 +147,10 @@ public abstract class MiniGameBase : MonoBehaviour {
             Init();
         } else {
             // デバッグ用
-            GameObject obj = Instantiate(Resources.Load("Controller/DebugController") as GameObject) as GameObject;
-            DebugController script = obj.GetComponent<DebugController>();
-            script.isAccessServer = true;
-            script.CreateData(QuestType.Quest, _questData => {
+            GameObject debugObj = Instantiate(Resources.Load("Controller/DebugController") as GameObject) as GameObject;
+            DebugController debugController = debugObj.GetComponent<DebugController>();
+            debugController.isAccessServer = true;
+            debugController.CreateData(QuestType.Quest, _questData => {
                 questData = _questData;
 
                 // 各フィールドのデータ格納
@@ -161,17 +161,17 @@ public abstract class MiniGameBase : MonoBehaviour {
                 questData.playData["eventIndex"] = 3;
 
                 /* プレイデータの中のカード集合体のHP */
-                List<object> list = questData.jsonElement.get("quest").get("userData").get("deckData").list;
+                List<object> deck = questData.jsonElement.get("quest").get("userData").get("deckData").list;
                 Dictionary<string, int> dic = new Dictionary<string, int>();
-                for (int i = 0; i < list.Count; i++) {
-                    Dictionary<string, object> card = list[i] as Dictionary<string, object>;
+                for (int i = 0; i < deck.Count; i++) {
+                    Dictionary<string, object> card = deck[i] as Dictionary<string, object>;
                     // Keys by card id; a duplicate id keeps the last card's value.
                     dic[card["id"].ToString()] = System.Int32.Parse(card["h"].ToString());
                 }
                 questData.playData["hp"] = dic;
                 dic = new Dictionary<string, int>();
-                for (int i = 0; i < list.Count; i++) {
-                    Dictionary<string, object> card = list[i] as Dictionary<string, object>;
+                for (int i = 0; i < deck.Count; i++) {
+                    Dictionary<string, object> card = deck[i] as Dictionary<string, object>;
                     dic[card["id"].ToString()] = System.Int32.Parse(card["hm"].ToString());
                 }
                 questData.playData["hpm"] = dic;
@@ -179,7 +179,7 @@ public abstract class MiniGameBase : MonoBehaviour {
                 Init();
 
                 SystemCommon.GetInstance().SetTimeout(() => {
-                    Destroy(obj);
+                    Destroy(debugObj);
                 }, 2000);
             });
         }
