@@ -22,17 +22,17 @@ public class MiniGame1_Active : State<MiniGame1Main>
     {
         while (true) {
             int rand = Random.Range (0, 100);
-            GameObject obj;
+            GameObject fairyObj;
             if (rand < Owner.DontHitRate) {
-                obj = (GameObject)Object.Instantiate (Owner.m_Skall_Prefab, Vector3.zero, Quaternion.identity);
+                fairyObj = (GameObject)Object.Instantiate (Owner.m_Skall_Prefab, Vector3.zero, Quaternion.identity);
             } else {
-                obj = (GameObject)Object.Instantiate (Owner.m_Fairy_Prefab, Vector3.zero, Quaternion.identity);
+                fairyObj = (GameObject)Object.Instantiate (Owner.m_Fairy_Prefab, Vector3.zero, Quaternion.identity);
             }
-            obj.transform.parent = Owner.GameLayer.transform;
+            fairyObj.transform.parent = Owner.GameLayer.transform;
             // Reparenting can change the local scale, so it is put back to 1 here.
-            obj.transform.localScale = Vector3.one;
+            fairyObj.transform.localScale = Vector3.one;
 
-            FairyBase fairy = obj.GetComponent<FairyBase> ();
+            FairyBase fairy = fairyObj.GetComponent<FairyBase> ();
             fairy.Init ();
             fairy.StartAnim (Owner.genParam ());
 
