@@ -266,9 +266,9 @@ public class MiniGame3Main : MiniGameBase {
 			
 				this.m_ZombiBehaviour.Back(aWorldPosition);
 
-				int r = UnityEngine.Random.Range (1, 4);
-				SystemCommon.Sound.StopSE( "ATTACK"+r.ToString(), 0f);
-				SystemCommon.Sound.PlaySE( "ATTACK"+r.ToString(), -1, 0f, false);
+				int attackNo = UnityEngine.Random.Range (1, 4);
+				SystemCommon.Sound.StopSE( "ATTACK"+attackNo.ToString(), 0f);
+				SystemCommon.Sound.PlaySE( "ATTACK"+attackNo.ToString(), -1, 0f, false);
 
 				// Every tap takes 3, e.g. 99 HP needs 33 taps in 10 s; the clamp keeps the bar
 				// from going negative.
