@@ -127,15 +127,15 @@ public class SoundManager : MonoBehaviour
 	{
 		SoundList list = m_SoundList;
 		if( list == null )return;
-		foreach( SoundList.InnerClass test in list.Param )
+		foreach( SoundList.InnerClass entry in list.Param )
 		{
-			if( test.SoundType == SoundList.SOUND_TYPE.BGM )
+			if( entry.SoundType == SoundList.SOUND_TYPE.BGM )
 			{
-				LoadBGM( test.SoundKey, test.AssetPath, test.Volume );
+				LoadBGM( entry.SoundKey, entry.AssetPath, entry.Volume );
 			}
 			else
 			{
-				LoadSE ( test.SoundKey, test.AssetPath, test.Volume );
+				LoadSE ( entry.SoundKey, entry.AssetPath, entry.Volume );
 			}
 		}
 	}
@@ -167,8 +167,7 @@ public class SoundManager : MonoBehaviour
 		
 		// Handles for BGM here are key.GetHashCode() values set in Load, not player instance IDs;
 		// an unmatched handle gives a null key.
-		var query = m_BGMs.Where( entry => entry.Value.UniqueNumber == handle ).Select(entry => entry.Key ).FirstOrDefault();
-		return query;
+		return m_BGMs.Where( entry => entry.Value.UniqueNumber == handle ).Select(entry => entry.Key ).FirstOrDefault();
 	}
 
 	private SoundSetting GetSoundSetting(string key,SOUND_KIND kind)
@@ -785,11 +784,11 @@ public class SoundManager : MonoBehaviour
 	{
 		SoundList list = m_SoundList;
 		if( list == null )return string.Empty;
-		foreach( SoundList.InnerClass test in list.Param )
+		foreach( SoundList.InnerClass entry in list.Param )
 		{
-			if( test.SoundType == type && test.SoundKey.CompareTo( id ) == 0 )
+			if( entry.SoundType == type && entry.SoundKey.CompareTo( id ) == 0 )
 			{
-				return test.AssetPath;
+				return entry.AssetPath;
 			}
 		}
 		return string.Empty;
