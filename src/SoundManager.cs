@@ -173,7 +173,7 @@ public class SoundManager : MonoBehaviour
 	private SoundSetting GetSoundSetting(string key,SOUND_KIND kind)
 	{
 		// 指定したkeyの設定を取得する
-     	if( kind == SOUND_KIND.MAX_BGM_NUM )
+     	if( kind == SOUND_KIND.SE )
 		{
 			if( !m_SEs.ContainsKey(key) )
 			{
@@ -448,8 +448,7 @@ public class SoundManager : MonoBehaviour
 			}
 		}
 
-		// SE settings are looked up with MAX_BGM_NUM, the SE kind.
-		SoundSetting	setting = GetSoundSetting( key,SOUND_KIND.MAX_BGM_NUM );
+		SoundSetting	setting = GetSoundSetting( key,SOUND_KIND.SE );
 
 		if( setting == null )
 		{
@@ -475,7 +474,7 @@ public class SoundManager : MonoBehaviour
 		}
 
 
-		if( !work.Play( SOUND_KIND.MAX_BGM_NUM, key,setting.Clip,fadeTime, volume < 0.0f ? setting.Volume : volume, loop ) ) return -8;
+		if( !work.Play( SOUND_KIND.SE, key,setting.Clip,fadeTime, volume < 0.0f ? setting.Volume : volume, loop ) ) return -8;
 
 		return work.GetHandle();
 	}
@@ -507,7 +506,7 @@ public class SoundManager : MonoBehaviour
 			return false;
 		}
 		
-		work.Stop( SOUND_KIND.MAX_BGM_NUM, fade );
+		work.Stop( SOUND_KIND.SE, fade );
 
 		return true;
 	}
@@ -602,7 +601,7 @@ public class SoundManager : MonoBehaviour
 			if( work == null )continue;
 			if( work.IsSoundName(str) )
 			{
-				work.Stop( SOUND_KIND.MAX_BGM_NUM, fade );
+				work.Stop( SOUND_KIND.SE, fade );
 			}
 		}
 

@@ -295,7 +295,7 @@ public class SoundObject
 
 		// A non-looping SE plays as a one-shot and ends by elapsed time against clip.length,
 		// because isPlaying is not used for one-shots here.
-		if( kind == SoundManager.SOUND_KIND.MAX_BGM_NUM && loop == false )
+		if( kind == SoundManager.SOUND_KIND.SE && loop == false )
 		{
 			m_OneShotFlag = true;
 			m_PlayTime = 0.0f;
