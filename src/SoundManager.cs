@@ -325,7 +325,7 @@ public class SoundManager : MonoBehaviour
 
 			// The first player already on this channel crossfades to the new clip; only when none
 			// exists does it fall back to a fresh PlayBGM.
-			if( m_Object[i].IsSounKind(kind) )
+			if( m_Object[i].IsSoundKind(kind) )
 			{
 				return (m_Object[i].Fade2BGM( key,setting.Clip,fadeTime,setting.Volume,kind));
 			}
@@ -372,7 +372,7 @@ public class SoundManager : MonoBehaviour
 
 		for( int i = 0; i < m_Object.Length; i++ )
 		{
-			if( m_Object[i].IsSounKind(kind) && m_Object[i].IsSoundName( key ) )
+			if( m_Object[i].IsSoundKind(kind) && m_Object[i].IsSoundName( key ) )
 			{
 				return m_Object[i].Stop(kind,fadeTime);
 			}
@@ -412,7 +412,7 @@ public class SoundManager : MonoBehaviour
 
 		for( int i = 0; i < m_Object.Length; i++ )
 		{
-			if( m_Object[i].IsSounKind(kind) && m_Object[i].IsSoundName( key ) )
+			if( m_Object[i].IsSoundKind(kind) && m_Object[i].IsSoundName( key ) )
 			{
 				m_Object[i].Pause(pause);
 				return true;

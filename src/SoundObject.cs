@@ -210,7 +210,7 @@ public class SoundObject
 		@return		""true"":同じ種別
 	 */
 	//------------------------------------------------------------------------------
-	public bool IsSounKind(SoundManager.SOUND_KIND kind)
+	public bool IsSoundKind(SoundManager.SOUND_KIND kind)
 	{
 		if( m_SoundKind == kind )
 		{
@@ -324,7 +324,7 @@ public class SoundObject
 			return false;
 		}
 		
-		if( !IsSounKind( kind ) )
+		if( !IsSoundKind( kind ) )
 		{
 			return false;
 		}
@@ -429,7 +429,7 @@ public class SoundObject
 
 		// A ready player, or a busy one of another kind, is started at once on this channel
 		// instead of crossfading.
-		if( IsReady() || !IsSounKind( kind ) )
+		if( IsReady() || !IsSoundKind( kind ) )
 		{
 			Release();
 			Init(sound.GetAudioSource( kind ) );
