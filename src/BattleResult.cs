@@ -307,7 +307,7 @@ public class BattleResult : MonoBehaviour
 			var url = URL_BASE + "img/chara/small/" + ev + "/" + id + ".jpg";
 			var chObj = (GameObject)GameObject.Instantiate(charaObj.gameObject,new Vector3(0,0,-1), Quaternion.identity);
 			chObj.transform.parent = element.charaObjects.transform;
-			chObj.transform.localPosition = new Vector3(220* (i % 2), -55 * (int)(i / 2),0);
+			chObj.transform.localPosition = new Vector3(220* (i % 2), -55 * (i / 2),0);
 			chObj.transform.localScale = Vector3.one;
 
 			var charaimg = chObj.transform.FindChild("Chara").gameObject;
@@ -386,7 +386,7 @@ public class BattleResult : MonoBehaviour
 		var clIncentiveCount  = clearIncentives.getCount();
 		var targetObj = animElements.treasureObjects.transform.FindChild ("Treasure").gameObject;
 		
-		int flag = 0;
+		int placedCount = 0;
 		for(var c=0;c<treasureCount;c++){
 			var treasure = treasures.get(c);
 			if(treasure.getValueString("type") == "t"){
@@ -397,9 +397,9 @@ public class BattleResult : MonoBehaviour
 				var itemNum = treasure.getValueInt("num");
 				var chObj = (GameObject)GameObject.Instantiate(targetObj.gameObject, new Vector3( 0, 0, -1), Quaternion.identity);
 				chObj.transform.parent = skipElements.treasureObjects.transform;
-				// flag counts only the placed treasures, so skipped types leave no gaps in the
+				// placedCount counts only the placed treasures, so skipped types leave no gaps in the
 				// row.
-				chObj.transform.localPosition = new Vector3(65 * flag  * 1f, 0f,  0f);
+				chObj.transform.localPosition = new Vector3(65 * placedCount  * 1f, 0f,  0f);
 				chObj.transform.localScale    = new Vector3( -1f, 1f,  1f);
 				chObj.transform.localRotation = Quaternion.Euler(0.0f, 0.0f,  0.0f);
 				chObj.SetActive(true);
@@ -409,10 +409,10 @@ public class BattleResult : MonoBehaviour
 					TextMesh charaNumText = charaObjNum.GetComponent<TextMesh>();
 					charaNumText.text = "x"+ itemNum;
 				}else{
-					((Component)chObj.transform.FindChild("Num")).gameObject.SetActive(false);
+					chObj.transform.FindChild("Num").gameObject.SetActive(false);
 				}
 				
-				flag ++;
+				placedCount ++;
 			}
 		}
 	}
@@ -451,7 +451,7 @@ public class BattleResult : MonoBehaviour
 		var targetObj = animElements.treasureObjects.transform.FindChild ("Treasure").gameObject;
 		
 		
-		int flag = 0;
+		int placedCount = 0;
 		for(var c=0;c<treasureCount;c++){
 			var treasure = treasures.get(c);
 			if(treasure.getValueString("type") == "t"){
@@ -472,14 +472,14 @@ public class BattleResult : MonoBehaviour
 
 				TextureManager.Instance.load(chObj,urlTreasure);
 				if(itemNum > 1){
-					((Component)chObj.transform.FindChild("Num")).GetComponent<TextMesh>().text = "x" + itemNum;
+					chObj.transform.FindChild("Num").GetComponent<TextMesh>().text = "x" + itemNum;
 				}else{
-					((Component)chObj.transform.FindChild("Num")).gameObject.SetActive(false);
+					chObj.transform.FindChild("Num").gameObject.SetActive(false);
 				}
 				
 				bannerPaths.Add(urlTreasure);
 				treasureChList.Add(chObj);
-				flag ++;
+				placedCount ++;
 			}
 		}
 		
@@ -507,7 +507,7 @@ public class BattleResult : MonoBehaviour
 		
 		// Each treasure lands one second after the previous one, while the OK button waits only
 		// 0.9 seconds per treasure.
-		clearBonusWait += 0.9f * flag;
+		clearBonusWait += 0.9f * placedCount;
 		
 		Singleton<ResultCommon>.I().SetTimeout(() => {
 			//戻る・報告ボタン
@@ -516,11 +516,11 @@ public class BattleResult : MonoBehaviour
 	}
 
 	public void onClickResultYesBtn() {
-		exSprite okBtnImg = (exSprite)animElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
+		exSprite okBtnImg = animElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
 		exAtlas okBtnImgExAtlas = okBtnImg.atlas;
 		okBtnImg.SetSprite(okBtnImgExAtlas,okBtnImgExAtlas.GetIndexByName("btnOKA"),false);
 		
-		exSprite okBtnImg2 = (exSprite)skipElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
+		exSprite okBtnImg2 = skipElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
 		exAtlas okBtnImg2ExAtlas = okBtnImg2.atlas;
 		okBtnImg2.SetSprite(okBtnImg2ExAtlas,okBtnImg2ExAtlas.GetIndexByName("btnOKA"),false);
 	}
