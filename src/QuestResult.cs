@@ -925,13 +925,13 @@ public class QuestResult : MonoBehaviour {
     /// </summary>
     private void TitleMove(GameObject title, GameObject icon)
     {
-        float titlePosiotionY = title.transform.localPosition.y;
-        float iconPosiotionY = icon.transform.localPosition.y;
+        float titlePositionY = title.transform.localPosition.y;
+        float iconPositionY = icon.transform.localPosition.y;
 
-        Action<GameObject, GameObject> toEaseOutBackX = (_title, _icon) =>
+        Action<GameObject, GameObject> slideIn = (_title, _icon) =>
         {
             iTween.MoveTo(_title, iTween.Hash(
-                "position", new Vector3(-185, titlePosiotionY, 0),
+                "position", new Vector3(-185, titlePositionY, 0),
                 "time", 0.4f,
                 "easetype", iTween.EaseType.easeInOutCirc,
                 "looptype", iTween.LoopType.none,
@@ -946,7 +946,7 @@ public class QuestResult : MonoBehaviour {
             ));
 
             iTween.MoveTo(_icon, iTween.Hash(
-                "position", new Vector3(-200, iconPosiotionY, 0),
+                "position", new Vector3(-200, iconPositionY, 0),
                 "time", 0.4f,
                 "easetype", iTween.EaseType.easeInOutCirc,
                 "looptype", iTween.LoopType.none,
@@ -959,7 +959,7 @@ public class QuestResult : MonoBehaviour {
 
         };
 
-        toEaseOutBackX(title, icon);
+        slideIn(title, icon);
     }
 
     /// <summary>
@@ -1033,18 +1033,18 @@ public class QuestResult : MonoBehaviour {
     private void TreasuresMove(GameObject obj, int objCount)
     {
 
-        Action<GameObject, int> toEaseOutBackX = (_ch, _objectCount) =>
+        Action<GameObject, int> flyIn = (_ch, _objectCount) =>
         {
 
             Singleton<ResultCommon>.I().SetTimeout(() =>
             {
                 _ch.SetActive(true);
 
-                var objPosiotionX = _ch.transform.localPosition.x;
-                var objPosiotionY = _ch.transform.localPosition.y;
+                var objPositionX = _ch.transform.localPosition.x;
+                var objPositionY = _ch.transform.localPosition.y;
 
-                var objScalX = _ch.transform.localScale.x;
-                var objScalY = _ch.transform.localScale.y;
+                var objScaleX = _ch.transform.localScale.x;
+                var objScaleY = _ch.transform.localScale.y;
 
                 iTween.ValueTo(_ch, iTween.Hash(
                     "from", 0,
@@ -1058,10 +1058,10 @@ public class QuestResult : MonoBehaviour {
                     {
                         // Blends from the start position to slot 65 * index on the row, with y and
                         // z easing to 0, so items end side by side 65 units apart.
-                        _ch.transform.localPosition = new Vector3(65 * _objectCount * nowValue + (objPosiotionX * (1 - nowValue)), objPosiotionY * (1 - nowValue), -1 - -1 * nowValue);
+                        _ch.transform.localPosition = new Vector3(65 * _objectCount * nowValue + (objPositionX * (1 - nowValue)), objPositionY * (1 - nowValue), -1 - -1 * nowValue);
                         // Scale x goes from the start value to -start - 1. From -9 this ends at 8.
                         // Scale y goes from 9 to 10 - startY.
-                        _ch.transform.localScale = new Vector3(objScalX + nowValue * (objScalX * -1 - 1), 9f - nowValue * (objScalY - 1), 1);
+                        _ch.transform.localScale = new Vector3(objScaleX + nowValue * (objScaleX * -1 - 1), 9f - nowValue * (objScaleY - 1), 1);
                     })),
                     "oncomplete", ((Action)(() =>
                     {
@@ -1077,7 +1077,7 @@ public class QuestResult : MonoBehaviour {
 
         };
 
-        toEaseOutBackX(obj, objCount);
+        flyIn(obj, objCount);
     }
 
     /// <summary>
@@ -1350,18 +1350,18 @@ public class QuestResult : MonoBehaviour {
     /// <summary>
     /// ゴールドイベント
     /// </summary>
-    private void goldPopupOpen(Elements elemnts, int num)
+    private void goldPopupOpen(Elements elements, int num)
     {
 
         this.isMedalionPopupOpen = true;
-        elemnts.goldText.text = "レギオンメダルを" + num + "枚獲得しました";
-        elemnts.goldImg.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 1f);
+        elements.goldText.text = "レギオンメダルを" + num + "枚獲得しました";
+        elements.goldImg.GetComponent<exSprite>().color = new Color(1f, 1f, 1f, 1f);
 
         // The popup starts at scale zero so the tween grows it from nothing to full size.
-        elemnts.goldPopupObject.transform.localScale = new Vector3(0f, 0f, 1f);
-        elemnts.goldPopupObject.SetActive(true);
+        elements.goldPopupObject.transform.localScale = new Vector3(0f, 0f, 1f);
+        elements.goldPopupObject.SetActive(true);
 
-        iTween.ValueTo(elemnts.goldPopupObject, iTween.Hash(
+        iTween.ValueTo(elements.goldPopupObject, iTween.Hash(
             "from", 0,
             "to", 1,
             "time", 0.4f,
@@ -1371,7 +1371,7 @@ public class QuestResult : MonoBehaviour {
             }),
             "onupdate", (Action<float>)((float nowValue) =>
             {
-                elemnts.goldPopupObject.transform.localScale = new Vector3(nowValue, nowValue, 1f);
+                elements.goldPopupObject.transform.localScale = new Vector3(nowValue, nowValue, 1f);
             }),
             "oncomplete", (Action)(() =>
             {
@@ -1380,7 +1380,7 @@ public class QuestResult : MonoBehaviour {
                     SystemCommon.Sound.PlaySE("22", -1f, 0f, false);
                 }
 
-                elemnts.goldChest.SetActive(true);
+                elements.goldChest.SetActive(true);
             })
         ));
 
