@@ -527,13 +527,13 @@ public class BattleResult : MonoBehaviour
 	// プレゼントタイトルを文字列指定した秒数で、指定した秒数地点に移動
 	private void TitleMove(GameObject title,GameObject icon){
 		var titlePos = title.transform.localPosition;
-		float titlePosiotionY = titlePos.y;
+		float titlePositionY = titlePos.y;
 		var iconPos = icon.transform.localPosition;
-		float iconPosiotionY = iconPos.y;
+		float iconPositionY = iconPos.y;
 
 		Action<GameObject, GameObject> action = (_title,_icon) => {
 			iTween.MoveTo (_title, iTween.Hash (
-				"position", new Vector3 (-185, titlePosiotionY,0),
+				"position", new Vector3 (-185, titlePositionY,0),
 				"time",0.4f,
 				"easetype",iTween.EaseType.easeInOutCirc,
 				"looptype",iTween.LoopType.none,
@@ -544,7 +544,7 @@ public class BattleResult : MonoBehaviour
 					}
 				})));
 			iTween.MoveTo(_icon, iTween.Hash (
-				"position", new Vector3(-200, iconPosiotionY, 0),
+				"position", new Vector3(-200, iconPositionY, 0),
 				"time", 0.4f,
 				"easetype", iTween.EaseType.easeInOutCirc,
 				"looptype", iTween.LoopType.none, 
@@ -615,11 +615,11 @@ public class BattleResult : MonoBehaviour
 			Singleton<ResultCommon>.I().SetTimeout(() =>{
 				_ch.SetActive(true);
 				var objPos = _ch.transform.localPosition;
-				float objPosiotionX = objPos.x;
-				float objPosiotionY = objPos.y;
+				float objPositionX = objPos.x;
+				float objPositionY = objPos.y;
 				var objScale = _ch.transform.localScale;
-				float objScalX = objScale.x;
-				float objScalY = objScale.y;
+				float objScaleX = objScale.x;
+				float objScaleY = objScale.y;
 
 				iTween.ValueTo (_ch, iTween.Hash ("from", 0,
 				                           "to", 1,
@@ -627,10 +627,10 @@ public class BattleResult : MonoBehaviour
 				                           "easetype", iTween.EaseType.easeInOutQuart,
 				                           "onstart", new Action(()=>{
 				}), "onupdate", new Action<float>((float nowValue) => {
-					_ch.transform.localPosition = new Vector3(65 * _objectCount * nowValue + objPosiotionX * (1.0f-nowValue) , objPosiotionY * (1.0f-nowValue), -1.0f - (-1.0f * nowValue));
-					// The y scale formula uses 9 directly instead of the stored objScalY, so it
+					_ch.transform.localPosition = new Vector3(65 * _objectCount * nowValue + objPositionX * (1.0f-nowValue) , objPositionY * (1.0f-nowValue), -1.0f - (-1.0f * nowValue));
+					// The y scale formula uses 9 directly instead of the stored objScaleY, so it
 					// only holds for the 9x starting scale set in treasuresShow.
-					_ch.transform.localScale = new Vector3(objScalX + (nowValue * (objScalX*-1f-1f)), 9f - (nowValue * (objScalY-1f)),1f);
+					_ch.transform.localScale = new Vector3(objScaleX + (nowValue * (objScaleX*-1f-1f)), 9f - (nowValue * (objScaleY-1f)),1f);
 				}), "oncomplete", new Action(()=>{
 					if( !isSkiped ){
 						SystemCommon.Sound.PlaySE("BOX_DROP",-1,0,false);
