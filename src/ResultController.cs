@@ -48,9 +48,9 @@ public class ResultController : MonoBehaviour
 		// than the scale left by the previous scene.
 		Time.timeScale = SystemSetting.TimeScale;
 
-		GameObject obj = GameObject.Find("SceneManager");
-		if (obj != null) {
-			sceneManager = obj.GetComponent<SceneManager>();
+		GameObject sceneManagerObject = GameObject.Find("SceneManager");
+		if (sceneManagerObject != null) {
+			sceneManager = sceneManagerObject.GetComponent<SceneManager>();
 			questData = sceneManager.QuestData;
 		}
 
@@ -236,7 +236,7 @@ public class ResultController : MonoBehaviour
 	{
 		Vector3 pos = obj.transform.position;
 		
-		pos.x = ((float)Screen.width / BASE_WINDOW_WIDTH) * x;
+		pos.x = (Screen.width / BASE_WINDOW_WIDTH) * x;
 		// y is measured down from the top in layout units and converted to pixels using the width
 		// ratio.
 		pos.y = Screen.height - y * Screen.width / BASE_WINDOW_WIDTH;
@@ -306,9 +306,9 @@ public class ResultController : MonoBehaviour
 		case "ResultYesBtn":
 			// Every TextMesh font size is set to zero before Destroy, which takes effect only at
 			// the end of the frame, so the text disappears at once.
-			GameObject obj = GameObject.Find("Result");
-			ClearText(obj);
-			Destroy(obj);
+			GameObject resultObject = GameObject.Find("Result");
+			ClearText(resultObject);
+			Destroy(resultObject);
 			
 			// Without a SceneManager (the testJson case), the button only removes the Result
 			// object and does not leave the scene.
