@@ -531,7 +531,7 @@ public class BattleResult : MonoBehaviour
 		var iconPos = icon.transform.localPosition;
 		float iconPositionY = iconPos.y;
 
-		Action<GameObject, GameObject> action = (_title,_icon) => {
+		Action<GameObject, GameObject> slideIn = (_title,_icon) => {
 			iTween.MoveTo (_title, iTween.Hash (
 				"position", new Vector3 (-185, titlePositionY,0),
 				"time",0.4f,
@@ -553,7 +553,7 @@ public class BattleResult : MonoBehaviour
 				}))
 			);
 		};
-		action(title,icon);
+		slideIn(title,icon);
 	}
 
 
@@ -611,7 +611,7 @@ public class BattleResult : MonoBehaviour
 
 	// 貰った文を移動と拡大
 	private void TreasuresMove(GameObject obj,int objCount){
-		var delay1 = new Action<GameObject, int>((_ch, _objectCount) =>{
+		var flyIn = new Action<GameObject, int>((_ch, _objectCount) =>{
 			Singleton<ResultCommon>.I().SetTimeout(() =>{
 				_ch.SetActive(true);
 				var objPos = _ch.transform.localPosition;
@@ -639,7 +639,7 @@ public class BattleResult : MonoBehaviour
 
 			}, _objectCount);
 		});
-		delay1(obj, objCount);
+		flyIn(obj, objCount);
 	}
 
 	/// <summary>
@@ -808,7 +808,7 @@ public class BattleResult : MonoBehaviour
 		}
 
 		islevelUpPopupOpen = true;
-		var delay1 = new Action<GameObject>((_obj) =>{
+		var toLevelPopupMove = new Action<GameObject>((_obj) =>{
 			Singleton<ResultCommon>.I().SetTimeout(() =>{
 				iTween.MoveTo (_obj, iTween.Hash (
 					"position", new Vector3 (30, 0, -14),
@@ -827,11 +827,11 @@ public class BattleResult : MonoBehaviour
 				);
 			}, 0f);
 		});
-		delay1(levelUpPopupObject);
+		toLevelPopupMove(levelUpPopupObject);
 	}
 
 	private void levelPopupFadeOut(GameObject levelUpPopupObject){
-		var delay1 = new Action<GameObject>((_obj) =>{
+		var toLevelPopupFadeOut = new Action<GameObject>((_obj) =>{
 			iTween.MoveTo (_obj, iTween.Hash (
 				"position", new Vector3 (30, 780, -14),
 				"time",0.4f,
@@ -846,7 +846,7 @@ public class BattleResult : MonoBehaviour
 				}))
 			);
 		});
-		delay1(levelUpPopupObject);
+		toLevelPopupFadeOut(levelUpPopupObject);
 	}
 
 
