@@ -307,7 +307,7 @@ public class BattleResult : MonoBehaviour
 			var url = URL_BASE + "img/chara/small/" + ev + "/" + id + ".jpg";
 			var chObj = (GameObject)GameObject.Instantiate(charaObj.gameObject,new Vector3(0,0,-1), Quaternion.identity);
 			chObj.transform.parent = element.charaObjects.transform;
-			chObj.transform.localPosition = new Vector3(220* (i % 2), -55 * (int)(i / 2),0);
+			chObj.transform.localPosition = new Vector3(220* (i % 2), -55 * (i / 2),0);
 			chObj.transform.localScale = Vector3.one;
 
 			var charaimg = chObj.transform.FindChild("Chara").gameObject;
@@ -386,7 +386,7 @@ public class BattleResult : MonoBehaviour
 		var clIncentiveCount  = clearIncentives.getCount();
 		var targetObj = animElements.treasureObjects.transform.FindChild ("Treasure").gameObject;
 		
-		int flag = 0;
+		int placedCount = 0;
 		for(var c=0;c<treasureCount;c++){
 			var treasure = treasures.get(c);
 			if(treasure.getValueString("type") == "t"){
@@ -397,9 +397,9 @@ public class BattleResult : MonoBehaviour
 				var itemNum = treasure.getValueInt("num");
 				var chObj = (GameObject)GameObject.Instantiate(targetObj.gameObject, new Vector3( 0, 0, -1), Quaternion.identity);
 				chObj.transform.parent = skipElements.treasureObjects.transform;
-				// flag counts only the placed treasures, so skipped types leave no gaps in the
+				// placedCount counts only the placed treasures, so skipped types leave no gaps in the
 				// row.
-				chObj.transform.localPosition = new Vector3(65 * flag  * 1f, 0f,  0f);
+				chObj.transform.localPosition = new Vector3(65 * placedCount  * 1f, 0f,  0f);
 				chObj.transform.localScale    = new Vector3( -1f, 1f,  1f);
 				chObj.transform.localRotation = Quaternion.Euler(0.0f, 0.0f,  0.0f);
 				chObj.SetActive(true);
@@ -409,10 +409,10 @@ public class BattleResult : MonoBehaviour
 					TextMesh charaNumText = charaObjNum.GetComponent<TextMesh>();
 					charaNumText.text = "x"+ itemNum;
 				}else{
-					((Component)chObj.transform.FindChild("Num")).gameObject.SetActive(false);
+					chObj.transform.FindChild("Num").gameObject.SetActive(false);
 				}
 				
-				flag ++;
+				placedCount ++;
 			}
 		}
 	}
@@ -451,7 +451,7 @@ public class BattleResult : MonoBehaviour
 		var targetObj = animElements.treasureObjects.transform.FindChild ("Treasure").gameObject;
 		
 		
-		int flag = 0;
+		int placedCount = 0;
 		for(var c=0;c<treasureCount;c++){
 			var treasure = treasures.get(c);
 			if(treasure.getValueString("type") == "t"){
@@ -472,14 +472,14 @@ public class BattleResult : MonoBehaviour
 
 				TextureManager.Instance.load(chObj,urlTreasure);
 				if(itemNum > 1){
-					((Component)chObj.transform.FindChild("Num")).GetComponent<TextMesh>().text = "x" + itemNum;
+					chObj.transform.FindChild("Num").GetComponent<TextMesh>().text = "x" + itemNum;
 				}else{
-					((Component)chObj.transform.FindChild("Num")).gameObject.SetActive(false);
+					chObj.transform.FindChild("Num").gameObject.SetActive(false);
 				}
 				
 				bannerPaths.Add(urlTreasure);
 				treasureChList.Add(chObj);
-				flag ++;
+				placedCount ++;
 			}
 		}
 		
@@ -507,7 +507,7 @@ public class BattleResult : MonoBehaviour
 		
 		// Each treasure lands one second after the previous one, while the OK button waits only
 		// 0.9 seconds per treasure.
-		clearBonusWait += 0.9f * flag;
+		clearBonusWait += 0.9f * placedCount;
 		
 		Singleton<ResultCommon>.I().SetTimeout(() => {
 			//戻る・報告ボタン
@@ -516,24 +516,24 @@ public class BattleResult : MonoBehaviour
 	}
 
 	public void onClickResultYesBtn() {
-		exSprite okBtnImg = (exSprite)animElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
+		exSprite okBtnImg = animElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
 		exAtlas okBtnImgExAtlas = okBtnImg.atlas;
 		okBtnImg.SetSprite(okBtnImgExAtlas,okBtnImgExAtlas.GetIndexByName("btnOKA"),false);
 		
-		exSprite okBtnImg2 = (exSprite)skipElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
+		exSprite okBtnImg2 = skipElements.okBtnObject.transform.FindChild("RetireImg").GetComponent<exSprite>();
 		exAtlas okBtnImg2ExAtlas = okBtnImg2.atlas;
 		okBtnImg2.SetSprite(okBtnImg2ExAtlas,okBtnImg2ExAtlas.GetIndexByName("btnOKA"),false);
 	}
 	// プレゼントタイトルを文字列指定した秒数で、指定した秒数地点に移動
 	private void TitleMove(GameObject title,GameObject icon){
 		var titlePos = title.transform.localPosition;
-		float titlePosiotionY = titlePos.y;
+		float titlePositionY = titlePos.y;
 		var iconPos = icon.transform.localPosition;
-		float iconPosiotionY = iconPos.y;
+		float iconPositionY = iconPos.y;
 
-		Action<GameObject, GameObject> action = (_title,_icon) => {
+		Action<GameObject, GameObject> slideIn = (_title,_icon) => {
 			iTween.MoveTo (_title, iTween.Hash (
-				"position", new Vector3 (-185, titlePosiotionY,0),
+				"position", new Vector3 (-185, titlePositionY,0),
 				"time",0.4f,
 				"easetype",iTween.EaseType.easeInOutCirc,
 				"looptype",iTween.LoopType.none,
@@ -544,7 +544,7 @@ public class BattleResult : MonoBehaviour
 					}
 				})));
 			iTween.MoveTo(_icon, iTween.Hash (
-				"position", new Vector3(-200, iconPosiotionY, 0),
+				"position", new Vector3(-200, iconPositionY, 0),
 				"time", 0.4f,
 				"easetype", iTween.EaseType.easeInOutCirc,
 				"looptype", iTween.LoopType.none, 
@@ -553,7 +553,7 @@ public class BattleResult : MonoBehaviour
 				}))
 			);
 		};
-		action(title,icon);
+		slideIn(title,icon);
 	}
 
 
@@ -611,15 +611,15 @@ public class BattleResult : MonoBehaviour
 
 	// 貰った文を移動と拡大
 	private void TreasuresMove(GameObject obj,int objCount){
-		var delay1 = new Action<GameObject, int>((_ch, _objectCount) =>{
+		var flyIn = new Action<GameObject, int>((_ch, _objectCount) =>{
 			Singleton<ResultCommon>.I().SetTimeout(() =>{
 				_ch.SetActive(true);
 				var objPos = _ch.transform.localPosition;
-				float objPosiotionX = objPos.x;
-				float objPosiotionY = objPos.y;
+				float objPositionX = objPos.x;
+				float objPositionY = objPos.y;
 				var objScale = _ch.transform.localScale;
-				float objScalX = objScale.x;
-				float objScalY = objScale.y;
+				float objScaleX = objScale.x;
+				float objScaleY = objScale.y;
 
 				iTween.ValueTo (_ch, iTween.Hash ("from", 0,
 				                           "to", 1,
@@ -627,10 +627,10 @@ public class BattleResult : MonoBehaviour
 				                           "easetype", iTween.EaseType.easeInOutQuart,
 				                           "onstart", new Action(()=>{
 				}), "onupdate", new Action<float>((float nowValue) => {
-					_ch.transform.localPosition = new Vector3(65 * _objectCount * nowValue + objPosiotionX * (1.0f-nowValue) , objPosiotionY * (1.0f-nowValue), -1.0f - (-1.0f * nowValue));
-					// The y scale formula uses 9 directly instead of the stored objScalY, so it
+					_ch.transform.localPosition = new Vector3(65 * _objectCount * nowValue + objPositionX * (1.0f-nowValue) , objPositionY * (1.0f-nowValue), -1.0f - (-1.0f * nowValue));
+					// The y scale formula uses 9 directly instead of the stored objScaleY, so it
 					// only holds for the 9x starting scale set in treasuresShow.
-					_ch.transform.localScale = new Vector3(objScalX + (nowValue * (objScalX*-1f-1f)), 9f - (nowValue * (objScalY-1f)),1f);
+					_ch.transform.localScale = new Vector3(objScaleX + (nowValue * (objScaleX*-1f-1f)), 9f - (nowValue * (objScaleY-1f)),1f);
 				}), "oncomplete", new Action(()=>{
 					if( !isSkiped ){
 						SystemCommon.Sound.PlaySE("BOX_DROP",-1,0,false);
@@ -639,7 +639,7 @@ public class BattleResult : MonoBehaviour
 
 			}, _objectCount);
 		});
-		delay1(obj, objCount);
+		flyIn(obj, objCount);
 	}
 
 	/// <summary>
@@ -808,7 +808,7 @@ public class BattleResult : MonoBehaviour
 		}
 
 		islevelUpPopupOpen = true;
-		var delay1 = new Action<GameObject>((_obj) =>{
+		var toLevelPopupMove = new Action<GameObject>((_obj) =>{
 			Singleton<ResultCommon>.I().SetTimeout(() =>{
 				iTween.MoveTo (_obj, iTween.Hash (
 					"position", new Vector3 (30, 0, -14),
@@ -827,11 +827,11 @@ public class BattleResult : MonoBehaviour
 				);
 			}, 0f);
 		});
-		delay1(levelUpPopupObject);
+		toLevelPopupMove(levelUpPopupObject);
 	}
 
 	private void levelPopupFadeOut(GameObject levelUpPopupObject){
-		var delay1 = new Action<GameObject>((_obj) =>{
+		var toLevelPopupFadeOut = new Action<GameObject>((_obj) =>{
 			iTween.MoveTo (_obj, iTween.Hash (
 				"position", new Vector3 (30, 780, -14),
 				"time",0.4f,
@@ -846,7 +846,7 @@ public class BattleResult : MonoBehaviour
 				}))
 			);
 		});
-		delay1(levelUpPopupObject);
+		toLevelPopupFadeOut(levelUpPopupObject);
 	}
 
 

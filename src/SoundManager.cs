@@ -127,15 +127,15 @@ public class SoundManager : MonoBehaviour
 	{
 		SoundList list = m_SoundList;
 		if( list == null )return;
-		foreach( SoundList.InnerClass test in list.Param )
+		foreach( SoundList.InnerClass entry in list.Param )
 		{
-			if( test.SoundType == SoundList.SOUND_TYPE.BGM )
+			if( entry.SoundType == SoundList.SOUND_TYPE.BGM )
 			{
-				LoadBGM( test.SoundKey, test.AssetPath, test.Volume );
+				LoadBGM( entry.SoundKey, entry.AssetPath, entry.Volume );
 			}
 			else
 			{
-				LoadSE ( test.SoundKey, test.AssetPath, test.Volume );
+				LoadSE ( entry.SoundKey, entry.AssetPath, entry.Volume );
 			}
 		}
 	}
@@ -167,14 +167,13 @@ public class SoundManager : MonoBehaviour
 		
 		// Handles for BGM here are key.GetHashCode() values set in Load, not player instance IDs;
 		// an unmatched handle gives a null key.
-		var query = m_BGMs.Where( entry => entry.Value.UniqueNumber == handle ).Select(entry => entry.Key ).FirstOrDefault();
-		return query;
+		return m_BGMs.Where( entry => entry.Value.UniqueNumber == handle ).Select(entry => entry.Key ).FirstOrDefault();
 	}
 
 	private SoundSetting GetSoundSetting(string key,SOUND_KIND kind)
 	{
 		// 指定したkeyの設定を取得する
-     	if( kind == SOUND_KIND.MAX_BGM_NUM )
+     	if( kind == SOUND_KIND.SE )
 		{
 			if( !m_SEs.ContainsKey(key) )
 			{
@@ -326,7 +325,7 @@ public class SoundManager : MonoBehaviour
 
 			// The first player already on this channel crossfades to the new clip; only when none
 			// exists does it fall back to a fresh PlayBGM.
-			if( m_Object[i].IsSounKind(kind) )
+			if( m_Object[i].IsSoundKind(kind) )
 			{
 				return (m_Object[i].Fade2BGM( key,setting.Clip,fadeTime,setting.Volume,kind));
 			}
@@ -373,7 +372,7 @@ public class SoundManager : MonoBehaviour
 
 		for( int i = 0; i < m_Object.Length; i++ )
 		{
-			if( m_Object[i].IsSounKind(kind) && m_Object[i].IsSoundName( key ) )
+			if( m_Object[i].IsSoundKind(kind) && m_Object[i].IsSoundName( key ) )
 			{
 				return m_Object[i].Stop(kind,fadeTime);
 			}
@@ -413,7 +412,7 @@ public class SoundManager : MonoBehaviour
 
 		for( int i = 0; i < m_Object.Length; i++ )
 		{
-			if( m_Object[i].IsSounKind(kind) && m_Object[i].IsSoundName( key ) )
+			if( m_Object[i].IsSoundKind(kind) && m_Object[i].IsSoundName( key ) )
 			{
 				m_Object[i].Pause(pause);
 				return true;
@@ -449,8 +448,7 @@ public class SoundManager : MonoBehaviour
 			}
 		}
 
-		// SE settings are looked up with MAX_BGM_NUM, the SE kind.
-		SoundSetting	setting = GetSoundSetting( key,SOUND_KIND.MAX_BGM_NUM );
+		SoundSetting	setting = GetSoundSetting( key,SOUND_KIND.SE );
 
 		if( setting == null )
 		{
@@ -476,7 +474,7 @@ public class SoundManager : MonoBehaviour
 		}
 
 
-		if( !work.Play( SOUND_KIND.MAX_BGM_NUM, key,setting.Clip,fadeTime, volume < 0.0f ? setting.Volume : volume, loop ) ) return -8;
+		if( !work.Play( SOUND_KIND.SE, key,setting.Clip,fadeTime, volume < 0.0f ? setting.Volume : volume, loop ) ) return -8;
 
 		return work.GetHandle();
 	}
@@ -508,7 +506,7 @@ public class SoundManager : MonoBehaviour
 			return false;
 		}
 		
-		work.Stop( SOUND_KIND.MAX_BGM_NUM, fade );
+		work.Stop( SOUND_KIND.SE, fade );
 
 		return true;
 	}
@@ -603,7 +601,7 @@ public class SoundManager : MonoBehaviour
 			if( work == null )continue;
 			if( work.IsSoundName(str) )
 			{
-				work.Stop( SOUND_KIND.MAX_BGM_NUM, fade );
+				work.Stop( SOUND_KIND.SE, fade );
 			}
 		}
 
@@ -785,11 +783,11 @@ public class SoundManager : MonoBehaviour
 	{
 		SoundList list = m_SoundList;
 		if( list == null )return string.Empty;
-		foreach( SoundList.InnerClass test in list.Param )
+		foreach( SoundList.InnerClass entry in list.Param )
 		{
-			if( test.SoundType == type && test.SoundKey.CompareTo( id ) == 0 )
+			if( entry.SoundType == type && entry.SoundKey.CompareTo( id ) == 0 )
 			{
-				return test.AssetPath;
+				return entry.AssetPath;
 			}
 		}
 		return string.Empty;
