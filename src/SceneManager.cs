@@ -264,7 +264,7 @@ public class SceneManager : MonoBehaviour {
 		if( m_questData.IsPlayPvp() )
 		{
 			serverRequestStatus = ServerRequestStatus.QUEST_FINISH;
-			this.QuestData.playData["ret"] = 1;
+			this.QuestData.playData["ret"] = (int)resultType.CLEAR;
 			SendResultData();
 		}
 		else if( m_questData.IsPlayReplay() )
@@ -469,8 +469,8 @@ public class SceneManager : MonoBehaviour {
 		continueMap["k"] = (string)this.QuestData.playData["k"];
 		continueMap ["useGold"] = Convert.ToInt32( this.QuestData.playData["useGold"] );
 		
-		string jsonStr2 = MiniJSON.Json.Serialize (map);
-		Native.sendJsonDataToServer(jsonStr2);
+		string requestJson = MiniJSON.Json.Serialize (map);
+		Native.sendJsonDataToServer(requestJson);
 		
 		CheckServerRequest ();
 	}
@@ -487,8 +487,8 @@ public class SceneManager : MonoBehaviour {
 		
 		_map["k"] = (string)m_questData.playData["k"];
 		
-		string jsonStr2 = MiniJSON.Json.Serialize (map);
-		Native.sendJsonDataToServer(jsonStr2);
+		string requestJson = MiniJSON.Json.Serialize (map);
+		Native.sendJsonDataToServer(requestJson);
 		
 		CheckServerRequest ();
 	}
