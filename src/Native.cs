@@ -106,7 +106,7 @@ public static class Native
         #endif        
     }
 
-    public static bool checkInstallPackage( string pacakg_name )
+    public static bool checkInstallPackage( string package_name )
     {
         if ( !Property.release )
         {
@@ -118,7 +118,7 @@ public static class Native
         AndroidJavaClass androidObj = new AndroidJavaClass( Property.BundleIdentifier + ".AppHelper" );
         if ( androidObj != null )
         {
-            flag = androidObj.CallStatic<int>( "checkInstallPackage", pacakg_name );
+            flag = androidObj.CallStatic<int>( "checkInstallPackage", package_name );
         }
         #endif
 
@@ -855,7 +855,7 @@ public static class Native
         AndroidJavaClass androidObj = new AndroidJavaClass( Property.BundleIdentifier + ".AppHelper" );
         if ( androidObj != null )
         {
-            return System.Convert.ToInt32( androidObj.CallStatic<int>( "getVersionCode" ) );
+            return androidObj.CallStatic<int>( "getVersionCode" );
         }
         #endif
         
