@@ -40,7 +40,7 @@ public class SystemCommon : Singleton<SystemCommon> {
 			{
                 // Reuses a scene object named SoundManager before creating one from the prefab;
                 // only the newly created one gets initSoundManager.
-                GameObject connectObj = GameObject.Find("SoundManager") as GameObject;
+                GameObject connectObj = GameObject.Find("SoundManager");
 				if(connectObj != null)
 				{
                     m_soundManager = connectObj.GetComponent<SoundManager>();
@@ -54,7 +54,7 @@ public class SystemCommon : Singleton<SystemCommon> {
 				}
 			}
 
-            return (m_soundManager as SoundManager);
+            return m_soundManager;
 		}
 	}
 
