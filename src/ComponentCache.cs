@@ -16,17 +16,17 @@ public class ComponentCache {
 	/// Caches per object instance and component type, including a null result, so a component added
 	/// later is never seen for that key.
 	/// </summary>
-	public Type getComponent<Type>(GameObject g) where Type : MonoBehaviour {
+	public T getComponent<T>(GameObject g) where T : MonoBehaviour {
 		int id = g.GetInstanceID();
-		string typeName = typeof(Type).Name;
+		string typeName = typeof(T).Name;
 		
 		// インスタンスIDとタイプ名で検索用のキーを作成
 		string key = id + typeName;
 		if(!compoDict.ContainsKey(key)) {
-			compoDict[key] = (object)g.GetComponent< Type >();
+			compoDict[key] = g.GetComponent< T >();
 		}
 		
-		return (Type) compoDict[key];
+		return (T) compoDict[key];
 	}
 
 }
