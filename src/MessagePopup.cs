@@ -12,7 +12,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 	#region プロパティ
 	
 	// ポップアップ情報のディクショナリ
-	private Dictionary<string, MessagePopup> messagePapupCache = new Dictionary<string, MessagePopup>();
+	private Dictionary<string, MessagePopup> messagePopupCache = new Dictionary<string, MessagePopup>();
 	
 	// ボタンイベントのディクショナリ
 	private Dictionary<string, Action> btnEventAction = new Dictionary<string, Action>();
@@ -32,9 +32,9 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 	/// <returns></returns>
 	public MessagePopupManager Init(string name, Camera camera, float scale = 1)
 	{
-		if (messagePapupCache.ContainsKey(name) == false)
+		if (messagePopupCache.ContainsKey(name) == false)
 		{
-			messagePapupCache.Add(name, new MessagePopup(camera, scale));
+			messagePopupCache.Add(name, new MessagePopup(camera, scale));
 		}
 		
 		return this;
@@ -55,7 +55,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 		GameObject parent = param.ContainsKey("parent") ? GameObject.Find(Convert.ToString(param["parent"])) : null;
 		float posY = param.ContainsKey("posY") ? (float)Convert.ToDouble(param["posY"]) : 0.0f;
 		
-		MessagePopup messagePopup = this.messagePapupCache[name];
+		MessagePopup messagePopup = this.messagePopupCache[name];
 		
 		// 表示中なら戻る
 		if (messagePopup.IsShow)
@@ -93,14 +93,14 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 		float changeValue = 0.0f;
 		if (param.ContainsKey("width"))
 		{
-			border.width = (float)Convert.ToInt32(param["width"]);
+			border.width = Convert.ToInt32(param["width"]);
 		}
 		if (param.ContainsKey("height"))
 		{
 			// changeValue is old height minus new height; in this method it is computed but
 			// nothing reads it afterwards.
 			changeValue = border.height - Convert.ToInt32(param["height"]);
-			border.height = (float)Convert.ToInt32(param["height"]);
+			border.height = Convert.ToInt32(param["height"]);
 		}
 		
 		GameObject messageObj = bgObj.transform.FindChild("Message").gameObject;
@@ -116,10 +116,9 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			"easetype", iTween.EaseType.linear,
 			"onupdate", (Action<float>)((float nowValue) =>
 		                            {
-				float num = nowValue;
 				// A squash-and-stretch scale-in: x = 1-(n-1)^2 grows fast, y = n^2 grows slow. At
 				// n = 0.5, x = 0.75 and y = 0.25, then both reach 1 times scale at n = 1.
-				popup.transform.localScale = new Vector3((1.0f - ((num - 1.0f) * (num - 1.0f))) * scale, num * num * scale, 1.0f);
+				popup.transform.localScale = new Vector3((1.0f - ((nowValue - 1.0f) * (nowValue - 1.0f))) * scale, nowValue * nowValue * scale, 1.0f);
 			}),
 			"oncomplete", (Action)(() =>
 			                       {
@@ -153,11 +152,11 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 						UnityEngine.Object.Destroy(filter);
 						
 						// ポップアップ情報削除
-						if (messagePapupCache.ContainsKey(name))
+						if (messagePopupCache.ContainsKey(name))
 						{
 							// Removing the entry means this name needs another Init before it can
 							// be shown again.
-							messagePapupCache.Remove(name);
+							messagePopupCache.Remove(name);
 						}
 					}, closeTime);
 				}
@@ -180,7 +179,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 		Action onComplete = param.ContainsKey("oncomplete") ? param["oncomplete"] as Action : null;
 		GameObject parent = param.ContainsKey("parent") ? GameObject.Find(Convert.ToString(param["parent"])) : null;
 		
-		MessagePopup messagePopup = this.messagePapupCache[name];
+		MessagePopup messagePopup = this.messagePopupCache[name];
 		
 		// 表示中なら戻る
 		if (messagePopup.IsShow)
@@ -213,21 +212,21 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 		float changeValue = 0.0f;
 		if (param.ContainsKey("width"))
 		{
-			border.width = (float)Convert.ToInt32(param["width"]);
+			border.width = Convert.ToInt32(param["width"]);
 		}
 		if (param.ContainsKey("height"))
 		{
 			changeValue = border.height - Convert.ToInt32(param["height"]);
-			border.height = (float)Convert.ToInt32(param["height"]);
+			border.height = Convert.ToInt32(param["height"]);
 		}
 		
-		GameObject messageObj = (GameObject)bgObj.transform.FindChild("Message").gameObject;
-		TextMesh messageTextMesh = (TextMesh)messageObj.GetComponent<TextMesh>();
+		GameObject messageObj = bgObj.transform.FindChild("Message").gameObject;
+		TextMesh messageTextMesh = messageObj.GetComponent<TextMesh>();
 		messageTextMesh.text = message;
 		
 		// ボタン名 + 画像名
 		string imgName = string.Format("{0}_{1}", name, btn);
-		GameObject btnObj = (GameObject)popup.transform.FindChild("Btn").gameObject;
+		GameObject btnObj = popup.transform.FindChild("Btn").gameObject;
 		btnObj.name = imgName + "Btn";
 		// ボタンを変更に合わせてずらす
 		if (changeValue != 0.0f)
@@ -238,10 +237,10 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			btnObj.transform.localPosition = new Vector3(btnObj.transform.localPosition.x, btnObj.transform.localPosition.y + changeValue / 2.0f, btnObj.transform.localPosition.z);
 		}
 		
-		GameObject btnImgObj = (GameObject)btnObj.transform.FindChild("BtnImg").gameObject;
+		GameObject btnImgObj = btnObj.transform.FindChild("BtnImg").gameObject;
 		btnImgObj.name = imgName + "Img";
-		exSprite exSprite = (exSprite)btnImgObj.GetComponent<exSprite>();
-		exAtlas exAtlas = (exAtlas)exSprite.atlas;
+		exSprite exSprite = btnImgObj.GetComponent<exSprite>();
+		exAtlas exAtlas = exSprite.atlas;
 		exSprite.SetSprite(exAtlas, exAtlas.GetIndexByName(btn), false);
 		// 拡大アニメーション開始
 		iTween.ValueTo(popup, iTween.Hash(
@@ -252,8 +251,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			"easetype", iTween.EaseType.linear,
 			"onupdate", (Action<float>)((float nowValue) =>
 		                            {
-				float num = nowValue;
-				popup.transform.localScale = new Vector3((1.0f - ((num - 1.0f) * (num - 1.0f))) * scale, num * num * scale, 1.0f);
+				popup.transform.localScale = new Vector3((1.0f - ((nowValue - 1.0f) * (nowValue - 1.0f))) * scale, nowValue * nowValue * scale, 1.0f);
 			}),
 			"oncomplete", (Action)(() =>
 			                       {
@@ -285,9 +283,9 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			UnityEngine.Object.Destroy(filter);
 			
 			// ポップアップ情報削除
-			if (messagePapupCache.ContainsKey(name))
+			if (messagePopupCache.ContainsKey(name))
 			{
-				messagePapupCache.Remove(name);
+				messagePopupCache.Remove(name);
 			}
 			
 			// ボタンイベント情報削除
@@ -314,7 +312,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 		// width or height options.
 		var onComplete = param["oncomplete"] as Action;
 
-		MessagePopup messagePopup = this.messagePapupCache[name];
+		MessagePopup messagePopup = this.messagePopupCache[name];
 		
 		// 表示中なら戻る
 		if (messagePopup.IsShow)
@@ -370,8 +368,7 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			"easetype", iTween.EaseType.linear,
 			"onupdate", (Action<float>)((float nowValue) =>
 		                            {
-				float num = nowValue;
-				popup.transform.localScale = new Vector3((1.0f - ((num - 1.0f) * (num - 1.0f))) * scale, num * num * scale, 1.0f);
+				popup.transform.localScale = new Vector3((1.0f - ((nowValue - 1.0f) * (nowValue - 1.0f))) * scale, nowValue * nowValue * scale, 1.0f);
 			}),
 			"oncomplete", (Action)(() =>
 			                       {
@@ -402,9 +399,9 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			UnityEngine.Object.Destroy(filter);
 			
 			// ポップアップ情報削除
-			if (messagePapupCache.ContainsKey(name))
+			if (messagePopupCache.ContainsKey(name))
 			{
-				messagePapupCache.Remove(name);
+				messagePopupCache.Remove(name);
 			}
 			
 			// ボタンイベント情報削除
@@ -436,9 +433,9 @@ public class MessagePopupManager : Singleton<MessagePopupManager>
 			UnityEngine.Object.Destroy(filter);
 			
 			// ポップアップ情報削除
-			if (messagePapupCache.ContainsKey(name))
+			if (messagePopupCache.ContainsKey(name))
 			{
-				messagePapupCache.Remove(name);
+				messagePopupCache.Remove(name);
 			}
 			
 			// ボタンイベント情報削除
