@@ -10,11 +10,11 @@ public class NcDetachObject : NcEffectBehaviour {
 	// リンク先オブジェクトを設定してスクリプトを生成
 	static public NcDetachObject Create( GameObject parentObj, GameObject linkObject ) {
 		// Each call adds another instance; an existing one is not reused.
-		NcDetachObject scirptInstance = parentObj.AddComponent< NcDetachObject >();
+		NcDetachObject scriptInstance = parentObj.AddComponent< NcDetachObject >();
 
-		scirptInstance.m_LinkGameObject = linkObject;
+		scriptInstance.m_LinkGameObject = linkObject;
 		
-		return scirptInstance;
+		return scriptInstance;
 	}
 
 	/// <summary>
