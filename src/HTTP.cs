@@ -246,8 +246,7 @@ public class RequestNode
                 }
                 else if (wwwJsonResponce != null)
                 {
-                    string str = www.text;
-                    T data = JSONSerializer.Deserialize<T>(str);
+                    T data = JSONSerializer.Deserialize<T>(www.text);
                     wwwJsonResponce(www, data);
                 }
                 break;
