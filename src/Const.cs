@@ -57,19 +57,19 @@ public class Const
 
 	// ゲーム中に使用する画像URL群
 	// マップ背景(1:フォルダ名、2:workShopId、3:questId、4:x100タイル)
-	public const string IMG_URL_TEMPLETE_FIELD_BG = "{0}img/quest/field/{1}/{2}/bg{3}.png";
+	public const string IMG_URL_TEMPLATE_FIELD_BG = "{0}img/quest/field/{1}/{2}/bg{3}.png";
 	// バトル背景(1:フォルダ名、2:workShopId、3:questId、4:画像種)
-	public const string IMG_URL_TEMPLETE_FIELD_BATTLE = "{0}img/quest/field/{1}/{2}/bt{3}.jpg";
+	public const string IMG_URL_TEMPLATE_FIELD_BATTLE = "{0}img/quest/field/{1}/{2}/bt{3}.jpg";
 	// キャラ顔画像サムネ(1:workShopId、2:リソースId)
-	public const string IMG_URL_TEMPLETE_CHARA_SMALL = "{0}img/chara/small/{1}/{2}.jpg";
+	public const string IMG_URL_TEMPLATE_CHARA_SMALL = "{0}img/chara/small/{1}/{2}.jpg";
 	// キャラ顔画像大(1:workShopId、2:リソースId)
-	public const string IMG_URL_TEMPLETE_CHARA_BIG = "{0}img/chara/big/{1}/{2}.jpg";
+	public const string IMG_URL_TEMPLATE_CHARA_BIG = "{0}img/chara/big/{1}/{2}.jpg";
 	// キャラ立ち絵(1:workShopId、2:リソースId)
-	public const string IMG_URL_TEMPLETE_CHARA_BATTLE = "{0}img/chara/battle/{1}/{2}.png";
+	public const string IMG_URL_TEMPLATE_CHARA_BATTLE = "{0}img/chara/battle/{1}/{2}.png";
 	// 所持金（Exchange画面金額部分背景）
-	public const string IMG_URL_TEMPLETE_MONEY_BIG = "{0}img/common/item/big/coin.png";
+	public const string IMG_URL_TEMPLATE_MONEY_BIG = "{0}img/common/item/big/coin.png";
 	// アイテム大(1:アイテムID)
-	public const string IMG_URL_TEMPLETE_ITEM_BIG = "{0}img/item/big/all/{1}.png";
+	public const string IMG_URL_TEMPLATE_ITEM_BIG = "{0}img/item/big/all/{1}.png";
 	// 宝箱大(1:workShopId、2:relationId)
 	public const string IMG_URL_TEMPLATE_TREASURE_BIG = "{0}img/treasure/big/{1}/{2}.png";
 

@@ -6,7 +6,7 @@ using UnityEngine;
 public class Message {
 	//共通系
 	public const string APP_ERROR = "アプリケーションエラー\nが発生しました。\n時間をあけてアクセス\nし直してください。";
-	public const string SREVER_TIMEOUT = "電波が弱いため一時的に\nご利用いただけません。\n電波のよいところで\nもう一度お試しください。";
+	public const string SERVER_TIMEOUT = "電波が弱いため一時的に\nご利用いただけません。\n電波のよいところで\nもう一度お試しください。";
 
     //探索系
     public const string INCENTIVE_ADD_MONEY  = "{0}コイン取得！";
@@ -16,7 +16,7 @@ public class Message {
     public const string INCENTIVE_ADD_TREASURE = "{0}を取得！";
 
     public const string QUEST_RESUME           = "クエストを再開します";
-    public const string MINIGAME_DEFETE        = "運命の試練に負けてしまった!!\nペナルティーで{0}%のダメージ";
+    public const string MINIGAME_DEFEAT        = "運命の試練に負けてしまった!!\nペナルティーで{0}%のダメージ";
 
 	//戦闘系
 	public const string SKILL_INVOKE		=	"のスキル発動！";
