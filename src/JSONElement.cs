@@ -19,12 +19,12 @@ public class JSONElement {
 	/// </summary>
 	public void setJson(object v){
 		if (v is List<object>) {
-			List<object> List = (List<object>)v;
-			setList(List);
+			List<object> array = (List<object>)v;
+			setList(array);
 		}
 		else if(v is Dictionary<string, object>){
-			Dictionary<string,object> Kv=(Dictionary<string,object>)v;
-			setHash(Kv);
+			Dictionary<string,object> hash=(Dictionary<string,object>)v;
+			setHash(hash);
 		}
 	}
 
@@ -125,16 +125,16 @@ public class JSONElement {
 		object value = kv[key];
 		
 		if (value is List<object>) {
-			List<object> List = (List<object>)value;
+			List<object> array = (List<object>)value;
 			JSONElement json = new JSONElement();
-			json.setList(List);
+			json.setList(array);
 
 			return json;
 		}
 		else if(value is Dictionary<string, object>){
-			Dictionary<string,object> Kv=(Dictionary<string,object>)value;
+			Dictionary<string,object> hash=(Dictionary<string,object>)value;
 			JSONElement json = new JSONElement();
-			json.setHash(Kv);
+			json.setHash(hash);
 			return json;
 		}
 		
@@ -160,16 +160,16 @@ public class JSONElement {
 		}
 
 		if (value is List<object>) {
-			List<object> List = (List<object>)value;
+			List<object> array = (List<object>)value;
 			JSONElement json = new JSONElement();
-			json.setList(List);
+			json.setList(array);
 
 			return json;
 		}
 		else if(value is Dictionary<string, object>){
-			Dictionary<string,object> Kv=(Dictionary<string,object>)value;
+			Dictionary<string,object> hash=(Dictionary<string,object>)value;
 			JSONElement json = new JSONElement();
-			json.setHash(Kv);
+			json.setHash(hash);
 			return json;
 		}
 
@@ -187,32 +187,32 @@ public class JSONElement {
 		}
 	}
 
-	void dumpDictionary(Dictionary<string, object> KV){
-		foreach (string k in KV.Keys) {
-			if(KV[k] is List<object>){
-				List<object> L=(List<object>)KV[k];
-				dumpList(L);
+	void dumpDictionary(Dictionary<string, object> hash){
+		foreach (string k in hash.Keys) {
+			if(hash[k] is List<object>){
+				List<object> childArray=(List<object>)hash[k];
+				dumpList(childArray);
 			}
-			else if(KV[k] is Dictionary<string, object>){
-				Dictionary<string, object> L2=(Dictionary<string, object>)KV[k];
-				dumpDictionary(L2);
+			else if(hash[k] is Dictionary<string, object>){
+				Dictionary<string, object> childHash=(Dictionary<string, object>)hash[k];
+				dumpDictionary(childHash);
 			}
 			else{
-				Debug.Log(" "+k+"=>"+KV[k]);
+				Debug.Log(" "+k+"=>"+hash[k]);
 			}
 				
 		}
 	}
 
-	void dumpList(List<object> L){
-		foreach (object n in L) {
+	void dumpList(List<object> array){
+		foreach (object n in array) {
 			if(n is List<object>){
-				List<object> L2=(List<object>)n;
-				dumpList(L2);
+				List<object> childArray=(List<object>)n;
+				dumpList(childArray);
 			}else if(n is Dictionary<string, object>){
 
-				Dictionary<string,object> L2=(Dictionary<string,object>)n;
-				dumpDictionary(L2);
+				Dictionary<string,object> childHash=(Dictionary<string,object>)n;
+				dumpDictionary(childHash);
 			}else{
 				Debug.Log(n);
 			}
