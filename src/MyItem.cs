@@ -1,0 +1,4 @@
+public class MyItem {
+	public string Key { get; set; } // プロパティ
+	public int Value { get; set; }  // プロパティ
+}
