@@ -132,18 +132,18 @@ public class BattleData
         // Codes 21 and 22 are PvP. They are also excluded in isContinuable, so the two lists must
         // change together.
         int battleType = getBattleType();
-        return battleType == 21 || battleType == 22;
+        return battleType == (int)BattleType.PVP_NORMAL || battleType == (int)BattleType.PVP_TREASURE;
     }
 
     public bool isReplay()
     {
         int battleType = getBattleType();
-        return battleType == 121 || battleType == 122;
+        return battleType == (int)BattleType.REPLAY_NORMAL || battleType == (int)BattleType.REPLAY_TREASURE;
     }
 
     public bool isOpening()
     {
-        return getBattleType() == 51;
+        return getBattleType() == (int)BattleType.OPENING;
     }
 
     /// <summary>
@@ -154,13 +154,13 @@ public class BattleData
     {
         int battleType = getBattleType();
         UnityEngine.Debug.Log(battleType);
-        return battleType != 21 &&
-            battleType != 22 &&
-            battleType != 121 &&
-            battleType != 122 &&
-            battleType != 31 &&
-            battleType != 41 &&
-            !(battleType == 51);
+        return battleType != (int)BattleType.PVP_NORMAL &&
+            battleType != (int)BattleType.PVP_TREASURE &&
+            battleType != (int)BattleType.REPLAY_NORMAL &&
+            battleType != (int)BattleType.REPLAY_TREASURE &&
+            battleType != (int)BattleType.EVENT_RAID &&
+            battleType != (int)BattleType.EVENT_TOWER &&
+            !(battleType == (int)BattleType.OPENING);
     }
 
     public string getTutorial()
@@ -349,7 +349,7 @@ public class BattleData
         if(statusRedOrbBonus == -1)
         {
             // Orb key "3" is read as the red orb bonus. In the sample payload it is 5.
-            statusRedOrbBonus = Convert.ToInt32(getUser().get("orbData").getValueInt("3"));
+            statusRedOrbBonus = getUser().get("orbData").getValueInt("3");
         }
         return statusRedOrbBonus;
     }
