@@ -13,55 +13,55 @@ public static class CharaSkill
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
 		// The hundreds digit of skillId picks the skill family. Example: skillId 1203 gives 12 and
 		// goes to the beam. Families 9 and above 14 fall through and return an empty list.
-		int num = skillDetail.skillId / 100;
-		if (num == 1 || num == 2)
+		int skillFamily = skillDetail.skillId / 100;
+		if (skillFamily == 1 || skillFamily == 2)
 		{
 			list = CharaSkill.SkillHp(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 3)
+		else if (skillFamily == 3)
 		{
 			list = CharaSkill.SkillAtkUp(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 4)
+		else if (skillFamily == 4)
 		{
 			list = CharaSkill.SkillAtkDown(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 5)
+		else if (skillFamily == 5)
 		{
 			list = CharaSkill.SkillDamageDown(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 6)
+		else if (skillFamily == 6)
 		{
 			list = CharaSkill.SkillDamageUp(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 7)
+		else if (skillFamily == 7)
 		{
 			list = CharaSkill.SkillSpeedUp(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 8)
+		else if (skillFamily == 8)
 		{
 			list = CharaSkill.SkillSpeedDown(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 10)
+		else if (skillFamily == 10)
 		{
 			list = CharaSkill.SkillSingleAttack3(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 11)
+		else if (skillFamily == 11)
 		{
 			// Fire puts the position effects first and the per-fighter damage entries after them,
 			// so the list keeps that order.
 			list.AddRange(CharaSkill.SkillFireEffectTarget(chList, skillUseChara, skillDetail));
 			list.AddRange(CharaSkill.SkillFireDamageTarget(chList, skillUseChara, skillDetail));
 		}
-		else if (num == 12)
+		else if (skillFamily == 12)
 		{
 			list = CharaSkill.SkillBeam(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 13)
+		else if (skillFamily == 13)
 		{
 			list = CharaSkill.SkillSingleAttack2(chList, skillUseChara, skillDetail);
 		}
-		else if (num == 14)
+		else if (skillFamily == 14)
 		{
 			list = CharaSkill.SkillSingleAttack1(chList, skillUseChara, skillDetail);
 		}
@@ -86,10 +86,10 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, true);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>(targetList.Count);
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
 			// A heal entry carries no turn count, so it takes effect once.
-			list.Add(new SkillTargetEffect(current.id, "h", skillDetail.effect, skillDetail.effect.ToString(), 0, 0f));
+			list.Add(new SkillTargetEffect(target.id, "h", skillDetail.effect, skillDetail.effect.ToString(), 0, 0f));
 		}
 		return list;
 	}
@@ -97,13 +97,13 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
 			// The label shows only the size of the change. The sign stays in the effect value, so
 			// raising and lowering can share the "a" code.
 			string desc = Math.Abs(skillDetail.effect) + "%";
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "a", skillDetail.effect, desc, skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "a", skillDetail.effect, desc, skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -111,11 +111,11 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
 			string desc = Math.Abs(skillDetail.effect) + "%";
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "a", skillDetail.effect, desc, skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "a", skillDetail.effect, desc, skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -123,11 +123,11 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
 			string desc = Math.Abs(skillDetail.effect) + "%";
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "d", skillDetail.effect, desc, skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "d", skillDetail.effect, desc, skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -135,11 +135,11 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
 			string desc = Math.Abs(skillDetail.effect) + "%";
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "d", skillDetail.effect, desc, skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "d", skillDetail.effect, desc, skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -147,14 +147,14 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			int num = (int)current.calcCurrentSpeed();
+			int speed = (int)target.calcCurrentSpeed();
 			// The label is looked up for the speed after the change, held to 1..6. Example: speed
 			// 5 with effect +3 uses label 6. speedStrHash has to hold keys 1 through 6.
-			string desc = current.speedStrHash[Mathf.Clamp(num + skillDetail.effect, 1, 6)];
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "s", skillDetail.effect, desc, skillDetail.turn, 0f);
-			list.Add(current2);
+			string desc = target.speedStrHash[Mathf.Clamp(speed + skillDetail.effect, 1, 6)];
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "s", skillDetail.effect, desc, skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -162,12 +162,12 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			int num = (int)current.calcCurrentSpeed();
-			string desc = current.speedStrHash[Mathf.Clamp(num + skillDetail.effect, 1, 6)];
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "s", skillDetail.effect, desc, skillDetail.turn, 0f);
-			list.Add(current2);
+			int speed = (int)target.calcCurrentSpeed();
+			string desc = target.speedStrHash[Mathf.Clamp(speed + skillDetail.effect, 1, 6)];
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "s", skillDetail.effect, desc, skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -175,10 +175,10 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "singleAttack", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "singleAttack", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -186,10 +186,10 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "beamDamage", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "beamDamage", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -197,29 +197,29 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "fireDamage", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "fireDamage", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
 	private static List<SkillTargetEffect> SkillFireEffectTarget(List<Chara> chList, Chara skillUseChara, Chara.SkillDetail skillDetail)
 	{
-		int num = 0;
-		int num2 = 0;
+		int strength = 0;
+		int turn = 0;
 		// The fire effect uses a fixed strength of 20 and a turn of 0 and ignores
 		// skillDetail.effect.
-		num = 20;
+		strength = 20;
 		int frontPosX = CharaSkill.getFrontPosX(chList, CharaSkill.getTargetSide(skillUseChara));
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		int num3 = 3;
-		for (int i = 0; i < num3; i++)
+		int laneCount = 3;
+		for (int i = 0; i < laneCount; i++)
 		{
 			// One entry for each of the 3 posY lanes at the enemy front column. The delay counts
 			// down by lane: lane 0 waits 0.9, lane 1 waits 0.6 and lane 2 waits 0.3.
-			SkillTargetEffect current = new SkillTargetEffect(frontPosX, i, "fireEffect", num, num.ToString(), num2, (float)(num3 - i) * 0.3f);
-			list.Add(current);
+			SkillTargetEffect effect = new SkillTargetEffect(frontPosX, i, "fireEffect", strength, strength.ToString(), turn, (laneCount - i) * 0.3f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -227,10 +227,10 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "singleAttack3", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "singleAttack3", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -238,10 +238,10 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "singleAttack2", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "singleAttack2", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
@@ -249,10 +249,10 @@ public static class CharaSkill
 	{
 		List<Chara> targetList = CharaSkill.getTargetList(chList, skillUseChara, skillDetail, false);
 		List<SkillTargetEffect> list = new List<SkillTargetEffect>();
-		foreach (Chara current in targetList)
+		foreach (Chara target in targetList)
 		{
-			SkillTargetEffect current2 = new SkillTargetEffect(current.id, "singleAttack1", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
-			list.Add(current2);
+			SkillTargetEffect effect = new SkillTargetEffect(target.id, "singleAttack1", skillDetail.effect, skillDetail.effect.ToString(), skillDetail.turn, 0f);
+			list.Add(effect);
 		}
 		return list;
 	}
