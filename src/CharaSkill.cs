@@ -264,7 +264,7 @@ public static class CharaSkill
 	private static List<Chara> getTargetList(List<Chara> chList, Chara skillUseChara, Chara.SkillDetail skillDetail, bool isHp)
 	{
 		List<Chara> result = null;
-		if (skillDetail.targetType1 == 1)
+		if (skillDetail.targetType1 == Chara.SkillDetail.TARGET_TYPE1_OUR)
 		{
 			result = CharaSkill.getOurTargetList(chList, skillUseChara, skillDetail, isHp);
 		}
@@ -281,11 +281,11 @@ public static class CharaSkill
 		switch (skillDetail.targetType2)
 		{
 		case 1:
-			if (skillDetail.targetType3 == 2)
+			if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
 				list = CharaSkill.FindAllTargets(chList, skillUseChara, 0, 0, false);
 			}
-			else if (skillDetail.targetType3 == 3)
+			else if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_SELF)
 			{
 				list = new List<Chara>(1);
 				list.Add(skillUseChara);
@@ -301,7 +301,7 @@ public static class CharaSkill
 			}
 			break;
 		case 2:
-			if (skillDetail.targetType3 == 2)
+			if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
 				// A user in the front column can reach one row behind. Any other user can reach
 				// one row ahead of its own column.
@@ -317,96 +317,96 @@ public static class CharaSkill
 			else
 			{
 				list = new List<Chara>(1);
-				Chara chara2;
+				Chara target;
 				if (skillUseChara.posX == SystemMain.getFrontLine(chList, skillUseChara.side))
 				{
-					chara2 = CharaSkill.FindTargetByPriority(chList, skillUseChara, -1, 0, isHp);
+					target = CharaSkill.FindTargetByPriority(chList, skillUseChara, -1, 0, isHp);
 				}
 				else
 				{
-					chara2 = CharaSkill.FindTargetByPriority(chList, skillUseChara, 0, 1, isHp);
+					target = CharaSkill.FindTargetByPriority(chList, skillUseChara, 0, 1, isHp);
 				}
-				if (chara2 != null)
+				if (target != null)
 				{
-					list.Add(chara2);
+					list.Add(target);
 				}
 			}
 			break;
 		case 3:
-			if (skillDetail.targetType3 == 2)
+			if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
 				list = CharaSkill.FindAllTargets(chList, skillUseChara, true);
 			}
 			else
 			{
-				float num = 1f;
-				Chara chara3 = null;
-				List<Chara> list2 = CharaSkill.FindAllTargets(chList, skillUseChara, true);
+				float lowestRate = 1f;
+				Chara mostHurt = null;
+				List<Chara> candidates = CharaSkill.FindAllTargets(chList, skillUseChara, true);
 				// For a heal, the most hurt fighter by h/hm is chosen. Fighters at full hp are
 				// skipped, and on equal ratios the first one found wins. If none is hurt, a random
 				// fighter is picked. hm of zero would make the ratio NaN and never be chosen.
-				if (isHp && list2.Count > 0)
+				if (isHp && candidates.Count > 0)
 				{
-					for (int i = 0; i < list2.Count; i++)
+					for (int i = 0; i < candidates.Count; i++)
 					{
-						if (list2[i].h != list2[i].hm)
+						if (candidates[i].h != candidates[i].hm)
 						{
 							// Example: h 30 of hm 120 gives 0.25, which beats 60 of 100 at 0.6.
-							float num2 = (float)list2[i].h / (float)list2[i].hm;
-							if (num2 < num)
+							float rate = (float)candidates[i].h / (float)candidates[i].hm;
+							if (rate < lowestRate)
 							{
-								num = num2;
-								chara3 = list2[i];
+								lowestRate = rate;
+								mostHurt = candidates[i];
 							}
 						}
 					}
 				}
 				list = new List<Chara>(1);
-				if (chara3 != null)
+				if (mostHurt != null)
 				{
-					list.Add(chara3);
+					list.Add(mostHurt);
 				}
-				else if (list2.Count > 0)
+				else if (candidates.Count > 0)
 				{
-					list.Add(list2[Singleton<AppCommon>.GetInstance().getRandomNumber(0, list2.Count)]);
+					list.Add(candidates[Singleton<AppCommon>.GetInstance().getRandomNumber(0, candidates.Count)]);
 				}
 			}
 			break;
 		case 4:
-			if (skillDetail.targetType3 == 2)
+			if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
 				// Row 0 is the user's own side's front row, not the row the user stands in.
 				list = CharaSkill.FindRowTargetsBlock(chList, skillUseChara.side)[0];
 			}
 			else
 			{
-				float num3 = 1f;
-				Chara chara4 = null;
+				float lowestRate = 1f;
+				Chara mostHurt = null;
 				list = new List<Chara>(1);
-				List<Chara> list2 = CharaSkill.FindRowTargetsBlock(chList, skillUseChara.side)[0];
-				if (isHp && list2.Count > 0)
+				List<Chara> candidates = CharaSkill.FindRowTargetsBlock(chList, skillUseChara.side)[0];
+				if (isHp && candidates.Count > 0)
 				{
-					for (int j = 0; j < list2.Count; j++)
+					for (int j = 0; j < candidates.Count; j++)
 					{
-						if (list2[j].h != list2[j].hm)
+						if (candidates[j].h != candidates[j].hm)
 						{
-							float num4 = (float)list2[j].h / (float)list2[j].hm;
-							if (num4 < num3)
+							float rate = (float)candidates[j].h / (float)candidates[j].hm;
+							if (rate < lowestRate)
 							{
-								num3 = num4;
-								chara4 = list2[j];
+								lowestRate = rate;
+								mostHurt = candidates[j];
 							}
 						}
 					}
 				}
 				list = new List<Chara>(1);
-				if (chara4 != null)
+				if (mostHurt != null)
 				{
-					list.Add(chara4);
+					list.Add(mostHurt);
 				}
-				else if (list2.Count > 0)
+				else if (candidates.Count > 0)
 				{
-					list.Add(list2[Singleton<AppCommon>.GetInstance().getRandomNumber(0, list2.Count)]);
+					list.Add(candidates[Singleton<AppCommon>.GetInstance().getRandomNumber(0, candidates.Count)]);
 				}
 			}
 			break;
@@ -418,32 +418,32 @@ public static class CharaSkill
 			break;
 		case 7:
 		{
-			List<Chara> list3 = CharaSkill.FindColTargets(chList, skillUseChara.side, skillUseChara.posY);
+			List<Chara> sameLane = CharaSkill.FindColTargets(chList, skillUseChara.side, skillUseChara.posY);
 			list = new List<Chara>(1);
-			int num5;
+			int aheadPosX;
 			// Looks for the ally one column ahead in the same posY, in the side's forward
 			// direction. If there is none, the user targets itself.
 			if (skillUseChara.side == 0)
 			{
-				num5 = skillUseChara.posX + 1;
+				aheadPosX = skillUseChara.posX + 1;
 			}
 			else
 			{
-				num5 = skillUseChara.posX - 1;
+				aheadPosX = skillUseChara.posX - 1;
 			}
-			int count = list3.Count;
-			Chara chara5 = null;
+			int count = sameLane.Count;
+			Chara ahead = null;
 			for (int k = 0; k < count; k++)
 			{
-				if (list3[k].posX == num5)
+				if (sameLane[k].posX == aheadPosX)
 				{
-					chara5 = list3[k];
+					ahead = sameLane[k];
 					break;
 				}
 			}
-			if (chara5 != null)
+			if (ahead != null)
 			{
-				list.Add(chara5);
+				list.Add(ahead);
 			}
 			else
 			{
@@ -468,36 +468,36 @@ public static class CharaSkill
 		case 3:
 			// Against enemies, types 1 to 3 all mean the whole living enemy side when targetType3
 			// is 2.
-			if (skillDetail.targetType3 == 2)
+			if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
 				list = CharaSkill.FindAllTargets(chList, skillUseChara, false);
 			}
 			else
 			{
-				List<Chara> list2 = CharaSkill.FindAllTargets(chList, skillUseChara, false);
+				List<Chara> candidates = CharaSkill.FindAllTargets(chList, skillUseChara, false);
 				// A single pick prefers enemies for which isDamaged() is true. If none are, the
 				// list empties and no one is targeted.
-				if (list2.Count > 0)
+				if (candidates.Count > 0)
 				{
-					List<Chara> list3 = new List<Chara>(list2.Count);
-					foreach (Chara current in list2)
+					List<Chara> damaged = new List<Chara>(candidates.Count);
+					foreach (Chara candidate in candidates)
 					{
-						if (current.isDamaged())
+						if (candidate.isDamaged())
 						{
-							list3.Add(current);
+							damaged.Add(candidate);
 						}
 					}
-					list2 = list3;
+					candidates = damaged;
 				}
 				list = new List<Chara>(1);
-				if (list2.Count > 0)
+				if (candidates.Count > 0)
 				{
-					list.Add(list2[Singleton<AppCommon>.GetInstance().getRandomNumber(0, list2.Count)]);
+					list.Add(candidates[Singleton<AppCommon>.GetInstance().getRandomNumber(0, candidates.Count)]);
 				}
 			}
 			break;
 		case 4:
-			if (skillDetail.targetType3 == 2)
+			if (skillDetail.targetType3 == Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
 				list = CharaSkill.FindRowTargetsBlock(chList, CharaSkill.getTargetSide(skillUseChara))[0];
 			}
@@ -513,18 +513,18 @@ public static class CharaSkill
 			break;
 		case 5:
 		{
-			List<List<Chara>> list4 = CharaSkill.FindRowTargetsBlock(chList, CharaSkill.getTargetSide(skillUseChara));
+			List<List<Chara>> rows = CharaSkill.FindRowTargetsBlock(chList, CharaSkill.getTargetSide(skillUseChara));
 			// This is the bucket list itself, so AddRange grows row 0 of that block. The block is
 			// built fresh on each call.
-			list = list4[0];
-			list.AddRange(list4[1]);
-			if (skillDetail.targetType3 != 2)
+			list = rows[0];
+			list.AddRange(rows[1]);
+			if (skillDetail.targetType3 != Chara.SkillDetail.TARGET_TYPE3_ALL)
 			{
-				List<Chara> list2 = list;
+				List<Chara> candidates = list;
 				list = new List<Chara>(1);
-				if (list2.Count > 0)
+				if (candidates.Count > 0)
 				{
-					list.Add(list2[Singleton<AppCommon>.GetInstance().getRandomNumber(0, list2.Count)]);
+					list.Add(candidates[Singleton<AppCommon>.GetInstance().getRandomNumber(0, candidates.Count)]);
 				}
 			}
 			break;
@@ -546,14 +546,14 @@ public static class CharaSkill
 		List<Chara> list = new List<Chara>();
 		// Converts a forward offset into a posX step for the side. addPosX of -1 means one column
 		// behind the given fighter.
-		int num = (chara.side == 0) ? 1 : -1;
-		foreach (Chara current in chList)
+		int step = (chara.side == 0) ? 1 : -1;
+		foreach (Chara candidate in chList)
 		{
 			// Only living fighters on the given fighter's own side are returned, so this is used
 			// for ally picks only.
-			if (current.isAlive() && current.side == chara.side && current.posX == chara.posX + num * addPosX)
+			if (candidate.isAlive() && candidate.side == chara.side && candidate.posX == chara.posX + step * addPosX)
 			{
-				list.Add(current);
+				list.Add(candidate);
 			}
 		}
 		return list;
@@ -573,21 +573,21 @@ public static class CharaSkill
 		{
 			if (isHp)
 			{
-				float num = 1f;
-				Chara chara2 = null;
+				float lowestRate = 1f;
+				Chara mostHurt = null;
 				for (int j = 0; j < list.Count; j++)
 				{
 					if (list[j].h != list[j].hm)
 					{
-						float num2 = (float)list[j].h / (float)list[j].hm;
-						if (num2 < num)
+						float rate = (float)list[j].h / (float)list[j].hm;
+						if (rate < lowestRate)
 						{
-							num = num2;
-							chara2 = list[j];
+							lowestRate = rate;
+							mostHurt = list[j];
 						}
 					}
 				}
-				result = chara2;
+				result = mostHurt;
 			}
 			if (result == null)
 			{
@@ -629,13 +629,13 @@ public static class CharaSkill
 	private static List<Chara> FindAllTargets(List<Chara> chList, Chara chara, bool isOur)
 	{
 		List<Chara> list = new List<Chara>();
-		foreach (Chara current in chList)
+		foreach (Chara candidate in chList)
 		{
 			// isOur true collects the user's living side, including the user. False collects all
 			// living opponents.
-			if (current.isAlive() && ((isOur && chara.side == current.side) || (!isOur && chara.side != current.side)))
+			if (candidate.isAlive() && ((isOur && chara.side == candidate.side) || (!isOur && chara.side != candidate.side)))
 			{
-				list.Add(current);
+				list.Add(candidate);
 			}
 		}
 		return list;
@@ -651,18 +651,18 @@ public static class CharaSkill
 			list.Add(new List<Chara>());
 		}
 		int frontPosX = CharaSkill.getFrontPosX(chList, side);
-		foreach (Chara current in chList)
+		foreach (Chara chara in chList)
 		{
-			if (current.isAlive() && current.side == side)
+			if (chara.isAlive() && chara.side == side)
 			{
 				// Distance back from the side's front column, so index 0 is always the front row
 				// whatever the side. Side 0 advances toward larger posX, the other side toward
 				// smaller posX. Example: side 1 with front at posX 4 puts a fighter at posX 6 in
 				// row 2.
-				int num = (current.side != 0) ? (current.posX - frontPosX) : (frontPosX - current.posX);
+				int row = (chara.side != 0) ? (chara.posX - frontPosX) : (frontPosX - chara.posX);
 				// An index outside 0..9 throws here, so rows are assumed to lie within ten columns
 				// of the front.
-				list[num].Add(current);
+				list[row].Add(chara);
 			}
 		}
 		return list;
@@ -673,25 +673,25 @@ public static class CharaSkill
 		// Starts from the far edge for the side (0 for side 0, 10 for the other) and moves toward
 		// the most advanced living fighter. With no living fighter on the side, that edge value is
 		// returned unchanged.
-		int num = (side == 0) ? 0 : 10;
-		foreach (Chara current in chList)
+		int frontPosX = (side == 0) ? 0 : 10;
+		foreach (Chara chara in chList)
 		{
-			if (current.isAlive() && current.side == side)
+			if (chara.isAlive() && chara.side == side)
 			{
 				if (side == 0)
 				{
-					if (current.posX > num)
+					if (chara.posX > frontPosX)
 					{
-						num = current.posX;
+						frontPosX = chara.posX;
 					}
 				}
-				else if (current.posX < num)
+				else if (chara.posX < frontPosX)
 				{
-					num = current.posX;
+					frontPosX = chara.posX;
 				}
 			}
 		}
-		return num;
+		return frontPosX;
 	}
 	
 	private static Chara FindRowTargetByRandom(List<Chara> chList, int side, int row)
@@ -711,18 +711,18 @@ public static class CharaSkill
 	private static List<Chara> FindColTargets(List<Chara> chList, int side, int col)
 	{
 		List<Chara> list = new List<Chara>();
-		List<List<Chara>> list2 = CharaSkill.FindRowTargetsBlock(chList, side);
-		foreach (List<Chara> current in list2)
+		List<List<Chara>> rows = CharaSkill.FindRowTargetsBlock(chList, side);
+		foreach (List<Chara> row in rows)
 		{
-			foreach (Chara current2 in current)
+			foreach (Chara chara in row)
 			{
-				if (current2.posY == col)
+				if (chara.posY == col)
 				{
-					list.Add(current2);
+					list.Add(chara);
 				}
-				else if (current2.isBig())
+				else if (chara.isBig())
 				{
-					list.Add(current2);
+					list.Add(chara);
 				}
 			}
 		}
