@@ -73,7 +73,7 @@ public class Chara : MonoBehaviour {
         /**
          * パッシブスキルか?
          */
-        public bool isPussiveSkill() {
+        public bool isPassiveSkill() {
             return this.type.Equals(EffectType.PASSIVE_SKILL);
         }
         
@@ -744,7 +744,7 @@ public class Chara : MonoBehaviour {
     /**
      * 逆方向のしなりのモーション
      */
-    public void leanbackward(bool ignoreDeath = false) {
+    public void leanBackward(bool ignoreDeath = false) {
         int scaleRatio = -1;
         
         ParametricPlane stillPlane = this.charaStill.GetComponent<ParametricPlane>();
@@ -847,14 +847,14 @@ public class Chara : MonoBehaviour {
         modifiedH = System.Math.Max(0, modifiedH);
         modifiedH = System.Math.Min(modifiedH, this.hm);
         
-        float deltaForB = 0;
+        float shownDelta = 0;
         
         // For healing the shown amount is the HP actually gained after clamping; for damage it is
         // the full requested amount, so overkill still displays in full.
         if(deltaH > 0) {
-            deltaForB = modifiedH - originalH;
+            shownDelta = modifiedH - originalH;
         }else{
-            deltaForB = -deltaH;
+            shownDelta = -deltaH;
         }
         
         this.h = (int)modifiedH;
@@ -886,16 +886,16 @@ public class Chara : MonoBehaviour {
             float timeRate = 0.8f;
             // Bigger damage numbers are shown larger and stay longer; below 1000 both tiers use
             // the same 1.2 scale.
-            if(deltaForB < 500) {
+            if(shownDelta < 500) {
                 scaleRatio = 1.2f;
                 timeRate = 1f;
-            } else if(deltaForB < 1000) {
+            } else if(shownDelta < 1000) {
                 scaleRatio = 1.2f;
                 timeRate = 1f;
-            } else if(deltaForB < 5000) {
+            } else if(shownDelta < 5000) {
                 scaleRatio = 1.4f;
                 timeRate = 1f;
-            } else if(deltaForB < 10000) {
+            } else if(shownDelta < 10000) {
                 scaleRatio = 2.0f;
                 timeRate = 1.5f;
             } else{
@@ -905,7 +905,7 @@ public class Chara : MonoBehaviour {
        
             exSpriteFont exsf = damageText.GetComponent<exSpriteFont>();
             exsf.scale = new Vector2(1f * scaleRatio, 1f * scaleRatio);
-            exsf.text = ((int)deltaForB).ToString();
+            exsf.text = ((int)shownDelta).ToString();
             
             Color botColor = exsf.botColor;
             Color topColor = exsf.topColor;
@@ -918,7 +918,7 @@ public class Chara : MonoBehaviour {
                 "time", 0.3f * Singleton<AppCommon>.GetInstance().getSpeedRate(),
                 "easetype", iTween.EaseType.linear,
                 "onupdate",(Action<float>)((nowValue)=>{
-                    damageText.transform.localPosition = new Vector3(0, (float)nowValue*14f, -100);
+                    damageText.transform.localPosition = new Vector3(0, nowValue*14f, -100);
                     botColor.a = topColor.a = shadowColor.a = nowValue;
                     exsf.botColor = botColor;
                     exsf.topColor = topColor;
@@ -931,7 +931,7 @@ public class Chara : MonoBehaviour {
                         "time", 0.1f * Singleton<AppCommon>.GetInstance().getSpeedRate(),
                         "easetype", iTween.EaseType.easeInCubic,
                         "onupdate", (Action<float>)((nowValue)=>{
-                            damageText.transform.localPosition = new Vector3(0, (float)14.0f-4.0f*nowValue, -100);
+                            damageText.transform.localPosition = new Vector3(0, 14.0f-4.0f*nowValue, -100);
                         }),
                         "oncomplete", (Action)(()=>{
                             Singleton<AppCommon>.GetInstance().SetTimeout(()=>{
@@ -942,7 +942,7 @@ public class Chara : MonoBehaviour {
                 })
             ));
             
-            this.leanbackward(ignoreDeath);
+            this.leanBackward(ignoreDeath);
         }
     }
     
