@@ -6,10 +6,10 @@ using System.Collections.Generic;
 /// after its own lifetime.
 /// </summary>
 public class CharaEffectController : MonoBehaviour {
-  Vector2 nomalVecter = new Vector2( 1.0f, 1.0f );
-  Vector2 reversVecter = new Vector2( -1.0f, 1.0f );
-  Vector3 nomalVecter3 = new Vector3( 1.0f, 1.0f, 1.0f );
-  Vector3 reversVecter3 = new Vector3( -1.0f, 1.0f, 1.0f );
+  Vector2 normalVector = new Vector2( 1.0f, 1.0f );
+  Vector2 reverseVector = new Vector2( -1.0f, 1.0f );
+  Vector3 normalVector3 = new Vector3( 1.0f, 1.0f, 1.0f );
+  Vector3 reverseVector3 = new Vector3( -1.0f, 1.0f, 1.0f );
 
 	void Start () {
 	}
@@ -95,7 +95,7 @@ public class CharaEffectController : MonoBehaviour {
       break;
     case "SkillSingleAttack3":
       int y = 0;
-      float idx = 0.2f;
+      float delay = 0.2f;
       SystemCommon.Sound.StopSE( "BOM5"
         , 0.0f
       );
@@ -107,28 +107,28 @@ public class CharaEffectController : MonoBehaviour {
       GameObject singleAttack3 = (GameObject)Resources.Load( "Prefabs/Skill/SkillAttack3");
       for ( y = 0; y < 5; y++ )
       {
-        // Each loop pass captures its own idy, while idx goes up after the timeout has been set,
-        // so the first strike keeps 0.2.
-        float idy = 0.2f;
+        // Each loop pass has its own interval, while delay goes up after the timeout has been
+        // set, so the first strike keeps 0.2.
+        float interval = 0.2f;
         Singleton<AppCommon>.GetInstance().SetTimeout( () => {
           // Moves the children of this strike's own copy, so the loaded prefab asset keeps its
           // layout.
           GameObject strike = playParticle( singleAttack3, scale, 1f, false);
           int childCount = strike.transform.GetChildCount();
-          float ms = 0.3f;
+          float spread = 0.3f;
           // The offsets are drawn inside the delayed callback, so each strike gets its own values.
-          float r = Singleton<AppCommon>.I().getRandomNumber( -ms , ms );
-          float t = Singleton<AppCommon>.I().getRandomNumber( -ms , ms );
+          float offsetX = Singleton<AppCommon>.I().getRandomNumber( -spread , spread );
+          float offsetY = Singleton<AppCommon>.I().getRandomNumber( -spread , spread );
           for (int i = 0; i < childCount; i++) {
             Transform child = strike.transform.GetChild(i);
-            float vy = child.localPosition.z;
-            child.localPosition = new Vector3( r , t , vy );
+            float childZ = child.localPosition.z;
+            child.localPosition = new Vector3( offsetX , offsetY , childZ );
           }
           // Five strikes start at 0.2 s and follow every 0.2 s (0.2, 0.4, ... 1.0), each offset by
           // up to ±0.3 in x and y and each shaking the camera.
           SkillShake( 100, 0.1f );
-        }, idx );
-        idx += idy;
+        }, delay );
+        delay += interval;
       }
       break;
     case "SkillPillarOfFire":
@@ -142,7 +142,7 @@ public class CharaEffectController : MonoBehaviour {
       playParticle( "SkillAttack2", scale, 1f, false);
       break;
     case "SkillSingleAttack1":
-      float gx = 0f;
+      float nextDelay = 0f;
       SystemCommon.Sound.StopSE( "BOM4"
         , 0.0f
       );
@@ -153,26 +153,26 @@ public class CharaEffectController : MonoBehaviour {
       );
       GameObject singleAttack1 = (GameObject)Resources.Load( "Prefabs/Skill/SkillAttack1");
       for ( y = 0; y < 5; y++){
-        float ids = 0.3f;
+        float interval = 0.3f;
         Singleton<AppCommon>.GetInstance().SetTimeout( () => {
           GameObject strike = playParticle( singleAttack1, scale, 1f , false );
           int childCount = strike.transform.GetChildCount();
-          float yw = 50f;
+          float spread = 50f;
           // Only x is randomised here, within ±50; the children keep their y and z.
-          float vq = Singleton<AppCommon>.I().getRandomNumber( -yw , yw );
+          float offsetX = Singleton<AppCommon>.I().getRandomNumber( -spread , spread );
           for (int i = 0; i < childCount; i++) {
             Transform child = strike.transform.GetChild(i);
-            float gh = child.localPosition.y;
-            float wq = child.localPosition.z;
-            child.localPosition = new Vector3( vq , gh , wq );
+            float childY = child.localPosition.y;
+            float childZ = child.localPosition.z;
+            child.localPosition = new Vector3( offsetX , childY , childZ );
           }
           Singleton<AppCommon>.GetInstance().SetTimeout(() => {
             SkillShake( 50, 0.2f );
           }, 0.2f);
-        }, gx );
+        }, nextDelay );
         // The first strike fires at once and the next follow every 0.3 s (0, 0.3, ... 1.2); each
         // one shakes the camera 0.2 s after it plays.
-        gx += ids;
+        nextDelay += interval;
       }
       break;
     case "Disappear":
@@ -199,7 +199,7 @@ public class CharaEffectController : MonoBehaviour {
     if ( reversFlag ) {
       // Flipping negates x on the root. Children with a ParticleEmitter get x negated too, and
       // they never get the scale multiplier.
-      effect.transform.localScale = scale *  (Vector3.Scale( befScale, reversVecter3 ));
+      effect.transform.localScale = scale *  (Vector3.Scale( befScale, reverseVector3 ));
       int ccount = effect.transform.childCount;
       for( int i = 0; i < ccount; i++ )
       {
@@ -207,12 +207,12 @@ public class CharaEffectController : MonoBehaviour {
         ParticleEmitter emitter = cObj.GetComponent<ParticleEmitter>();
         if ( emitter != null ) {
           Vector3 childBefScale = cObj.transform.localScale;
-          cObj.transform.localScale = (Vector3.Scale( childBefScale, reversVecter3 ));
+          cObj.transform.localScale = (Vector3.Scale( childBefScale, reverseVector3 ));
         }
       }
     } 
     else {
-      effect.transform.localScale = scale *  Vector3.Scale( befScale, nomalVecter3 );
+      effect.transform.localScale = scale *  Vector3.Scale( befScale, normalVector3 );
     }
     effect.SetActive(true);
     // The effect is destroyed after time seconds, whether or not its particles have finished.
@@ -276,10 +276,10 @@ public class CharaEffectController : MonoBehaviour {
 
   void reversScale( exSprite target, float scale, bool reversFlag) {
     if ( reversFlag ){
-      target.scale = scale * reversVecter;
+      target.scale = scale * reverseVector;
     }
     else{
-      target.scale = scale * nomalVecter;
+      target.scale = scale * normalVector;
     }
   }
   
