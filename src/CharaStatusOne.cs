@@ -69,7 +69,7 @@ public class CharaStatusOne : MonoBehaviour
             return m_skillFlashSprite;
         }
     }
-    private bool isStartEfect;
+    private bool isStartEffect;
     private bool isBiggerEffect;
     /// <summary>
     /// エフェクト用
@@ -188,7 +188,7 @@ public class CharaStatusOne : MonoBehaviour
         }
     }
     void Update() {
-        if (!isStartEfect) {
+        if (!isStartEffect) {
             return;
         }
         float sec = 0.7f;
@@ -197,10 +197,10 @@ public class CharaStatusOne : MonoBehaviour
         float t = Time.time % sec / sec;
         // Sine of values in radians between 0 and 2, so this ranges from 0 up to about 1.75; the
         // highlight alpha 1 - this goes negative over much of the cycle.
-        float favariousity = Mathf.Sin(t) + Mathf.Sin(t * 2f);
+        float flicker = Mathf.Sin(t) + Mathf.Sin(t * 2f);
         skillFrame.color = new Color(1, 1, 1, 1 - t / 2);
         skillFilter.color = new Color(1, 1, 1, 1 - t / 2);
-        skillFrameHighLight.color = new Color(1, 1, 1, 1 - favariousity);
+        skillFrameHighLight.color = new Color(1, 1, 1, 1 - flicker);
         float scale = 1 + (1 - t) * 0.2f;
         Vector3 newScale = new Vector3(scale, scale, scale);
         skillFrame.scale = newScale;
@@ -306,7 +306,7 @@ public class CharaStatusOne : MonoBehaviour
     public void StartEffect() {
         // Calling again while running does nothing; effectObj may be unassigned, in which case no
         // effect is shown.
-        if (isStartEfect || effectObj == null) {
+        if (isStartEffect || effectObj == null) {
             return;
         }
         if(isAppearing) {
@@ -320,13 +320,13 @@ public class CharaStatusOne : MonoBehaviour
             skillFrameHighLight = effectHighLightObj.GetComponent< exSprite >();
         }
         if (skillFilter == null) {
-            GameObject obj = effectObj.transform.Find("WhiteFilter").gameObject;
-            skillFilter = obj.GetComponent< exSprite >();
+            GameObject whiteFilter = effectObj.transform.Find("WhiteFilter").gameObject;
+            skillFilter = whiteFilter.GetComponent< exSprite >();
         }
         effectObj.SetActive(true);
         // The frame starts invisible; Update takes over its alpha on the next frame.
         skillFrame.color = new Color(1, 1, 1, 0);
-        isStartEfect = true;
+        isStartEffect = true;
     }
     /// <summary>
     /// Returns false without animating unless the glow is running and not already enlarged; on
@@ -334,7 +334,7 @@ public class CharaStatusOne : MonoBehaviour
     /// that ends.
     /// </summary>
     public bool BeBiggerEffect(Action callback = null) {
-        if (!isStartEfect || effectObj == null || isAppearing) {
+        if (!isStartEffect || effectObj == null || isAppearing) {
             return false;
         }
         if (isBiggerEffect) {
@@ -351,8 +351,8 @@ public class CharaStatusOne : MonoBehaviour
             skillFrameInner = inner.GetComponent< exSprite >();
         }
         if (skillFilter == null) {
-            GameObject obj = effectObj.transform.Find("WhiteFilter").gameObject;
-            skillFilter = obj.GetComponent< exSprite >();
+            GameObject whiteFilter = effectObj.transform.Find("WhiteFilter").gameObject;
+            skillFilter = whiteFilter.GetComponent< exSprite >();
         }
         ParametricPlane plane = imgObject.GetComponent< ParametricPlane >();
         skillFrameInner.color = new Color(1, 1, 1, 1);
@@ -391,8 +391,8 @@ public class CharaStatusOne : MonoBehaviour
             skillFrameInner = inner.GetComponent< exSprite >();
         }
         if (skillFilter == null) {
-            GameObject obj = effectObj.transform.Find("WhiteFilter").gameObject;
-            skillFilter = obj.GetComponent< exSprite >();
+            GameObject whiteFilter = effectObj.transform.Find("WhiteFilter").gameObject;
+            skillFilter = whiteFilter.GetComponent< exSprite >();
         }
         skillFrameInner.color = new Color(1, 1, 1, 0);
         ParametricPlane plane = imgObject.GetComponent< ParametricPlane >();
@@ -403,22 +403,22 @@ public class CharaStatusOne : MonoBehaviour
                            "looptype", iTween.LoopType.none,
                            "time", 0.2f,
                            "onupdate", (Action<float>)((float nowValue) => {
-                    float val = 1.0f + (1.0f - nowValue) * 0.2f;
-                    float val2 = 1.2f + nowValue * 0.6f;
-                    float width = dWidth* val;
-                    float height = dHeight * val;
+                    float shrinkScale = 1.0f + (1.0f - nowValue) * 0.2f;
+                    float growScale = 1.2f + nowValue * 0.6f;
+                    float width = dWidth* shrinkScale;
+                    float height = dHeight * shrinkScale;
                     plane._width = width;
                     plane._height = height;
                     if(isSkillUse) {
                         skillFrame.color = new Color(1, 1, 1, 1 - nowValue);
-                        skillFrame.scale = new Vector3(val2, val2);
+                        skillFrame.scale = new Vector3(growScale, growScale);
                         skillFrameHighLight.color = new Color(1, 1, 1, 1 - nowValue);
-                        skillFrameHighLight.scale = new Vector3(val2, val2);
+                        skillFrameHighLight.scale = new Vector3(growScale, growScale);
                     } else {
-                        skillFrame.scale = new Vector3(val, val);
-                        skillFrameHighLight.scale = new Vector3(val, val);
+                        skillFrame.scale = new Vector3(shrinkScale, shrinkScale);
+                        skillFrameHighLight.scale = new Vector3(shrinkScale, shrinkScale);
                     }
-                    skillFilter.scale = new Vector3(val, val);
+                    skillFilter.scale = new Vector3(shrinkScale, shrinkScale);
                 }),
                            "oncomplete", (Action)(() => {
                     if(isSkillUse) {
@@ -433,7 +433,7 @@ public class CharaStatusOne : MonoBehaviour
         isBiggerEffect = false;
     }
     public void EndEffect() {
-        isStartEfect = false;
+        isStartEffect = false;
         if (skillFrame != null) {
             skillFrame.scale = new Vector3(1, 1);
         }
