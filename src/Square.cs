@@ -49,14 +49,12 @@ public class Square : MonoBehaviour {
 
     GameObject setCharaEffects()
     {   
-        int px = posX;
-        int py = posY;
         // Depth grows with the row: posY 0 gives z 5, posY 3 gives z 20, and the effect sits one
         // unit further at z+1.
-        float z = (py + 1) * 5;
+        float z = (posY + 1) * 5;
         GameObject row = this.gameObject;
-        GameObject obj = (GameObject)Resources.Load("Prefabs/CharaEffects");
-        GameObject go = (GameObject)Instantiate( obj,new Vector3(0,0,0), Quaternion.identity );
+        GameObject prefab = (GameObject)Resources.Load("Prefabs/CharaEffects");
+        GameObject go = (GameObject)Instantiate( prefab,new Vector3(0,0,0), Quaternion.identity );
         // The name must match the Find in charaEffectsClass, or every cache miss would instantiate
         // another copy.
         go.name = "CharaEffects";
@@ -68,13 +66,11 @@ public class Square : MonoBehaviour {
 
     GameObject setEffectCondition()
     {   
-        int px = posX;
-        int py = posY;
         // Uses a factor of 20 rather than 5, so posY 2 gives z 60 and the panel sits at 61.
-        float z = (py + 1) * 20;
+        float z = (posY + 1) * 20;
         GameObject row = this.gameObject;
-        GameObject obj = (GameObject)Resources.Load("Prefabs/EffectCondition");
-        GameObject go = (GameObject)Instantiate(obj,new Vector3(0,0,0), Quaternion.identity);
+        GameObject prefab = (GameObject)Resources.Load("Prefabs/EffectCondition");
+        GameObject go = (GameObject)Instantiate(prefab,new Vector3(0,0,0), Quaternion.identity);
         go.name = "EffectCondition";
         go.transform.parent	= row.transform;
         go.transform.localPosition = new Vector3( -20.75294f, 0f, z + 1f );
