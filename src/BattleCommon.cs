@@ -17,9 +17,9 @@ public class BattleCommon : MonoBehaviour {
 	private const float LINE_1_UNIT_WIDTH = 150; // 1 / 10
 	private const float LINE_2_UNIT_WIDTH = 160; // 1 / 10
 	
-	public const int SKILL_CHARGE_NOMAL_BY_ATTACK = 3;
-	public const int SKILL_CHARGE_NOMAL_BY_DEFENSE = 3;
-	public const int SKILL_CHARGE_NOMAL_BY_TURN = 6;
+	public const int SKILL_CHARGE_NORMAL_BY_ATTACK = 3;
+	public const int SKILL_CHARGE_NORMAL_BY_DEFENSE = 3;
+	public const int SKILL_CHARGE_NORMAL_BY_TURN = 6;
 	
 	public const int SKILL_CHARGE_PVP_BY_ATTACK = 5;
 	public const int SKILL_CHARGE_PVP_BY_DEFENSE = 5;
@@ -77,10 +77,10 @@ public class BattleCommon : MonoBehaviour {
 			// Looked up each call until a SoundManager object exists, then cached.
 			if (m_SoundManager == null)
 			{
-				GameObject m_object = GameObject.Find("SoundManager");
-				if (m_object != null)
+				GameObject soundObject = GameObject.Find("SoundManager");
+				if (soundObject != null)
 				{
-					m_SoundManager = m_object.GetComponent<SoundManager>();
+					m_SoundManager = soundObject.GetComponent<SoundManager>();
 				}
 			}
 			
@@ -158,7 +158,7 @@ public class BattleCommon : MonoBehaviour {
 	/// <summary>
 	/// f's int return value is ignored; only its side effect counts.
 	/// </summary>
-	public static IEnumerator runWithDeray(float delay, Func<int> f)
+	public static IEnumerator runWithDelay(float delay, Func<int> f)
 	{
 		yield return new WaitForSeconds(delay);
 		f();
