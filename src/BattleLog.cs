@@ -33,20 +33,20 @@ public class BattleLog
 	{
 		// sideFlag false credits damage to leftPointBase, true to rightPointBase; totals are keyed
 		// by the attacker.
-		IDictionary<string, int> dictionary = this.leftPointBase;
+		IDictionary<string, int> pointBase = this.leftPointBase;
 		if (sideFlag)
 		{
-			dictionary = this.rightPointBase;
+			pointBase = this.rightPointBase;
 		}
-		if (dictionary.ContainsKey(fromUserCharaId))
+		if (pointBase.ContainsKey(fromUserCharaId))
 		{
 			// damage must parse as an integer or int.Parse throws before anything is logged; e.g.
 			// 120 then 80 from one attacker totals 200.
-			dictionary[fromUserCharaId] += int.Parse(damage);
+			pointBase[fromUserCharaId] += int.Parse(damage);
 		}
 		else
 		{
-			dictionary.Add(fromUserCharaId, int.Parse(damage));
+			pointBase.Add(fromUserCharaId, int.Parse(damage));
 		}
 		IList<string> list = new List<string>();
 		list.Add(fromUserCharaId);
@@ -56,9 +56,9 @@ public class BattleLog
 		list.Add(alive);
 		// Each action is a one-entry map from its type code to its data, so the JSON reader tells
 		// action kinds apart by that key.
-		IDictionary dictionary2 = new Dictionary<string, IList>();
-		dictionary2.Add(ACTION_TYPE_ATTACK, list);
-		this.actionData.Add(this.nextActionIndex, dictionary2);
+		IDictionary action = new Dictionary<string, IList>();
+		action.Add(ACTION_TYPE_ATTACK, list);
+		this.actionData.Add(this.nextActionIndex, action);
 		this.nextActionIndex++;
 	}
 
@@ -86,17 +86,17 @@ public class BattleLog
 
 	public void SetSkillLog(string userCharaId, string skillType, string skillLevel)
 	{
-		IDictionary dictionary = new Dictionary<string, object>();
-		dictionary.Add("ucId", userCharaId);
-		dictionary.Add("t", skillType);
-		dictionary.Add("lv", skillLevel);
+		IDictionary skill = new Dictionary<string, object>();
+		skill.Add("ucId", userCharaId);
+		skill.Add("t", skillType);
+		skill.Add("lv", skillLevel);
 		// The current effect list is stored by reference, so SetSkillEffectChara calls must come
 		// before this call; the reset below gives the next skill a fresh list instead of clearing
 		// this one.
-		dictionary.Add("ef", this.effectCharas);
-		IDictionary dictionary2 = new Dictionary<string, IDictionary>();
-		dictionary2.Add(ACTION_TYPE_SKILL, dictionary);
-		this.actionData.Add(this.nextActionIndex, dictionary2);
+		skill.Add("ef", this.effectCharas);
+		IDictionary action = new Dictionary<string, IDictionary>();
+		action.Add(ACTION_TYPE_SKILL, skill);
+		this.actionData.Add(this.nextActionIndex, action);
 		this.nextActionIndex++;
 		this.ResetSkillEffectChara();
 	}
