@@ -20,32 +20,32 @@ public class CharaEffectController : MonoBehaviour {
   /// <summary>
   /// posY is not used. An unknown animName plays nothing.
   /// </summary>
-  public void PlayAnimation( string animName, int posY, bool reversFlag, bool bigFlag = false) {
+  public void PlayAnimation( string animName, int posY, bool reverseFlag, bool bigFlag = false) {
     float scale = 1.0f;
     if( bigFlag ){
       scale = 2.0f;
     }
     switch( animName ) {
     case "Attack1":
-      // Attack1 and the Damage effects take the opposite of reversFlag, while Attack2, Attack3 and
+      // Attack1 and the Damage effects take the opposite of reverseFlag, while Attack2, Attack3 and
       // SkillBeam take it as passed.
-      playParticle( "Attack1a", scale, 1f, !reversFlag);
+      playParticle( "Attack1a", scale, 1f, !reverseFlag);
       break;
     case "Attack2":
-      playParticle( "Attack2a", scale, 1f, reversFlag);
+      playParticle( "Attack2a", scale, 1f, reverseFlag);
       break;
     case "Attack3":
-      playParticle( "Attack3a", scale, 1f, reversFlag);
+      playParticle( "Attack3a", scale, 1f, reverseFlag);
       break;
     case "Damage1":
       // Damage1 lasts 0.3 s, shorter than the other bursts.
-      playParticle( "Attack1b", scale, 0.3f, !reversFlag);
+      playParticle( "Attack1b", scale, 0.3f, !reverseFlag);
       break;
     case "Damage2":
-      playParticle( "Attack2b", scale, 1f, !reversFlag);
+      playParticle( "Attack2b", scale, 1f, !reverseFlag);
       break;
     case "Damage3":
-      playParticle( "Attack3b", scale, 1f, !reversFlag);
+      playParticle( "Attack3b", scale, 1f, !reverseFlag);
       break;
     case "SkillHp":
       Singleton<AppCommon>.GetInstance().SetTimeout( () => {
@@ -133,10 +133,10 @@ public class CharaEffectController : MonoBehaviour {
       break;
     case "SkillPillarOfFire":
       // Always plays at scale 1 and ignores bigFlag.
-      playParticle( "SkillPillarOfFire", 1f, 1f, !reversFlag);
+      playParticle( "SkillPillarOfFire", 1f, 1f, !reverseFlag);
       break;
     case "SkillBeam":
-      playParticle( "SkillBeam", scale, 10f, reversFlag);
+      playParticle( "SkillBeam", scale, 10f, reverseFlag);
       break;
     case "SkillSingleAttack2":
       playParticle( "SkillAttack2", scale, 1f, false);
@@ -185,18 +185,18 @@ public class CharaEffectController : MonoBehaviour {
       break;
     }
   }
-  void playParticle( string name, float scale = 1.0f , float time = 1f , bool reversFlag = false ) {
+  void playParticle( string name, float scale = 1.0f , float time = 1f , bool reverseFlag = false ) {
     GameObject particle = (GameObject)Resources.Load( "Prefabs/Skill/" + name );
-    playParticle( particle , scale , time , reversFlag );
+    playParticle( particle , scale , time , reverseFlag );
   }
-  GameObject playParticle( GameObject particle, float scale = 1.0f , float time = 1f , bool reversFlag = false ) {
+  GameObject playParticle( GameObject particle, float scale = 1.0f , float time = 1f , bool reverseFlag = false ) {
     // The clone is parented and put at local zero right away, so the spawn position it gets here
     // is overwritten.
     GameObject effect = (GameObject)Instantiate(particle, new Vector3(1f, 1f, 1f), Quaternion.identity);
     effect.transform.parent = gameObject.transform;
     effect.transform.localPosition = new Vector3(0f, 0f, 0f);
     Vector3 befScale = effect.transform.localScale;
-    if ( reversFlag ) {
+    if ( reverseFlag ) {
       // Flipping negates x on the root. Children with a ParticleEmitter get x negated too, and
       // they never get the scale multiplier.
       effect.transform.localScale = scale *  (Vector3.Scale( befScale, reverseVector3 ));
@@ -274,8 +274,8 @@ public class CharaEffectController : MonoBehaviour {
     }
   }
 
-  void reversScale( exSprite target, float scale, bool reversFlag) {
-    if ( reversFlag ){
+  void reverseScale( exSprite target, float scale, bool reverseFlag) {
+    if ( reverseFlag ){
       target.scale = scale * reverseVector;
     }
     else{
