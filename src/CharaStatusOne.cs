@@ -148,12 +148,12 @@ public class CharaStatusOne : MonoBehaviour
         }
         set {
             m_lv = value;
-            TextMesh temp = lvText.GetComponent< TextMesh >();
+            TextMesh label = lvText.GetComponent< TextMesh >();
             // A level of zero shows no label at all, not "Lv.0".
             if (value == 0) {
-                temp.text = string.Empty;
+                label.text = string.Empty;
             } else {
-                temp.text = "Lv." + value.ToString();
+                label.text = "Lv." + value.ToString();
             }
         }
     }
@@ -163,8 +163,8 @@ public class CharaStatusOne : MonoBehaviour
         }
         set {
             m_skillName1 = value;
-            TextMesh temp = SkillNameText1.GetComponent< TextMesh >();
-            temp.text = value;
+            TextMesh label = SkillNameText1.GetComponent< TextMesh >();
+            label.text = value;
         }
     }
     public string skillName2 {
@@ -173,8 +173,8 @@ public class CharaStatusOne : MonoBehaviour
         }
         set {
             m_skillName2 = value;
-            TextMesh temp = SkillNameText2.GetComponent< TextMesh >();
-            temp.text = value;
+            TextMesh label = SkillNameText2.GetComponent< TextMesh >();
+            label.text = value;
         }
     }
     public string skillName3 {
@@ -183,8 +183,8 @@ public class CharaStatusOne : MonoBehaviour
         }
         set {
             m_skillName3 = value;
-            TextMesh temp = SkillNameText3.GetComponent< TextMesh >();
-            temp.text = value;
+            TextMesh label = SkillNameText3.GetComponent< TextMesh >();
+            label.text = value;
         }
     }
     void Update() {
