@@ -286,7 +286,7 @@ public class Square : MonoBehaviour {
     //-----------------------------------------
     // スキルの効果を設定（ダメージなど）
     //-----------------------------------------
-    public void ReciveSkill(int skillId, string at, int amount, string amountString, int turn, Chara fromChara,  Chara targetChara, Action callback = null)
+    public void ReceiveSkill(int skillId, string at, int amount, string amountString, int turn, Chara fromChara,  Chara targetChara, Action callback = null)
     {
         // 効果表示する？
         bool dispCondition = false;

@@ -1175,7 +1175,7 @@ public class SystemMain : MonoBehaviour
             Singleton<AppCommon>.GetInstance().SetTimeout(
               () =>
               {
-                s.ReciveSkill(
+                s.ReceiveSkill(
                     skillDetail.skillId,
                     ste.at,
                     ste.am,

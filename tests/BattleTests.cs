@@ -196,7 +196,7 @@ public class BattleTests : IDisposable
 		{
 			to.h = to.hm = 1000;
 			int seen = 0;
-			square.ReciveSkill(skill.Item1, skill.Item2, 400, "400", 0, from, to, () => seen = to.h);
+			square.ReceiveSkill(skill.Item1, skill.Item2, 400, "400", 0, from, to, () => seen = to.h);
 			Engine.Step();
 			Assert.True(Engine.AllObjects().Count(g => g.name.StartsWith("SkillPillarOfFire")) < 2);
 			for (int i = 0; i < 90; i++) Engine.Step();
