@@ -101,7 +101,7 @@ public class BattleResult : MonoBehaviour
 	// API DATA
 	private ResultData resultData = null;
 
-	private bool isSkiped = false;
+	private bool isSkipped = false;
 	private bool islevelUpPopupClosePlay = false;
 
 	private float bPercent;
@@ -340,14 +340,14 @@ public class BattleResult : MonoBehaviour
 
 	/// <summary>
 	/// Switches to the skip view, which already holds the final values. A second call does nothing
-	/// once the skip wrapper is active. isSkiped mutes the sound effects of any animations still
+	/// once the skip wrapper is active. isSkipped mutes the sound effects of any animations still
 	/// running.
 	/// </summary>
 	public void skip() {
 		if( skipElements.wrapper.activeSelf){
 			return;
 		}
-		isSkiped = true;
+		isSkipped = true;
 		
 		var treasures = resultData.getTreasures();
 		var clearIncentives = resultData.getClearIncentives();
@@ -539,7 +539,7 @@ public class BattleResult : MonoBehaviour
 				"looptype",iTween.LoopType.none,
 				"islocal",true,
 				"oncomplete",new Action(()=>{
-					if( !isSkiped){
+					if( !isSkipped){
 						SystemCommon.Sound.PlaySE("2",-1,0,false);
 					}
 				})));
@@ -567,7 +567,7 @@ public class BattleResult : MonoBehaviour
 		 "time", 1,
 		 "easetype", iTween.EaseType.linear,
 		 "onstart", new Action(()=>{
-			if( !isSkiped){
+			if( !isSkipped){
 				handle = SystemCommon.Sound.PlaySE("POINT",1,0,false);
 			}
 		}),
@@ -593,7 +593,7 @@ public class BattleResult : MonoBehaviour
 		 "time", 1,
 		 "easetype", iTween.EaseType.linear,
 		 "onstart", new Action(()=>{
-			if( !isSkiped ){
+			if( !isSkipped ){
 				handle = SystemCommon.Sound.PlaySE("POINT",1,0,false);
 			}
 		}),
@@ -632,7 +632,7 @@ public class BattleResult : MonoBehaviour
 					// only holds for the 9x starting scale set in treasuresShow.
 					_ch.transform.localScale = new Vector3(objScaleX + (nowValue * (objScaleX*-1f-1f)), 9f - (nowValue * (objScaleY-1f)),1f);
 				}), "oncomplete", new Action(()=>{
-					if( !isSkiped ){
+					if( !isSkipped ){
 						SystemCommon.Sound.PlaySE("BOX_DROP",-1,0,false);
 					}	
 				})));
@@ -670,7 +670,7 @@ public class BattleResult : MonoBehaviour
 
 	private void expCountUp(float transTime){
 
-		if( !isSkiped){
+		if( !isSkipped){
 			exphandle = SystemCommon.Sound.PlaySE("POINT",1,0,false);
 		}
 		
@@ -726,7 +726,7 @@ public class BattleResult : MonoBehaviour
 		// each new segment.
 		animElements.dispNewLv( bLv + expBarTransformCount -1);
 
-		if( !isSkiped){
+		if( !isSkipped){
 			exphandle = SystemCommon.Sound.PlaySE("POINT",1,0,false);
 		}		
 
@@ -782,7 +782,7 @@ public class BattleResult : MonoBehaviour
 			"time", 0.8f,
 			"easetype", iTween.EaseType.easeOutCirc,
 			"onstart", new Action(()=>{
-				if(!isSkiped){
+				if(!isSkipped){
 					SystemCommon.Sound.PlaySE("51",-1f,0f,false);
 				}
 			}),
@@ -820,7 +820,7 @@ public class BattleResult : MonoBehaviour
 
 				}),
 					"oncomplete",new Action(()=>{
-						if(!isSkiped){
+						if(!isSkipped){
 							SystemCommon.Sound.PlaySE("28",-1f,0f,false);
 						}
 					}))
@@ -861,7 +861,7 @@ public class BattleResult : MonoBehaviour
 			"time", time,
 			"easetype", iTween.EaseType.linear,
 			"onstart", new Action(()=>{
-			if( !isSkiped){
+			if( !isSkipped){
 
 			}
 		}), "onupdate", new Action<float>((float nowValue) => {

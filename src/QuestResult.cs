@@ -170,7 +170,7 @@ public class QuestResult : MonoBehaviour {
     private int aBp;					// バトル後bp
 
     private ResultData resultData;
-    private bool isSkiped;		// スキップを行ったか
+    private bool isSkipped;		// スキップを行ったか
     private bool islevelUpPopupClosePlay; // レベルアップポップアップを完全に閉じたか
     private float bPercent; // エグスプレスバーの最初の比率
     private float aPercent; // エグスプレスバーの最後の比率
@@ -413,7 +413,7 @@ public class QuestResult : MonoBehaviour {
         }
 
         // Set before anything else so every later tween callback stops playing sound effects.
-        this.isSkiped = true;
+        this.isSkipped = true;
 
         // 獲得宝物取得
         JSONElement treasures = resultData.getTreasures();
@@ -938,7 +938,7 @@ public class QuestResult : MonoBehaviour {
                 "islocal", true,
                 "oncomplete", ((Action)(() =>
                 {
-                    if (!this.isSkiped)
+                    if (!this.isSkipped)
                     {
                         SystemCommon.Sound.PlaySE("2", -1f, 0f, false);
                     }
@@ -978,7 +978,7 @@ public class QuestResult : MonoBehaviour {
             "onstart", (Action)(() =>
             {
                 // The sound handle stays 0 when skipped, and StopSE is still called with that 0.
-                if (!this.isSkiped)
+                if (!this.isSkipped)
                 {
                     handle = SystemCommon.Sound.PlaySE("POINT", 1f, 0f, false);
                 }
@@ -1011,7 +1011,7 @@ public class QuestResult : MonoBehaviour {
            "easetype", iTween.EaseType.linear,
            "onstart", (Action)(() =>
            {
-               if (!this.isSkiped)
+               if (!this.isSkipped)
                {
                    handle = SystemCommon.Sound.PlaySE("POINT", 1f, 0f, false);
                }
@@ -1065,7 +1065,7 @@ public class QuestResult : MonoBehaviour {
                     })),
                     "oncomplete", ((Action)(() =>
                     {
-                        if (!this.isSkiped)
+                        if (!this.isSkipped)
                         {
                             SystemCommon.Sound.PlaySE("BOX_DROP", -1f, 0f, false);
                         }
@@ -1115,7 +1115,7 @@ public class QuestResult : MonoBehaviour {
 
     private void expCountUp(float transTime)
     {
-        if (!this.isSkiped)
+        if (!this.isSkipped)
         {
             this.exphandle = SystemCommon.Sound.PlaySE("POINT", 1f, 0f, false);
         }
@@ -1181,7 +1181,7 @@ public class QuestResult : MonoBehaviour {
         // once per bar.
         this.animElements.dispNewLv(this.bLv + this.expBarTransformCount - 1);
 
-        if (!this.isSkiped)
+        if (!this.isSkipped)
         {
             this.exphandle = SystemCommon.Sound.PlaySE("POINT", 1f, 0f, false);
         }
@@ -1251,7 +1251,7 @@ public class QuestResult : MonoBehaviour {
             "easetype", iTween.EaseType.easeOutCirc,
             "onstart", ((Action)(() =>
             {
-                if (!this.isSkiped)
+                if (!this.isSkipped)
                 {
                     SystemCommon.Sound.PlaySE("51", -1f, 0f, false);
                 }
@@ -1303,7 +1303,7 @@ public class QuestResult : MonoBehaviour {
                     }),
                     "oncomplete", (Action)(() =>
                     {
-                        if (!this.isSkiped)
+                        if (!this.isSkipped)
                         {
                             SystemCommon.Sound.PlaySE("28", -1f, 0f, false);
                         }
@@ -1375,7 +1375,7 @@ public class QuestResult : MonoBehaviour {
             }),
             "oncomplete", (Action)(() =>
             {
-                if (!this.isSkiped)
+                if (!this.isSkipped)
                 {
                     SystemCommon.Sound.PlaySE("22", -1f, 0f, false);
                 }
